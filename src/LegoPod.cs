@@ -64,6 +64,24 @@ namespace LegoPod
         a.Select((v, i) => new y<double, int>(f(v), i)).Aggregate((min, next) => next.value < min.value ? next : min).index;
 
     }
+    /// <summary>
+    /// A value with its position, for the index searches above.
+    /// </summary>
+    public class y<TValue, TIndex>
+    {
+        public TValue value;
+        public TIndex index;
+        public y(TValue value, TIndex index) { this.value = value; this.index = index; }
+    }
+    /// <summary>
+    /// An index with its name, as the pattern lists use it.
+    /// </summary>
+    public class z<T1, T2>
+    {
+        public T1 index;
+        public T2 name;
+        public z(T1 index, T2 name) { this.index = index; this.name = name; }
+    }
     public class BlockAttBuild : GH_Component_With_Reset
     {
         /// <summary>

@@ -6,7 +6,7 @@ using Rhino.DocObjects;
 using Rhino.Input;
 using Grasshopper.Kernel;
 
-namespace LegoPod
+namespace LegoPod.Params
 {
     public class Param_Block_Definition : LegoPersistanceParam<BlockDefGoo>
     {

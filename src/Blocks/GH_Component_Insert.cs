@@ -146,7 +146,7 @@ namespace LegoPod.Blocks
             try
             {
                 // Seeing if data is an instance valid block
-                int n = def.ID;
+                Guid n = def.ID;
             }
             catch (Exception)
             {

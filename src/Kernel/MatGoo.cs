@@ -99,7 +99,7 @@ namespace LegoPod.Kernel
                                 Desciption = "By Layer";
                                 return true;
 
-                            case SColors.ColorTags.NoTag:
+                            case SColors.ColorTags.Normal:
                             default: break;
                         }
                         // Plain colours are matched by a name built from ARGB hex, so the same

@@ -11,8 +11,6 @@ using GhTyp = Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 
 using LegoPod.Kernel;
-using LegoPod.Kernel.Conversion;
-using LegoPod.Kernel.Attributes;
 using LegoPod.Text;
 
 #endregion

@@ -9,7 +9,6 @@ using Rhino.Geometry;
 using Rhino.Collections;
 
 using LegoPod.Kernel;
-using LegoPod.Kernel.Conversion;
 using LegoPod.Text;
 
 using Grasshopper.Kernel.Types;
@@ -99,6 +98,47 @@ namespace LegoPod.MetaData {
 					break;
 			}
 			return b;
+		}
+
+		/// <summary>
+		/// Each vertex keeps its meta-data in a dictionary of its own, stored in the mesh's user
+		/// dictionary under the vertex index. Reading lists the key's values of every vertex, one
+		/// branch per vertex; Inject writes each Values branch to the vertex of the same position,
+		/// and a branch that starts with one of the null words removes the key instead.
+		/// </summary>
+		protected override void SolveInstance(GH.IGH_DataAccess DA) {
+			Mesh mesh = null;
+			string key = null;
+			if (!DA.GetData (0, ref mesh)) return;
+			DA.GetData (1, ref key);
+			var dics = new List<ArchivableDictionary> ();
+			for (int i = 0; i < mesh.Vertices.Count; i++) {
+				if (!mesh.UserDictionary.TryGetDictionary (i.ToString (), out ArchivableDictionary d)) {
+					d = new ArchivableDictionary ();
+					mesh.UserDictionary.Set (i.ToString (), d);
+				}
+				dics.Add (d);
+			}
+			if (Activate && !string.IsNullOrEmpty (key) && DA.GetDataTree (2, out Grasshopper.Kernel.Data.GH_Structure<IGH_Goo> values)) {
+				for (int i = 0; i < dics.Count && i < values.Branches.Count; i++) {
+					var branch = values.Branches[i];
+					if (branch.Count == 0) continue;
+					if (branch[0] is GH_String s && nulls.Contains (s.Value.ToLower ())) dics[i].Remove (key);
+					else Inject (branch, dics[i], key);
+				}
+			}
+			var tree = new Grasshopper.DataTree<object> ();
+			for (int i = 0; i < dics.Count; i++) {
+				bank.UnionWith (dics[i].Keys);
+				var items = new List<object> ();
+				object v = null;
+				if (key != null) dics[i].TryGetValue (key, out v);
+				if (v is System.Collections.IEnumerable e && !(v is string))
+					items.AddRange (e.Cast<object> ());
+				else if (v != null) items.Add (v);
+				tree.AddRange (items, new Grasshopper.Kernel.Data.GH_Path (i));
+			}
+			DA.SetDataTree (0, tree);
 		}
 
 		protected override void AfterSolveInstance() {

@@ -173,7 +173,7 @@ namespace LegoPod.Params
 			return a;
 		}
 
-		public bool CastTo<TQ>(ref TQ ttrg)
+		public override bool CastTo<TQ>(ref TQ ttrg)
 		{
 			// The order of checks decides the result when a target type accepts more than one of
 			// these goos, such as object.
@@ -233,7 +233,7 @@ namespace LegoPod.Params
 			{
 				Transform xf = Value.Xform;
 				Box bbUsed = Bb;
-				if (!bbUsed.Transform(xf)) return base.CastTo(out ttrg);
+				if (!bbUsed.Transform(xf)) return base.CastTo(ref ttrg);
 				if (typeof(TQ).IsAssignableFrom(typeof(GH_Number)))
 				{
 					ttrg = (TQ) (object) new GH_Number(bbUsed.X.Length);
@@ -244,7 +244,7 @@ namespace LegoPod.Params
 				return true;
 			}
 
-			return base.CastTo(out ttrg);
+			return base.CastTo(ref ttrg);
 		}
 
 		public override bool CastFrom(object source)

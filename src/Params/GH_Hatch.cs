@@ -25,6 +25,7 @@ using IGH_GeometricGoo = Grasshopper.Kernel.Types.IGH_GeometricGoo;
 using IGH_PreviewData = Grasshopper.Kernel.IGH_PreviewData;
 
 namespace LegoPod.Params {
+    using Hatch = Rhino.Geometry.Hatch;
     /// <summary>
     /// Wraps a document hatch for Grasshopper, either by reference id or as a stand-alone value,
     /// with cached display geometry used for preview and casting.
@@ -237,7 +238,7 @@ namespace LegoPod.Params {
             Att = q.Attributes;
             // The colour comes from the attributes, so a by-layer or by-material colour is
             // resolved here and not kept as a rule.
-            Col = Att.GetColor();
+            Col = GH_Attribute.GetColor(Att);
             InitiateByHatch(q.HatchGeometry);
         }
 

@@ -7,10 +7,8 @@ using System.Windows.Forms;
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
-using LegoPod.Extensions;
 using LegoPod.Kernel;
 using LegoPod.Misc;
-using LegoPod.Props;
 using LegoPod.Properties;
 using LegoPod.Template_Components;
 using LegoPod.Text;
@@ -334,7 +332,7 @@ namespace LegoPod.Params
         /// Checks run in this order, so a target type assignable from several candidates takes the
         /// first match; GH_Integer receives the style index.
         /// </summary>
-        public bool CastTo<TQ>(ref TQ output)
+        public override bool CastTo<TQ>(ref TQ output)
         {
             if (!IsValid)
                 return false;

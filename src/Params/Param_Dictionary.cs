@@ -1,6 +1,5 @@
 using System;
 using Grasshopper.Kernel;
-using LegoPod.Params.Properties;
 
 namespace LegoPod.Params
 {

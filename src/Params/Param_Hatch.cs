@@ -9,7 +9,6 @@ using Grasshopper.Getters;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
-using LegoPod.Kernel.Types;
 using LegoPod.Properties;
 using Rhino;
 using Rhino.DocObjects;

@@ -7,7 +7,6 @@ using GH_IO.Serialization;
 using Grasshopper.Getters;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
-using LegoPod.Kernel.Types;
 using LegoPod.Properties;
 using Rhino;
 using Rhino.DocObjects;

@@ -7,7 +7,6 @@ using Point = System.Drawing.Point;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 
-using LegoPod.Kernel.Conversion;
 
 #endregion
 

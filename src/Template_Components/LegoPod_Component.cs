@@ -19,6 +19,23 @@ namespace LegoPod.Template_Components {
 		#endregion
 
 		/// <summary>
+		/// Every component sits in the main category; Cats picks the subcategory, by its resource
+		/// name where one exists, else by the Cats name.
+		/// </summary>
+		protected LegoPod_Component (string name, string nickname, string description, Kernel.Cats category)
+			: base (name, nickname, description, Properties.Resources.t_MainCat, SubCategory (category)) { }
+
+		private static string SubCategory (Kernel.Cats category) {
+			switch (category) {
+				case Kernel.Cats.Text: return Properties.Resources.tp_Text;
+				case Kernel.Cats.Atts: return Properties.Resources.tp_Attribute;
+				case Kernel.Cats.Blocks: return Properties.Resources.tp_Blocks;
+				case Kernel.Cats.Odds: return Properties.Resources.tp_Odd;
+				default: return category.ToString ();
+			}
+		}
+
+		/// <summary>
 		/// ToDictionary throws on a repeated key, so JSON text that names the same key twice fails
 		/// instead of keeping one value.
 		/// </summary>

@@ -11,6 +11,11 @@ using LegoPod.Kernel;
 namespace LegoPod.Text
 {
     /// <summary>
+    /// Marks the components that make texts.
+    /// </summary>
+    public interface TextOptions { }
+
+    /// <summary>
     /// Base for text components with a button. It fixes the toolbar level to Exposurium.Text.
     /// </summary>
     public abstract class GH_Component_Text_WithButton : GH_Component_With_Button, TextOptions

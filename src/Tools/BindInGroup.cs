@@ -33,7 +33,7 @@ namespace LegoPod.Tools
             "Either click on component's group button to activate it for once, " +
             "or set (A)Constant Activation True to group all geometries " +
             "immediately when they're defined as (G) inputs",
-            Ver: "Group!", category: Cats.Odds)
+            butname: "Group!", cat: Cats.Odds)
         { }
         #endregion
         #region Properties

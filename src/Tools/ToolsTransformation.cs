@@ -25,7 +25,7 @@ namespace LegoPod.Tools
         #region Constructors
         public ToolsTransformation()
             : base("Transform", "Xform",
-                "Click on Xform Button to Transform a geometry in rhino by a transform information", Ver: "Perform!", category: Cats.Odds)
+                "Click on Xform Button to Transform a geometry in rhino by a transform information", butname: "Perform!", c: Cats.Odds)
         { }
         #endregion
         #region Properties
