@@ -306,14 +306,14 @@ namespace LegoPod
                 // The cache is rebuilt on the first iteration of an active solve. When the
                 // component is inactive, the cached definitions are replayed per iteration.
                 if (DA.Iteration == 0) MEMORY.Clear();
+                // Maps the reference plane onto world XY, so the plane's origin becomes the
+                // block base point at the origin.
+                Transform xform = Transform.PlaneToPlane(pl, Plane.WorldXY);
+                geos.ForEach(i => i.Transform(xform));
                 InstanceDefinition tmp = doc.InstanceDefinitions.Find(newnam);
                 if (tmp != null)
                 {
                     index = tmp.Index;
-                    // Maps the reference plane onto world XY, so the plane's origin becomes the
-                    // block base point at the origin.
-                    Transform xform = Transform.PlaneToPlane(pl, Plane.WorldXY);
-                    geos.ForEach(i => i.Transform(xform));
                     if (b) doc.InstanceDefinitions.ModifyGeometry(index, geos, att);
                     else doc.InstanceDefinitions.ModifyGeometry(index, geos);
                     def = new BlockDefGoo(tmp);

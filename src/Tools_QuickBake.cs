@@ -125,7 +125,6 @@ namespace LegoPod
                 // for deleting the geometry from the doc when they gets replaced in the solution 
                 forDeleteGuids = guids;
             }
-            guids = new List<Guid>();
             Message = G_State.Message;
 
             DefautAttribute = new GH_Attribute();
@@ -147,8 +146,8 @@ namespace LegoPod
         }
         public override void OnDoubleClick()
         {
-            // Stores the menu text under "mode" where an index is read elsewhere.
-            SetValue("mode", G_State.menu);
+            // Stores the current mode's index, as the menu does.
+            SetValue("mode", modes.IndexOf(G_State));
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
@@ -243,7 +242,7 @@ namespace LegoPod
             {
                 case GroupingMode.Nan: CheryBox.ForEach(i => i.Bake(doc)); break;
                 // Baked ids are kept so the next Replace bake can delete them.
-                case GroupingMode.Replace: forDeleteGuids = CheryBox.Select(i => i.Bake(doc)).ToList(); break;
+                case GroupingMode.Replace: guids = CheryBox.Select(i => i.Bake(doc)).ToList(); break;
                 default:
                     foreach (var x in CheryBox.GroupBy(i => i.GroupName))
                     {

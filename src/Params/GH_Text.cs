@@ -569,7 +569,7 @@ namespace LegoPod.Params
             // Copies the entity's style into the named style, creating it first if missing, before
             // modifying the table.
             ds.CopyFrom(Value.DimensionStyle);
-            table.Modify(Value.DimensionStyle, ds.Index, true);
+            table.Modify(ds, ds.Index, true);
             if (!AssignStyle) return ds;
 
             // Only text objects are restyled; the reference must resolve to a TextObject when
