@@ -206,6 +206,15 @@ namespace Grasshopper.Kernel
             {
                 return Prepare(value as T);
             }
+            if (value is string || value is double || value is int || value is bool)
+            {
+                // Plain values travel as their goo, as they do on a wire.
+                value = GH_Convert.ToGoo(value);
+                if (value is T same)
+                {
+                    return Prepare(same);
+                }
+            }
             T result = null;
             if (!typeof(T).IsAbstract && !typeof(T).IsInterface && typeof(T).GetConstructor(Type.EmptyTypes) != null)
             {
