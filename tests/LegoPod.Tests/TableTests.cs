@@ -36,6 +36,7 @@ namespace LegoPod.Tests
             var doc = Host.Place(tsv, t);
             tsv.Feed(0, csv);
             tsv.Feed(1, 1);
+            t.Feed(0, Plane.WorldXY);
             t.Params.Input[2].AddSource(tsv.Params.Output[0]);
             return (doc, t, tsv);
         }
@@ -65,6 +66,94 @@ namespace LegoPod.Tests
             Assert.Equal(10, rhino.Objects.Count);
             Assert.Equal("H1,H2,a,cc,bbb,d", string.Join(",", rhino.Objects.OfType<TextObject>().Select(o => o.TextGeometry.PlainText)));
             Assert.Equal(4, rhino.Objects.Count(o => o.Geometry is Curve));
+        }
+
+        [Fact]
+        public void CreateTableMenuLeftToRightReversesTheColumnsAndFlipTableTurnsBranchesIntoRows()
+        {
+            Host.NewRhino();
+            var (doc, t, _) = Wired("a,bbb", "cc,d");
+            t.Feed(1, "H1", "H2");
+            doc.Solve();
+
+            Host.ClickMenu(t, "Left-To-Right");
+            Assert.Equal("H2,H1", Texts(t, 0));
+            Assert.Equal("1,-1 4.8,-1", Anchors(t, 0));
+            Assert.Equal("bbb,d,a,cc", Texts(t, 1));
+            Assert.Equal("1,-4 1,-7 4.8,-4 4.8,-7", Anchors(t, 1));
+            Assert.Equal("3.8,0>3.8,-9", Lines(t, 4));
+
+            Host.ClickMenu(t, "Left-To-Right");
+            Host.ClickMenu(t, "Flip Table");
+            // Headings in the first column (3.2 wide), branch i is row i: columns 3.8 and 3.2 wide.
+            Assert.Equal("1,-1 1,-4", Anchors(t, 0));
+            Assert.Equal("a,cc,bbb,d", Texts(t, 1));
+            Assert.Equal("4.2,-1 8,-1 4.2,-4 8,-4", Anchors(t, 1));
+            var bound = ((GH_Rectangle)t.Out(2).Single()).Value;
+            Assert.Equal("0,0 10.2,-6", P(bound.Corner(0)) + " " + P(bound.Corner(2)));
+            Assert.Equal("0,-3>10.2,-3", Lines(t, 3));
+            Assert.Equal("3.2,0>3.2,-6 7,0>7,-6", Lines(t, 4));
+        }
+
+        [Fact]
+        public void CreateTableCopiesItsDataToTheClipboardAsRowsWithOrWithoutHeaders()
+        {
+            Host.NewRhino();
+            var (doc, t, tsv) = Wired("a,bbb", "cc,d");
+            t.Feed(1, "H1", "H2");
+            doc.Solve();
+
+            Clipboard.SetText("-");
+            Host.ClickMenu(t, "Copy Data To Clipboard");
+            Assert.Equal("a\tbbb\ncc\td", Clipboard.GetText());
+
+            Host.ClickMenu(t, "Include Headers");
+            Host.ClickMenu(t, "Copy Data To Clipboard");
+            Assert.Equal("H1\tH2\na\tbbb\ncc\td", Clipboard.GetText());
+
+            // Auto-Copy copies after every solution; the manual item is then disabled.
+            Host.ClickMenu(t, "Auto-Copy");
+            Host.ClickMenu(t, "Flip Table");
+            Assert.Equal("H1\ta\tcc\nH2\tbbb\td", Clipboard.GetText());
+            tsv.Feed(0, "e,f", "g,h");
+            tsv.ExpireSolution(true);
+            Assert.Equal("H1\te\tg\nH2\tf\th", Clipboard.GetText());
+            Assert.False(Host.Items(t.BuildContextMenu().Items).First(i => i.Text == "Copy Data To Clipboard").Enabled);
+        }
+
+        [Fact]
+        public void CreateTableReviseAnsiCodeTurnsEnhancedUnicodeIntoItsText()
+        {
+            Host.NewRhino();
+            var (doc, t, _) = Wired("x,{\"Str\":\"\\u0041\"}");
+            t.Feed(1, "H1", "H2");
+            doc.Solve();
+            Assert.Equal("x,{\"Str\":\"\\u0041\"}", Texts(t, 1));
+
+            Host.ClickMenu(t, "Revise Ansi-Code");
+            Assert.True(GH_Text.UtfActivation);
+            Assert.Equal("x,A", Texts(t, 1));
+            Host.ClickMenu(t, "Revise Ansi-Code");
+            Assert.False(GH_Text.UtfActivation);
+            Assert.Equal("x,{\"Str\":\"\\u0041\"}", Texts(t, 1));
+        }
+
+        [Fact]
+        public void CreateTableDoubleClickOffersTheDocumentStylesForBothStyleInputs()
+        {
+            var rhino = Host.NewRhino();
+            rhino.DimStyles.Add("Big");
+            rhino.DimStyles[1].TextHeight = 2;
+            var (doc, t, _) = Wired("a", "b");
+            doc.Solve();
+
+            Host.DoubleClick(t);
+            var lists = new[] { 3, 4 }.Select(i => (GH_ValueList)t.Params.Input[i].Sources.Single()).ToList();
+            Assert.All(lists, l => Assert.Equal("Default,Big", string.Join(",", l.ListItems.Select(i => i.Name))));
+            lists[1].SelectItem(1);
+            lists[1].ExpireSolution(true);
+            Assert.Equal("Big,Big", string.Join(",", t.Out(1).Select(g => ((GH_Text)g).Value.DimensionStyle.Name)));
+            Assert.Equal(2, ((GH_Text)t.Out(1)[0]).Value.TextHeight);
         }
     }
 }
