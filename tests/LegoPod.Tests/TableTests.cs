@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using LegoPod.Params;
@@ -27,6 +28,23 @@ namespace LegoPod.Tests
             string.Join(" ", c.Out(output).Select(g => { var l = ((GH_Line)g).Value; return P(l.From) + ">" + P(l.To); }));
 
         static string Texts(IGH_Component c, int output) => string.Join(",", c.Out(output).Select(g => ((GH_Text)g).Value.PlainText));
+
+        /// <summary>An output tree as "{path}a,b {path}c", null items shown as "null".</summary>
+        static string Tree(IGH_Component c, int output)
+        {
+            var d = c.Params.Output[output].VolatileData;
+            return string.Join(" ", d.Paths.Select(p => p + string.Join(",", d.get_Branch(p).Cast<object>().Select(i => i?.ToString() ?? "null"))));
+        }
+
+        /// <summary>A TSV-Data component fed lines on branch {1} as well as {0} when given.</summary>
+        static Table_TSV Tsv(int format, string[] lines, params string[] second)
+        {
+            var tsv = new Table_TSV();
+            tsv.Feed(0, lines);
+            tsv.Feed(1, format);
+            foreach (var l in second) ((Param_String)tsv.Params.Input[0]).PersistentData.Append(new GH_String(l), new GH_Path(1));
+            return tsv;
+        }
 
         /// <summary>A Create Table fed by a TSV-Data component reading the lines as CSV.</summary>
         static (GH_Document, Table, Table_TSV) Wired(params string[] csv)
@@ -154,6 +172,47 @@ namespace LegoPod.Tests
             lists[1].ExpireSolution(true);
             Assert.Equal("Big,Big", string.Join(",", t.Out(1).Select(g => ((GH_Text)g).Value.DimensionStyle.Name)));
             Assert.Equal(2, ((GH_Text)t.Out(1)[0]).Value.TextHeight);
+        }
+
+        [Fact]
+        public void TableTsvDataSplitsLinesByEachSeparatorIntoColumnsOrFlippedIntoRows()
+        {
+            Host.NewRhino();
+            var tsv = Tsv(0, new string[0]);
+            var doc = Host.Place(tsv);
+            var seps = new[] { "\t", ",", ";", "." };
+            for (int f = 0; f < 4; f++)
+            {
+                tsv.Feed(0, $"a{seps[f]}b{seps[f]}c", $"d{seps[f]}e{seps[f]}f");
+                tsv.Feed(1, f);
+                tsv.Feed(2, false);
+                tsv.ExpireSolution(true);
+                Assert.Equal(new[] { "TSV", "CSV", "SSV", "DSV" }[f], tsv.Message);
+                Assert.Equal("{0;0}a,d {0;1}b,e {0;2}c,f", Tree(tsv, 0));
+                tsv.Feed(2, true);
+                tsv.ExpireSolution(true);
+                Assert.Equal("{0;0}a,b,c {0;1}d,e,f", Tree(tsv, 0));
+            }
+        }
+
+        [Fact]
+        public void TableGapFillerMakesARecordByFieldMatrixWithTheGapsFilled()
+        {
+            Host.NewRhino();
+            var fields = Tsv(1, new[] { "b,a", "c,a" });
+            var values = Tsv(1, new[] { "1,2", "3,4" });
+            fields.Feed(2, true);
+            values.Feed(2, true);
+            var g = new Table_GapFiller();
+            var doc = Host.Place(fields, values, g);
+            g.Params.Input[0].AddSource(fields.Params.Output[0]);
+            g.Params.Input[1].AddSource(values.Params.Output[0]);
+            g.Feed(2, "-");
+            doc.Solve();
+
+            Assert.Equal("a,b,c", string.Join(",", g.OutText(0)));
+            Assert.Equal("{0}2,4 {1}1,- {2}-,3", Tree(g, 1));
+            Assert.Equal("{0}a,b,c {1}2,1,- {2}4,-,3", Tree(g, 2));
         }
     }
 }
