@@ -214,5 +214,106 @@ namespace LegoPod.Tests
             Assert.Equal("{0}2,4 {1}1,- {2}-,3", Tree(g, 1));
             Assert.Equal("{0}a,b,c {1}2,1,- {2}4,-,3", Tree(g, 2));
         }
+
+        [Fact]
+        public void TableLayoutAnchorsTextsByEachStyleAlignmentHeightAndTheMargins()
+        {
+            var rhino = Host.NewRhino();
+            var r = rhino.DimStyles[rhino.DimStyles.Add("R")];
+            r.TextHeight = 2;
+            r.TextHorizontalAlignment = TextHorizontalAlignment.Right;
+            r.TextVerticalAlignment = TextVerticalAlignment.Middle;
+            var c = rhino.DimStyles[rhino.DimStyles.Add("C")];
+            c.TextHorizontalAlignment = TextHorizontalAlignment.Center;
+            c.TextVerticalAlignment = TextVerticalAlignment.Bottom;
+            var (doc, t, _) = Wired("ab", "c");
+            t.Feed(1, "H");
+            t.Feed(3, "R");
+            t.Feed(4, "C");
+            t.Feed(5, 0.5);
+            t.Feed(6, 0.25);
+            doc.Solve();
+
+            // Heading band 2 + 0.5, rows 1 + 0.5, one column 1.2 + 1 wide.
+            Assert.Equal("1.7,-1.25", Anchors(t, 0));
+            Assert.Equal("1.1,-3.75 1.1,-5.25", Anchors(t, 1));
+            Assert.Equal("0,-2.5>2.2,-2.5 0,-4>2.2,-4", Lines(t, 3));
+            Assert.Empty(t.Out(4));
+
+            // Flipped: one row 2.5 high, the heading column, then columns 2.2 and 1.6 wide.
+            Host.ClickMenu(t, "Flip Table");
+            Assert.Equal("1.7,-1.25", Anchors(t, 0));
+            Assert.Equal("3.3,-2.25 5.2,-2.25", Anchors(t, 1));
+            Assert.Equal("2.2,0>2.2,-2.5 4.4,0>4.4,-2.5", Lines(t, 4));
+            Host.ClickMenu(t, "Flip Table");
+
+            // With one style given, headings and values both take it.
+            t.Feed(4);
+            t.ExpireSolution(true);
+            Assert.Equal("R,R", string.Join(",", t.Out(1).Select(g => ((GH_Text)g).Value.DimensionStyle.Name)));
+            Assert.Equal("2.9,-3.75 2.9,-6.25", Anchors(t, 1));
+        }
+
+        [Fact]
+        public void TableMakesOneTablePerParentBranchAndPlaneAndColumnsOnlyWithoutHeadings()
+        {
+            var rhino = Host.NewRhino();
+            var tsv = Tsv(1, new[] { "a,b" }, "c,d");
+            var t = new Table();
+            var doc = Host.Place(tsv, t);
+            t.Params.Input[2].AddSource(tsv.Params.Output[0]);
+            // A third plane has no group of branches left, so it makes no table.
+            t.Feed(0, Plane.WorldXY, new Plane(new Point3d(0, -10, 0), Vector3d.XAxis, Vector3d.YAxis), new Plane(new Point3d(0, -20, 0), Vector3d.XAxis, Vector3d.YAxis));
+            t.Feed(1, "H1", "H2");
+            doc.Solve();
+
+            Assert.Equal(2, t.Out(2).Count);
+            Assert.Equal("1,-1 4.2,-1 1,-11 4.2,-11", Anchors(t, 0));
+            Assert.Equal("a,b,c,d", Texts(t, 1));
+            Assert.Equal("1,-4 4.2,-4 1,-14 4.2,-14", Anchors(t, 1));
+            Host.ClickMenu(t, "Bake…");
+            Assert.Equal(14, rhino.Objects.Count);
+
+            // Without headings (even flipped) branches stay columns and the first row line is the top edge.
+            t.Feed(0, Plane.WorldXY);
+            t.Feed(1);
+            tsv.Feed(0, "ab,c", "d,e");
+            Host.ClickMenu(t, "Flip Table");
+            tsv.ExpireSolution(true);
+            Assert.Empty(t.Out(0));
+            Assert.Equal("1,-1 1,-4 4.2,-1 4.2,-4", Anchors(t, 1));
+            Assert.Equal("0,0>5.8,0 0,-3>5.8,-3", Lines(t, 3));
+        }
+
+        [Fact]
+        public void TableGapFillerKeepsGapsWithoutFillerTakesTheLaterRepeatedFieldAndRefusesUnpairedBranches()
+        {
+            Host.NewRhino();
+            var fields = Tsv(1, new[] { "b,a,b", "c,a" });
+            var values = Tsv(1, new[] { "1,2,5", "3,4" });
+            fields.Feed(2, true);
+            values.Feed(2, true);
+            var g = new Table_GapFiller();
+            var doc = Host.Place(fields, values, g);
+            g.Params.Input[0].AddSource(fields.Params.Output[0]);
+            g.Params.Input[1].AddSource(values.Params.Output[0]);
+            doc.Solve();
+            Assert.Equal("{0}2,4 {1}5,null {2}null,3", Tree(g, 1));
+
+            // Equal counts and paths, but a field without its value in one branch.
+            values.Feed(0, "1,2,5,3", "4");
+            values.ExpireSolution(true);
+            Assert.All(new[] { 0, 1, 2 }, i => Assert.Empty(g.Out(i)));
+        }
+
+        [Fact]
+        public void TableTsvDataWrapsTheFormatKeepsInputPathsAndTakesColumnsFromTheFirstLine()
+        {
+            Host.NewRhino();
+            var tsv = Tsv(5, new[] { "a,b", "c,d,x" }, "e,f");
+            Host.Place(tsv).Solve();
+            Assert.Equal("CSV", tsv.Message);
+            Assert.Equal("{0;0}a,c {0;1}b,d {1;0}e {1;1}f", Tree(tsv, 0));
+        }
     }
 }
