@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
@@ -9,7 +8,6 @@ using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
 using LegoPod.Params;
 using LegoPod.Text;
-using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 using Xunit;
@@ -49,11 +47,9 @@ namespace LegoPod.Tests
         /// <summary>A Create Table fed by a TSV-Data component reading the lines as CSV.</summary>
         static (GH_Document, Table, Table_TSV) Wired(params string[] csv)
         {
-            var tsv = new Table_TSV();
+            var tsv = Tsv(1, csv);
             var t = new Table();
             var doc = Host.Place(tsv, t);
-            tsv.Feed(0, csv);
-            tsv.Feed(1, 1);
             t.Feed(0, Plane.WorldXY);
             t.Params.Input[2].AddSource(tsv.Params.Output[0]);
             return (doc, t, tsv);
@@ -179,7 +175,7 @@ namespace LegoPod.Tests
         {
             Host.NewRhino();
             var tsv = Tsv(0, new string[0]);
-            var doc = Host.Place(tsv);
+            Host.Place(tsv);
             var seps = new[] { "\t", ",", ";", "." };
             for (int f = 0; f < 4; f++)
             {
