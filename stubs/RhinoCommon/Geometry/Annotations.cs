@@ -51,8 +51,23 @@ namespace Rhino.Geometry
             }
         }
 
-        public DimensionStyle DimensionStyle => _override ?? (_parent != null && _parent.Id == DimensionStyleId ? _parent : null)
-            ?? RhinoDoc.ActiveDoc?.DimStyles.Find(DimensionStyleId, true) ?? _parent ?? RhinoDoc.ActiveDoc?.DimStyles[0] ?? new DimensionStyle { Name = "Default" };
+        /// <summary>The style in use; a text's own height or font show in a copy of it.</summary>
+        public DimensionStyle DimensionStyle
+        {
+            get
+            {
+                var s = _override ?? (_parent != null && _parent.Id == DimensionStyleId ? _parent : null)
+                    ?? RhinoDoc.ActiveDoc?.DimStyles.Find(DimensionStyleId, true) ?? _parent ?? RhinoDoc.ActiveDoc?.DimStyles[0] ?? new DimensionStyle { Name = "Default" };
+                if (!_height.HasValue && _font == null)
+                {
+                    return s;
+                }
+                s = s.Copy();
+                s.TextHeight = _height ?? s.TextHeight;
+                s.Font = _font ?? s.Font;
+                return s;
+            }
+        }
 
         public bool HasPropertyOverrides => _override != null || _height.HasValue || _font != null;
 
