@@ -105,12 +105,11 @@ namespace LegoPod.Text
                         geo.PlainText = atxt.Reg_PlainText;
                     if (atxt.Reg_TextHeight.HasValue)
                         geo.TextHeight = atxt.Reg_TextHeight.Value;
-                    // When a style is given, ApplyToStyle takes the place of CommitChanges for
-                    // this text.
+                    // The edits are committed first, as ApplyToStyle restyles the text object it
+                    // looks up again.
+                    txt.CommitChanges();
                     if (atxt.Reg_StyleName != null)
                         atxt.ApplyToStyle(doc);
-                    else
-                        txt.CommitChanges();
                 }
             }
         }
