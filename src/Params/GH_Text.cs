@@ -105,6 +105,7 @@ namespace LegoPod.Params
         {
             ReferenceID = contex.Id;
             m_value = contex.TextGeometry;
+            TextAttribute = contex.Attributes;
         }
 
         /// <summary>
@@ -284,7 +285,7 @@ namespace LegoPod.Params
         /// Matches a field such as %&lt;Area("xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx")&gt;% with an
         /// optional ,"Key" argument used by UserText.
         /// </summary>
-        private static readonly Regex FieldMathch = new Regex(@"%<(?<filed>\w.+)\(""(?<id>\w{8}-\w{4}-\w{4}-\w{4}-\w{12})""(?<T>,""\w+"")?\)>%");
+        private static readonly Regex FieldMathch = new Regex(@"%<(?<filed>\w.+?)\(""(?<id>\w{8}-\w{4}-\w{4}-\w{4}-\w{12})""(?<T>,""\w+"")?\)>%");
 
         public override string ToString()
         {
@@ -510,6 +511,7 @@ namespace LegoPod.Params
                     // A dot is converted to a WorldXY-oriented entity at the dot point, carrying
                     // over its baked-content user string.
                     Value =  new TextEntity() { Plane = loc, TextHeight = dot.FontHeight, PlainText = dot.Text };
+                    IsDot = true;
                         var content = dot.GetUserString(Resources.Baked_Content);
                         if (content != null) Value.SetUserString(Resources.Baked_Content, content);
                         return true;
