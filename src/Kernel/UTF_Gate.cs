@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Text.RegularExpressions;
 
-using LegoPod.Template_Components;
-
 namespace LegoPod.Misc
 {
     /// <summary>
@@ -13,7 +11,7 @@ namespace LegoPod.Misc
     /// </summary>
     public static class UTF_Gate
     {
-        private static readonly Regex Element = new Regex(@"\{""Str"":""(?:[^""\\]|\\.)*""(?:,""Int"":-?\d+)?\}");
+        private static readonly Regex Element = new Regex(@"\{""Str"":""(?<s>(?:[^""\\]|\\.)*)""(?:,""Int"":(?<n>-?\d+))?\}");
         private static readonly Regex Place = new Regex(@"\$(\d+)");
 
         public static string Revise(string text)
@@ -23,9 +21,8 @@ namespace LegoPod.Misc
             if (sections.Count == 0 || string.Join("-", sections.Select(m => m.Value)) != text) return text;
             return string.Concat(sections.Select(m =>
             {
-                var pair = LegoPod_Component.JsonDictionary(m.Value);
-                int n = pair.TryGetValue("Int", out var i) ? int.Parse(i) : 0;
-                var str = pair.TryGetValue("Str", out var s) ? Regex.Unescape(s) : "";
+                int n = m.Groups["n"].Success ? int.Parse(m.Groups["n"].Value) : 0;
+                var str = Regex.Unescape(m.Groups["s"].Value);
                 return Place.Replace(str, p => ((char)(n + int.Parse(p.Groups[1].Value))).ToString());
             }));
         }
