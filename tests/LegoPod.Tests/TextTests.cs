@@ -47,6 +47,7 @@ namespace LegoPod.Tests
             c.Feed(0, new Plane(new Point3d(1, 2, 0), Vector3d.ZAxis));
             c.Feed(1, "Hello");
             c.Feed(2, 2.0);
+            c.Feed(3, new GH_Colour(System.Drawing.Color.Green));
             c.Feed(4, 10);
             Host.ClickMenu(c, "Enable Mask");
             var box = Host.Items(c.BuildContextMenu().Items).OfType<GH_MenuTextBox>().Single();
@@ -56,6 +57,7 @@ namespace LegoPod.Tests
             Assert.Equal("TopCenter", c.Message);
             Assert.Equal(new Point3d(1, 2, 0), t.Value.Plane.Origin);
             Assert.Equal(("Hello", 2.0, TextJustification.TopCenter, "Arial"), (t.Text, t.Value.TextHeight, t.Value.Justification, t.Value.Font.FamilyName));
+            Assert.Equal(System.Drawing.Color.Green, t.TextColor);
             Assert.True(t.Value.MaskEnabled);
             Assert.Equal(1.0, t.Value.MaskOffset);
 
@@ -283,7 +285,7 @@ namespace LegoPod.Tests
         {
             Host.NewRhino();
             foreach (var (typed, revised) in new[] {
-                ("{\"Str\":\"\\u0048i\"}", "Hi"),
+                ("{\"Str\":\"\\u0048i, \\\"x\\\"\"}", "Hi, \"x\""),
                 ("{\"Str\":\"$1$3\",\"Int\":64}-{\"Str\":\"-\\ud835\\udc01\",\"Int\":2}", "AC-\U0001D401"),
                 ("{\"Str\":\"$1\",\"Int\":64} - {\"Str\":\"x\"}", "{\"Str\":\"$1\",\"Int\":64} - {\"Str\":\"x\"}"),
                 ("a-b $1 \\u0041", "a-b $1 \\u0041"),
