@@ -50,9 +50,9 @@ namespace LegoPod.Tools
 
             Menu_AppendSeparator(menu);
 
-            Menu_AppendItem(menu, "Group All", Menu_Clicked, true, GetValue(Properties.Resources.GroupAll, false)).ToolTipText = "Group All objects including the frame and the text";
+            Menu_AppendItem(menu, "Group All", Menu_Clicked, true, GetValue(Properties.Resources.GroupAll, true)).ToolTipText = "Group All objects including the frame and the text";
 
-            var GroupingMode = GetValue(Properties.Resources.GroupBy, "None");
+            var GroupingMode = GetValue(Properties.Resources.GroupBy, "Layer");
             var mnu = Menu_AppendItem(menu, "Grouping:", Menu_Clicked, true, GroupingMode != "None");
             mnu.ToolTipText = "Grouping the results in each step";
             var dlg = mnu.DropDown;
@@ -79,7 +79,7 @@ namespace LegoPod.Tools
                 Minimum = 1,
                 Value = RowSize,
                 DecimalPlaces = 0,
-                Tag = "Koko"
+                Tag = RowSize
             };
             num.ValueChanged += Menu_RowSizeChanged;
             Menu_AppendCustomItem(mmextColumn.DropDown, num, Menu_RowSizeKeyDown, true, 200);
@@ -105,8 +105,7 @@ namespace LegoPod.Tools
             var n = e.KeyCode;
             if (n == System.Windows.Forms.Keys.Cancel || n == System.Windows.Forms.Keys.Escape)
             {
-                // Restores from the control's Tag, which has to hold an integer string for the
-                // conversion to succeed.
+                // Restores the row size the menu opened with, kept in the control's Tag.
                 RowSize = Convert.ToInt32((sender.Control.Tag));
                 Attributes.ExpireLayout();
                 ExpireSolution(true);
