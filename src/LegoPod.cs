@@ -229,6 +229,7 @@ namespace LegoPod
             {
                 res.Lable = lable;
             }
+            res.Value = att;
             DA.SetData(0, res);
         }
         static string Format(Color c)

@@ -398,10 +398,13 @@ namespace LegoPod.Params
             {
                 string name = gs.Value;
                 // A leading "%" means the rest of the text is a layer path. SetLayer works on the
-                // current Value, not on val.
+                // current Value, so val is put in place first and the setter then builds the
+                // description.
                 if (name.StartsWith("%"))
                 {
+                    m_value = val;
                     SetLayer(name.Substring(1));
+                    Value = val;
                     return true;
                 }
                 Overrides.name = true;
