@@ -90,6 +90,9 @@ namespace Rhino.DocObjects.Tables
     {
         internal MaterialTable(RhinoDoc doc) : base(doc) { }
 
+        /// <summary>An index out of range (an object's -1: no material of its own) gives a default material.</summary>
+        public new Material this[int index] => base[index] ?? new Material();
+
         public int Add() => Add(new Material());
 
         public int Add(Material material)
@@ -106,11 +109,10 @@ namespace Rhino.DocObjects.Tables
 
         public int Find(string materialName, bool ignoreDeletedMaterials) => FindByName(materialName)?.Index ?? -1;
         public Material FindId(Guid id) => Items.FirstOrDefault(m => m.Id == id);
-        public Material FindIndex(int index) => this[index];
 
         public bool Modify(Material newSettings, int materialIndex, bool quiet)
         {
-            if (this[materialIndex] == null || newSettings == null)
+            if (base[materialIndex] == null || newSettings == null)
             {
                 return false;
             }

@@ -175,6 +175,10 @@ namespace LegoPod.Tests
             Assert.Equal(0.25, ((GH_Number)c.Out(4).Single()).Value);
             Host.ClickMenu(c, "Pedigree Layer");
             Assert.Equal("A:B", c.OutText(1).Single());
+            // An attribute with no material of its own explodes to the default material.
+            build.Feed(3);
+            build.ExpireSolution(true);
+            Assert.Single(c.Out(3));
         }
 
         [Fact]
