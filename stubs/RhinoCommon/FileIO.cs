@@ -96,7 +96,8 @@ namespace Rhino.FileIO
             {
                 return env;
             }
-            var dir = Path.GetDirectoryName(typeof(File3dm).Assembly.Location);
+            // CodeBase is where the assembly was loaded from, also when the runner shadow-copies it.
+            var dir = Path.GetDirectoryName(new Uri(typeof(File3dm).Assembly.CodeBase).LocalPath);
             while (!string.IsNullOrEmpty(dir))
             {
                 var candidate = Path.Combine(dir, "stubs", "RhinoCommon", "rhino3dm", "read3dm.js");
