@@ -449,6 +449,8 @@ namespace LegoPod.Tests
             p.DrawViewportWires(new GH_PreviewArgs(new RhinoViewport(), pipeline));
             Assert.Equal(new[] { "DrawCurve", "DrawCurve", "DrawPoints" }, pipeline.Calls.Select(k => k.Method));
             AssertNear(new Point3d(1, 3, 3), ((Curve)pipeline.Calls[0].Arguments[0]).PointAtEnd);
+            // The corners of the (flat) definition box, placed.
+            AssertNear(new Point3d(1, 3, 4), ((Point3d[])pipeline.Calls[2].Arguments[0])[6]);
 
             var baked = new List<Guid>();
             p.BakeGeometry(d, baked);

@@ -479,16 +479,16 @@ namespace Rhino.Geometry
         public bool Transform(Transform xform)
         {
             var o = xform * Plane.PointAt(X.T0, Y.T0, Z.T0);
-            var ex = xform * (Plane.XAxis * X.Length);
-            var ey = xform * (Plane.YAxis * Y.Length);
-            var ez = xform * (Plane.ZAxis * Z.Length);
+            // The unit axes are moved, not the sized edges, so a flat box (an edge of length 0) keeps its frame.
+            var ex = xform * Plane.XAxis;
+            var ey = xform * Plane.YAxis;
+            var ez = xform * Plane.ZAxis;
             var p = new Plane(o, ex, ey);
             if (!p.IsValid)
             {
                 return false;
             }
-            var lz = ez * p.ZAxis;
-            this = new Box(p, new Interval(0, ex.Length), new Interval(0, ey * p.YAxis), new Interval(0, lz));
+            this = new Box(p, new Interval(0, ex.Length * X.Length), new Interval(0, ey * p.YAxis * Y.Length), new Interval(0, ez * p.ZAxis * Z.Length));
             return true;
         }
 
