@@ -319,6 +319,27 @@ namespace Rhino.DocObjects.Tables
             {
                 return false;
             }
+            // The file's own definitions come along (by name), so the instances in the linked block find theirs.
+            var added = new List<InstanceDefinitionGeometry>();
+            var ids = new Dictionary<Guid, Guid>();
+            foreach (var fd in file.AllInstanceDefinitions)
+            {
+                var existing = Find(fd.Name);
+                if (existing == null)
+                {
+                    existing = this[Add(fd.Name, fd.Description, Point3d.Origin, new GeometryBase[0])];
+                    added.Add(fd);
+                }
+                ids[fd.Id] = existing.Id;
+            }
+            foreach (var r in file.Objects.Concat(file.AllInstanceDefinitions.SelectMany(fd => fd.Objects)).Select(o => o.Geometry).OfType<InstanceReferenceGeometry>())
+            {
+                r.ParentIdefId = ids.TryGetValue(r.ParentIdefId, out var id) ? id : r.ParentIdefId;
+            }
+            foreach (var fd in added)
+            {
+                ModifyGeometry(Find(fd.Name).Index, fd.Objects.Select(o => o.Geometry), fd.Objects.Select(o => o.Attributes));
+            }
             d.SetGeometry(file.Objects.Select(o => o.Geometry), file.Objects.Select(o => o.Attributes));
             d.SourceArchive = filename;
             if (d.UpdateType == InstanceDefinitionUpdateType.Static)

@@ -99,6 +99,8 @@ namespace LegoPod.Tests
             Assert.Equal(File3dm, def.SourceArchive);
             Assert.Equal(5, def.ObjectCount);
             Assert.Equal(4, def.GetObjects().Count(o => o is InstanceObject));
+            // The file's definitions come along, so its instances find theirs.
+            Assert.Equal(new[] { "Chair", "Chair", "Chair", "Table" }, def.GetObjects().OfType<InstanceObject>().Select(o => o.InstanceDefinition.Name).OrderBy(n => n));
             Assert.Equal("Link", c.Message);
             Assert.Equal(new[] { "-Blockmanager  _P \"blocks\" _P I _enter  _enter" }, RhinoApp.Scripts);
 

@@ -357,7 +357,7 @@ namespace Rhino.Geometry
             Xform = transform;
         }
 
-        public Guid ParentIdefId { get; private set; }
+        public Guid ParentIdefId { get; internal set; }
         public Transform Xform { get; private set; }
         public override ObjectType ObjectType => ObjectType.InstanceReference;
 
