@@ -452,7 +452,8 @@ namespace Rhino.DocObjects.Tables
         public RhinoObject FindId(Guid id)
         {
             var e = Get(id);
-            return e == null ? null : View(e);
+            // Instance definition geometry is found by its id too.
+            return e == null ? Document.InstanceDefinitions.SelectMany(d => d.GetObjects()).FirstOrDefault(o => o.Id == id) : View(e);
         }
 
         public RhinoObject Find(Guid objectId) => FindId(objectId);

@@ -163,6 +163,12 @@ namespace LegoPod.Tests
             var box = ((GH_Box)c.Out(3)[0]).Value.BoundingBox;
             AssertNear(new Point3d(2, 2, 0), box.Max);
             Assert.Empty(c.Out(4));
+
+            // Texts and dots inside a definition come out as texts.
+            d.InstanceDefinitions.Add("Sign", "", Point3d.Origin, new GeometryBase[] { new TextDot("EXIT", Point3d.Origin) });
+            c.Feed(0, "Sign");
+            doc.NewSolution(true);
+            Assert.Equal("▪ EXIT", c.OutText(0).Single());
         }
 
         [Fact]
