@@ -101,14 +101,12 @@ namespace LegoPod.Hatch
         }
 
         /// <summary>
-        /// Rebuilds the pattern list on double-click so patterns added to the document since the
-        /// last fill show up. The old named values are cleared first so entries are not duplicated.
+        /// Puts a value list of the document's pattern names on the Pattern input (the input is a
+        /// Param_Hatch_Pattern, not a Param_Integer, so it has no named values to refill).
         /// </summary>
         public override void OnDoubleClick()
         {
-            var t = Params.Input[1] as Param_Integer;
-            t.ClearNamedValues();
-            FillParameter(t);
+            AddValuList(1, Server.ActiveRhinoDoc.HatchPatterns.Select(i => i.Name));
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)

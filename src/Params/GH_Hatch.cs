@@ -112,9 +112,7 @@ namespace LegoPod.Params {
             }
 
             ReferenceID = contex.ObjectId;
-            // Only Value is set, not Body or Boundaries, so preview code that reads them needs
-            // another initialisation path.
-            Value       = contex.Hatch();
+            InitiateByHatch(contex.Hatch());
         }
 
         public Brep Body { get; private set; }
@@ -439,7 +437,7 @@ namespace LegoPod.Params {
 
                 // Restores an unreferenced hatch from the JSON written by Write; an unreadable
                 // string returns false.
-                m_value = (CommonObject.FromJSON(LegoPod_Component.JsonDictionary(json)) as Hatch);
+                InitiateByHatch(CommonObject.FromJSON(LegoPod_Component.JsonDictionary(json)) as Hatch);
                 return true;
             } catch (Exception) {
                 return false;

@@ -142,12 +142,12 @@ namespace LegoPod.Params
         }
 
         protected override GH_GetterResult Prompt_Singular(ref GH_Hatch value) {
-            // If the pick is cancelled, objRef may be null; the GH_Hatch constructor then throws
-            // and the catch turns that into cancel.
+            // If the pick is cancelled, objRef is null; the GH_Hatch made from it is invalid and
+            // that is turned into cancel, so the data already set is kept.
             RhinoGet.GetOneObject("Select a Hatch object:", true, ObjectType.Hatch, out var objRef);
             try {
                 value = new GH_Hatch(objRef);
-                return GH_GetterResult.success;
+                return value.IsValid ? GH_GetterResult.success : GH_GetterResult.cancel;
             }
             catch (Exception e) {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.Message);
