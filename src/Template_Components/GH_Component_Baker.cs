@@ -54,9 +54,10 @@ namespace LegoPod.Template_Components
 
         public override bool Read(GH_IO.Serialization.GH_IReader reader)
         {
-            // The lock flag is read before the base restores its state.
+            // The lock flag is read once the base has restored the value table.
+            var read = base.Read(reader);
             _islive = GetValue(locker, false);
-            return base.Read(reader);
+            return read;
         }
 
         /// <summary>

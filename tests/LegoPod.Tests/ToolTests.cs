@@ -51,6 +51,16 @@ namespace LegoPod.Tests
             Assert.Equal(4, rh.Objects.Count);
             qb.ExpireSolution(true);
             Assert.Equal(6, rh.Objects.Count);
+
+            // The lock is saved with the component and restored on reading.
+            var archive = new GH_IO.Serialization.GH_Archive();
+            archive.AppendObject(qb, "qb");
+            var back = new GH_IO.Serialization.GH_Archive();
+            back.Deserialize_Xml(archive.Serialize_Xml());
+            var read = new Tools_QuickBake();
+            Assert.True(back.ExtractObject(read, "qb"));
+            Assert.True(read.IsLive);
+
             Host.ClickMenu(qb, "Activation Lock");
             qb.ExpireSolution(true);
             Assert.Equal(6, rh.Objects.Count);
