@@ -245,7 +245,6 @@ namespace Grasshopper.Kernel
             }
 
             private List<IGH_Param> List => m_input ? m_owner.Params.Input : m_owner.Params.Output;
-            public int ParamCount => List.Count;
             public IGH_Param this[int index] => List[index];
 
             public int AddParameter(IGH_Param param)

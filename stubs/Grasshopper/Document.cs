@@ -66,30 +66,6 @@ namespace Grasshopper.Kernel
             return true;
         }
 
-        public bool RemoveObject(IGH_DocumentObject obj, bool update)
-        {
-            if (!m_objects.Remove(obj))
-            {
-                return false;
-            }
-            (obj as GH_ActiveObject)?.ExpireDownStream(new HashSet<IGH_ActiveObject>());
-            foreach (var p in m_objects.OfType<IGH_Param>().Concat(m_objects.OfType<IGH_Component>().SelectMany(c => c.Params.Input)))
-            {
-                p.RemoveSource(obj as IGH_Param);
-            }
-            if (obj is GH_DocumentObject d)
-            {
-                d.m_document = null;
-            }
-            if (update)
-            {
-                NewSolution(false);
-            }
-            return true;
-        }
-
-        public IGH_DocumentObject FindObject(Guid instanceId) => m_objects.FirstOrDefault(o => o.InstanceGuid == instanceId);
-
         /// <summary>
         /// Raises SolutionStart, then computes every expired object in document order, sources first. A request made
         /// while solving (a nested NewSolution, ExpireSolution(true) or ScheduleSolution) runs once the current one ends.

@@ -323,11 +323,9 @@ namespace Grasshopper.Kernel
         }
 
         public bool Locked { get; set; }
-        public bool IsExpired => m_expired;
 
         public void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text) => m_messages.Add(new KeyValuePair<GH_RuntimeMessageLevel, string>(level, text));
         public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) => m_messages.Where(m => m.Key == level).Select(m => m.Value).ToList();
-        public GH_RuntimeMessageLevel RuntimeMessageLevel => m_messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : m_messages.Max(m => m.Key);
         public void ClearRuntimeMessages() => m_messages.Clear();
 
         /// <summary>Expires this object and everything downstream; with recompute the document (or this object alone) solves right away.</summary>

@@ -243,8 +243,6 @@ namespace GH_IO.Serialization
     {
         public GH_Chunk Root { get; private set; } = new GH_Chunk("Archive");
 
-        public GH_Chunk GetRootNode => Root;
-
         /// <summary>Writes an object into its own chunk under the root.</summary>
         public bool AppendObject(GH_ISerializable obj, string name) => obj.Write(Root.CreateChunk(name));
 

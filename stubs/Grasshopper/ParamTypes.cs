@@ -37,10 +37,7 @@ namespace Grasshopper.Kernel.Parameters
 
         private readonly List<KeyValuePair<string, int>> m_named = new List<KeyValuePair<string, int>>();
 
-        /// <summary>Names given to values (shown to the user as choices).</summary>
-        public IReadOnlyList<KeyValuePair<string, int>> NamedValues => m_named;
         public void AddNamedValue(string name, int value) => m_named.Add(new KeyValuePair<string, int>(name, value));
-        public void ClearNamedValues() => m_named.Clear();
 
     }
 

@@ -152,8 +152,6 @@ namespace Grasshopper.Instances
     {
         private static readonly Dictionary<string, Bitmap> s_icons = new Dictionary<string, Bitmap>();
 
-        public static IReadOnlyDictionary<string, Bitmap> CategoryIcons => s_icons;
-
         public static void AddCategoryIcon(string category, Bitmap icon) => s_icons[category] = icon;
 
         public static Bitmap GetCategoryIcon(string category) => s_icons.TryGetValue(category, out var icon) ? icon : null;

@@ -29,7 +29,6 @@ namespace Rhino.Display
         public Color Diffuse { get; set; }
         public Color Specular { get; set; } = Color.White;
         public Color Emission { get; set; } = Color.Black;
-        public Color Ambient { get; set; } = Color.Black;
         public double Transparency { get; set; }
         public double Shine { get; set; }
     }

@@ -14,7 +14,6 @@ namespace Rhino
         }
 
         public RhinoDoc Document { get; }
-        public uint DocumentSerialNumber => Document?.RuntimeSerialNumber ?? 0;
     }
 
     /// <summary>An open undo record: its description and whether it has been ended.</summary>
@@ -94,7 +93,6 @@ namespace Rhino
         public HatchPatternTable HatchPatterns { get; }
         public GroupTable Groups { get; }
         public double ModelAbsoluteTolerance { get; set; } = 0.001;
-        public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180;
 
         /// <summary>Every undo record begun in this document, in order.</summary>
         public List<UndoRecord> UndoRecords { get; } = new List<UndoRecord>();

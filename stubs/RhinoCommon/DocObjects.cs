@@ -187,7 +187,6 @@ namespace Rhino.DocObjects
         public HatchPatternFillType FillType { get; set; }
         public string Description { get; set; } = "";
         internal List<HatchLine> Lines = new List<HatchLine>();
-        public IEnumerable<HatchLine> HatchLines => Lines;
     }
 
     [Serializable]
@@ -288,22 +287,18 @@ namespace Rhino.DocObjects
 
     public class PointObject : RhinoObject
     {
-        public Point PointGeometry => Geometry as Point;
     }
 
     public class CurveObject : RhinoObject
     {
-        public Curve CurveGeometry => Geometry as Curve;
     }
 
     public class MeshObject : RhinoObject
     {
-        public Mesh MeshGeometry => Geometry as Mesh;
     }
 
     public class BrepObject : RhinoObject
     {
-        public Brep BrepGeometry => Geometry as Brep;
     }
 
     public class AnnotationObjectBase : RhinoObject

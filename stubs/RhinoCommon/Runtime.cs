@@ -12,7 +12,6 @@ namespace Rhino.FileIO
 {
     public class SerializationOptions
     {
-        public bool WriteUserData { get; set; } = true;
     }
 }
 

@@ -46,7 +46,6 @@ namespace Rhino.DocObjects.Tables
         }
 
         public int CurrentLayerIndex { get; set; }
-        public Layer CurrentLayer => this[CurrentLayerIndex];
 
         public int Add(Layer layer)
         {
@@ -469,8 +468,6 @@ namespace Rhino.DocObjects.Tables
                 return v != null && (value == null || string.Equals(v, value, cmp));
             }).Select(View).ToArray();
         }
-
-        public RhinoObject[] FindByLayer(Layer layer) => _entries.Where(e => e.Attributes.LayerIndex == layer.Index).Select(View).ToArray();
 
         public bool Delete(Guid objectId, bool quiet) => _entries.RemoveAll(e => e.Id == objectId) > 0;
         public bool Delete(RhinoObject obj, bool quiet) => obj != null && Delete(obj.Id, quiet);

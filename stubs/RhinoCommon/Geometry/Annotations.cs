@@ -28,13 +28,7 @@ namespace Rhino.Geometry
 
         public Plane Plane { get; set; } = Plane.WorldXY;
         public string PlainText { get; set; } = "";
-        public string RichText
-        {
-            get => "{\\rtf1 " + PlainText + "}";
-            set => PlainText = value ?? "";
-        }
 
-        public string TextFormula { get; set; }
         public Guid DimensionStyleId { get; set; }
 
         /// <summary>The style used for values the text does not set itself.</summary>
@@ -68,8 +62,6 @@ namespace Rhino.Geometry
                 return s;
             }
         }
-
-        public bool HasPropertyOverrides => _override != null || _height.HasValue || _font != null;
 
         public double TextHeight
         {

@@ -19,7 +19,6 @@ namespace Rhino.Geometry
         public ArchivableDictionary UserDictionary => _userDictionary ?? (_userDictionary = new ArchivableDictionary());
         public abstract ObjectType ObjectType { get; }
         public virtual bool IsValid => true;
-        public bool IsDocumentControlled => false;
 
         /// <summary>The points that define the geometry (used for boxes and transforms).</summary>
         internal abstract IEnumerable<Point3d> DefiningPoints { get; }
@@ -68,7 +67,6 @@ namespace Rhino.Geometry
         public Interval Domain => new Interval(0, Math.Max(1, Points.SegmentCount));
         public Point3d PointAtStart => Points.Count == 0 ? Point3d.Unset : Points[0];
         public Point3d PointAtEnd => Points.Count == 0 ? Point3d.Unset : Points[Points.Count - 1];
-        public int SpanCount => Points.SegmentCount;
 
         public override bool Transform(Transform xform)
         {
@@ -121,11 +119,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public bool TryGetPolyline(out Polyline polyline)
-        {
-            polyline = new Polyline(Points);
-            return Points.Count > 1;
-        }
     }
 
     [Serializable]
@@ -140,7 +133,6 @@ namespace Rhino.Geometry
     public class PolylineCurve : Curve
     {
         public PolylineCurve(IEnumerable<Point3d> points) : base(points) { }
-        public int PointCount => Points.Count;
         public Point3d Point(int index) => Points[index];
         public Polyline ToPolyline() => new Polyline(Points);
     }

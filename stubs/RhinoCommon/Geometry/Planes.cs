@@ -45,8 +45,6 @@ namespace Rhino.Geometry
         public bool IsValid => Origin.IsValid && _x.IsValid && _z.IsValid && !_x.IsZero && !_z.IsZero;
 
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
-        public static Plane WorldYZ => new Plane(Point3d.Origin, Vector3d.YAxis, Vector3d.ZAxis);
-        public static Plane WorldZX => new Plane(Point3d.Origin, Vector3d.ZAxis, Vector3d.XAxis);
         public static Plane Unset => new Plane { Origin = Point3d.Unset, _x = Vector3d.Unset, _y = Vector3d.Unset, _z = Vector3d.Unset };
 
         public Point3d PointAt(double u, double v) => Origin + _x * u + _y * v;
@@ -64,13 +62,6 @@ namespace Rhino.Geometry
         {
             ClosestParameter(p, out var s, out var t);
             return PointAt(s, t);
-        }
-
-        public bool RemapToPlaneSpace(Point3d p, out Point3d local)
-        {
-            var d = p - Origin;
-            local = new Point3d(d * _x, d * _y, d * _z);
-            return IsValid;
         }
 
         public double DistanceTo(Point3d p) => (p - Origin) * _z;
@@ -119,25 +110,7 @@ namespace Rhino.Geometry
             }
         }
 
-        public double M00 { get => this[0, 0]; set => this[0, 0] = value; }
-        public double M01 { get => this[0, 1]; set => this[0, 1] = value; }
-        public double M02 { get => this[0, 2]; set => this[0, 2] = value; }
-        public double M03 { get => this[0, 3]; set => this[0, 3] = value; }
-        public double M10 { get => this[1, 0]; set => this[1, 0] = value; }
-        public double M11 { get => this[1, 1]; set => this[1, 1] = value; }
-        public double M12 { get => this[1, 2]; set => this[1, 2] = value; }
-        public double M13 { get => this[1, 3]; set => this[1, 3] = value; }
-        public double M20 { get => this[2, 0]; set => this[2, 0] = value; }
-        public double M21 { get => this[2, 1]; set => this[2, 1] = value; }
-        public double M22 { get => this[2, 2]; set => this[2, 2] = value; }
-        public double M23 { get => this[2, 3]; set => this[2, 3] = value; }
-        public double M30 { get => this[3, 0]; set => this[3, 0] = value; }
-        public double M31 { get => this[3, 1]; set => this[3, 1] = value; }
-        public double M32 { get => this[3, 2]; set => this[3, 2] = value; }
-        public double M33 { get => this[3, 3]; set => this[3, 3] = value; }
-
         public static Transform Identity => new Transform(1);
-        public static Transform ZeroTransformation => new Transform(0);
         public static Transform Unset
         {
             get
@@ -152,7 +125,6 @@ namespace Rhino.Geometry
         }
 
         public bool IsValid => _m != null && _m.All(RhinoMath.IsValidDouble);
-        public bool IsIdentity => Equals(Identity);
         public bool IsZero => _m == null || _m.All(v => v == 0);
 
         public static Transform Translation(Vector3d motion)
@@ -250,66 +222,6 @@ namespace Rhino.Geometry
 
         public static bool operator ==(Transform a, Transform b) => a.Equals(b);
         public static bool operator !=(Transform a, Transform b) => !a.Equals(b);
-
-        /// <summary>Gauss-Jordan inverse with partial pivoting.</summary>
-        public bool TryGetInverse(out Transform inverse)
-        {
-            var a = new double[4, 8];
-            for (var i = 0; i < 4; i++)
-            {
-                for (var j = 0; j < 4; j++)
-                {
-                    a[i, j] = this[i, j];
-                }
-                a[i, 4 + i] = 1;
-            }
-            for (var c = 0; c < 4; c++)
-            {
-                var p = c;
-                for (var r = c + 1; r < 4; r++)
-                {
-                    if (Math.Abs(a[r, c]) > Math.Abs(a[p, c]))
-                    {
-                        p = r;
-                    }
-                }
-                if (Math.Abs(a[p, c]) < 1e-14)
-                {
-                    inverse = ZeroTransformation;
-                    return false;
-                }
-                for (var j = 0; j < 8; j++)
-                {
-                    var t = a[c, j]; a[c, j] = a[p, j]; a[p, j] = t;
-                }
-                var d = a[c, c];
-                for (var j = 0; j < 8; j++)
-                {
-                    a[c, j] /= d;
-                }
-                for (var r = 0; r < 4; r++)
-                {
-                    if (r == c)
-                    {
-                        continue;
-                    }
-                    var f = a[r, c];
-                    for (var j = 0; j < 8; j++)
-                    {
-                        a[r, j] -= f * a[c, j];
-                    }
-                }
-            }
-            inverse = new Transform { _m = new double[16] };
-            for (var i = 0; i < 4; i++)
-            {
-                for (var j = 0; j < 4; j++)
-                {
-                    inverse._m[i * 4 + j] = a[i, 4 + j];
-                }
-            }
-            return true;
-        }
 
         public double[] ToFloatArray(bool rowDominant)
         {
@@ -558,7 +470,6 @@ namespace Rhino.Geometry
         public double Radius { get; set; }
         public Point3d Center => Plane.Origin;
         public bool IsValid => Plane.IsValid && Radius > 0;
-        public double Circumference => 2 * Math.PI * Radius;
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(Arc.Sample(this, 0, 2 * Math.PI, true)) { IsCircleLike = true };
     }
@@ -580,8 +491,6 @@ namespace Rhino.Geometry
         public Point3d Center => Plane.Origin;
         public bool IsValid => Plane.IsValid && Radius > 0 && Angle != 0;
         public double Length => Math.Abs(Angle) * Radius;
-        public Point3d StartPoint => new Circle(Plane, Radius).PointAt(AngleDomain.T0);
-        public Point3d EndPoint => new Circle(Plane, Radius).PointAt(AngleDomain.T1);
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(Sample(new Circle(Plane, Radius), AngleDomain.T0, AngleDomain.T1, false));
 
         internal static Polyline Sample(Circle c, double a0, double a1, bool closed)

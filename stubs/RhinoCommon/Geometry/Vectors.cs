@@ -72,14 +72,12 @@ namespace Rhino.Geometry
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
-        public static Vector3d Zero => new Vector3d(0, 0, 0);
         public static Vector3d Unset => new Vector3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
 
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public double SquareLength => X * X + Y * Y + Z * Z;
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
-        public bool IsTiny(double tol = 1e-12) => Math.Abs(X) <= tol && Math.Abs(Y) <= tol && Math.Abs(Z) <= tol;
 
         public bool Unitize()
         {
@@ -197,15 +195,8 @@ namespace Rhino.Geometry
         public double Length => T1 - T0;
         public double Mid => (T0 + T1) / 2;
         public bool IsValid => RhinoMath.IsValidDouble(T0) && RhinoMath.IsValidDouble(T1);
-        public bool IsIncreasing => T1 > T0;
-        public bool IsDecreasing => T0 > T1;
         public static Interval Unset => new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
         public double ParameterAt(double normalized) => T0 + normalized * (T1 - T0);
-        public double NormalizedParameterAt(double t) => Length == 0 ? 0 : (t - T0) / Length;
-        public bool IncludesParameter(double t) => t >= Min && t <= Max;
-        public void MakeIncreasing() => this = new Interval(Min, Max);
-        public void Swap() => this = new Interval(T1, T0);
-        public void Grow(double v) => this = IsValid ? new Interval(Math.Min(Min, v), Math.Max(Max, v)) : new Interval(v, v);
         public override string ToString() => FormattableString.Invariant($"{T0},{T1}");
     }
 
@@ -225,15 +216,6 @@ namespace Rhino.Geometry
 
         public double Length => From.DistanceTo(To);
         public Vector3d Direction => To - From;
-        public Vector3d UnitTangent
-        {
-            get
-            {
-                var d = Direction;
-                d.Unitize();
-                return d;
-            }
-        }
 
         public bool IsValid => From.IsValid && To.IsValid && From != To;
         public Point3d PointAt(double t) => From + (To - From) * t;
@@ -276,8 +258,5 @@ namespace Rhino.Geometry
         public const double SqrtEpsilon = 1.490116119385e-8;
         public const int UnsetIntIndex = -2147483647;
         public static bool IsValidDouble(double x) => x != UnsetValue && !double.IsNaN(x) && !double.IsInfinity(x);
-        public static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
-        public static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
-        public static double Clamp(double v, double a, double b) => v < a ? a : v > b ? b : v;
     }
 }
