@@ -28,7 +28,7 @@ static class Program
             .Select(t => (IGH_DocumentObject)Activator.CreateInstance(t))
             .OrderBy(o => o.SubCategory).ThenBy(o => o.Name);
         foreach (var o in objects)
-            Console.WriteLine($"  [{o.Category.Substring(0, Math.Min(12, o.Category.Length))}… / {o.SubCategory}] {o.Name} ({(o as GH_Component)?.Exposure})");
+            Console.WriteLine($"  [{o.Category} / {o.SubCategory}] {o.Name} ({o.Exposure})");
 
         // Create Text, fed and solved in a document, then baked through its Param_Text output.
         var text = new Text_Create();

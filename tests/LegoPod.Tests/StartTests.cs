@@ -22,17 +22,19 @@ namespace LegoPod.Tests
         }
 
         [Fact]
-        public void EveryComponentAndParameterIsCreatedWithItsCategory()
+        public void EveryComponentAndParameterIsCreatedInItsCategory()
         {
             Host.NewRhino();
-            var types = typeof(LegoPodInfo).Assembly.GetTypes()
-                .Where(t => typeof(Grasshopper.Kernel.IGH_DocumentObject).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(System.Type.EmptyTypes) != null);
-            foreach (var t in types)
-            {
-                var o = (Grasshopper.Kernel.IGH_DocumentObject)System.Activator.CreateInstance(t);
-                Assert.False(string.IsNullOrEmpty(o.Category), t.Name);
-                Assert.False(string.IsNullOrEmpty(o.SubCategory), t.Name);
-            }
+            var objects = typeof(LegoPodInfo).Assembly.GetTypes()
+                .Where(t => typeof(Grasshopper.Kernel.IGH_DocumentObject).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(System.Type.EmptyTypes) != null)
+                .Select(t => (Grasshopper.Kernel.IGH_DocumentObject)System.Activator.CreateInstance(t)).ToList();
+            var main = new Text_Create().Category;
+            // Components sit in the main category, under the subcategory their Cats value names.
+            Assert.Equal(new[] { "Attributes", "Block Instances", "Files", "Hatch", "Miscellaneous", "Text" },
+                objects.OfType<Grasshopper.Kernel.GH_Component>().Select(o => o.SubCategory).Distinct().OrderBy(n => n));
+            Assert.All(objects.OfType<Grasshopper.Kernel.GH_Component>(), c => Assert.Equal(main, c.Category));
+            Assert.Equal(new[] { "Attribute", "Block Definition", "Block Instance", "Dictionary", "Hatch", "Hatch Pattern", "Material", "Text" },
+                objects.Where(o => o.SubCategory == "Params").Select(o => o.Name).OrderBy(n => n));
         }
     }
 }
