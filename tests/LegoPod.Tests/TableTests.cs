@@ -191,20 +191,27 @@ namespace LegoPod.Tests
             }
         }
 
-        [Fact]
-        public void TableGapFillerMakesARecordByFieldMatrixWithTheGapsFilled()
+        /// <summary>A GapFiller wired to two flipped TSV components (fields, values), solved.</summary>
+        static (Table_GapFiller, Table_TSV) GapFiller(string[] fieldLines, string[] valueLines, params object[] filler)
         {
             Host.NewRhino();
-            var fields = Tsv(1, new[] { "b,a", "c,a" });
-            var values = Tsv(1, new[] { "1,2", "3,4" });
+            var fields = Tsv(1, fieldLines);
+            var values = Tsv(1, valueLines);
             fields.Feed(2, true);
             values.Feed(2, true);
             var g = new Table_GapFiller();
             var doc = Host.Place(fields, values, g);
             g.Params.Input[0].AddSource(fields.Params.Output[0]);
             g.Params.Input[1].AddSource(values.Params.Output[0]);
-            g.Feed(2, "-");
+            if (filler.Length > 0) g.Feed(2, filler);
             doc.Solve();
+            return (g, values);
+        }
+
+        [Fact]
+        public void TableGapFillerMakesARecordByFieldMatrixWithTheGapsFilled()
+        {
+            var (g, _) = GapFiller(new[] { "b,a", "c,a" }, new[] { "1,2", "3,4" }, "-");
 
             Assert.Equal("a,b,c", string.Join(",", g.OutText(0)));
             Assert.Equal("{0}2,4 {1}1,- {2}-,3", Tree(g, 1));
@@ -284,16 +291,7 @@ namespace LegoPod.Tests
         [Fact]
         public void TableGapFillerKeepsGapsWithoutFillerTakesTheLaterRepeatedFieldAndRefusesUnpairedBranches()
         {
-            Host.NewRhino();
-            var fields = Tsv(1, new[] { "b,a,b", "c,a" });
-            var values = Tsv(1, new[] { "1,2,5", "3,4" });
-            fields.Feed(2, true);
-            values.Feed(2, true);
-            var g = new Table_GapFiller();
-            var doc = Host.Place(fields, values, g);
-            g.Params.Input[0].AddSource(fields.Params.Output[0]);
-            g.Params.Input[1].AddSource(values.Params.Output[0]);
-            doc.Solve();
+            var (g, values) = GapFiller(new[] { "b,a,b", "c,a" }, new[] { "1,2,5", "3,4" });
             Assert.Equal("{0}2,4 {1}5,null {2}null,3", Tree(g, 1));
 
             // Equal counts and paths, but a field without its value in one branch.
