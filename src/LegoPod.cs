@@ -198,7 +198,8 @@ namespace LegoPod
                 {
                     case MatGoo.MSource.ByLayer: att.MaterialSource = ObjectMaterialSource.MaterialFromLayer; break;
                     case MatGoo.MSource.ByParrent: att.MaterialSource = ObjectMaterialSource.MaterialFromParent; break;
-                    case MatGoo.MSource.ByObject: att.MaterialSource = ObjectMaterialSource.MaterialFromObject; att.MaterialIndex = mat.index; break;
+                    case MatGoo.MSource.ByObject:
+                    case MatGoo.MSource.Reference: att.MaterialSource = ObjectMaterialSource.MaterialFromObject; att.MaterialIndex = mat.index; break;
                 }
                 a.material = true;
             }

@@ -154,11 +154,9 @@ namespace LegoPod.Kernel
                                 Name = nn
                             };
                             ind = Rhino.RhinoDoc.ActiveDoc.Materials.Add(mm);
-                            // index is set only when a new material is added. When an existing one
-                            // is reused, index keeps -1 from the start of the method.
-                            index = ind;
                         }
 
+                        index = ind;
                         MatSource = MSource.ByObject;
                         Value = mm;
                         Desciption = nn + " " + ind;

@@ -103,6 +103,6 @@ namespace LegoPod.MetaData {
 		/// Adds a check list on the Keys input filled with every key seen, so several keys can be
 		/// picked at once.
 		/// </summary>
-		public override void OnDoubleClick () => AddValuList (1, allkeys).ListMode = Grasshopper.Kernel.Special.GH_ValueListMode.CheckList;
+		public override void OnDoubleClick () { if (AddValuList (1, allkeys) is Grasshopper.Kernel.Special.GH_ValueList list) list.ListMode = Grasshopper.Kernel.Special.GH_ValueListMode.CheckList; }
 	}
 }

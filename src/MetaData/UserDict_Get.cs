@@ -79,6 +79,6 @@ namespace LegoPod.MetaData {
 
 		public override Guid ComponentGuid => new Guid ("c1d173fd-7921-45bd-9842-31a6a6991590");
 
-		public override void OnDoubleClick () => AddValuList (1, keys).ListMode = Grasshopper.Kernel.Special.GH_ValueListMode.CheckList;
+		public override void OnDoubleClick () { if (AddValuList (1, keys) is Grasshopper.Kernel.Special.GH_ValueList list) list.ListMode = Grasshopper.Kernel.Special.GH_ValueListMode.CheckList; }
 	}
 }

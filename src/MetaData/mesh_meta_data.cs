@@ -147,7 +147,7 @@ namespace LegoPod.MetaData {
 			if (!addflag) return;
 			addflag = false;
 
-			AddValuList (1, bank).ListMode = Grasshopper.Kernel.Special.GH_ValueListMode.DropDown;
+			if (AddValuList (1, bank) is Grasshopper.Kernel.Special.GH_ValueList list) list.ListMode = Grasshopper.Kernel.Special.GH_ValueListMode.DropDown;
 		}
 
 		public override void OnDoubleClick () {

@@ -57,7 +57,7 @@ namespace LegoPod.Params
 
             /// <summary>
             /// merge always goes back to Override whatever k is. userData is left alone, so it
-            /// stays false unless SetupData sets it.
+            /// stays false unless SetupData or SetDataBy sets it.
             /// </summary>
             private void Reset(bool k)
             {
@@ -200,6 +200,7 @@ namespace LegoPod.Params
         {
             if (Value == null) return;
             Overrides.merge = dic.MergingMethod;
+            Overrides.userData = true;
                 MergeUserData(dic.Value, Value, dic.MergingMethod);
 
         }
@@ -377,7 +378,7 @@ namespace LegoPod.Params
             }
             if (typeof(Q).IsAssignableFrom(typeof(GH_Guid)))
             {
-                target = (Q)(object)m_value.ObjectId;
+                target = (Q)(object)new GH_Guid(m_value.ObjectId);
                 return true;
             }
             return false;

@@ -151,6 +151,13 @@ namespace LegoPod.Tests
             ListOn(c, 1).ExpireSolution(true);
             Assert.Equal("Walls", rhino.Layers[Att(c).Value.LayerIndex].Name);
             Assert.Equal(rhino.Materials.Find("Brick", true), Att(c).Value.MaterialIndex);
+
+            // A material chosen from the input's "Set single material" menu is the object's own.
+            rhino.Materials.Add(new Material { Name = "Tile" });
+            c.Params.Input[3].RemoveAllSources();
+            Host.ClickMenu(c.Params.Input[3], "Tile");
+            Assert.Equal(rhino.Materials.Find("Tile", true), Att(c).Value.MaterialIndex);
+            Assert.Equal(ObjectMaterialSource.MaterialFromObject, Att(c).Value.MaterialSource);
         }
 
         [Fact]
@@ -207,6 +214,18 @@ namespace LegoPod.Tests
             build.ExpireSolution(true);
             Assert.Equal(ObjectPlotWeightSource.PlotWeightFromParent, rhino.Objects.FindId(id).Attributes.PlotWeightSource);
             Assert.StartsWith("Point -> Weight→ByParent; Color#", c.OutText(0).Single());
+
+            // A base attribute with a dictionary: the pairs reach the object too.
+            var dic = new UserDic_Build();
+            c.OnPingDocument().AddObject(dic, false);
+            dic.Feed(0, "n");
+            dic.Feed(1, "2");
+            dic.Feed(2, 2);
+            build.Params.Input[6].AddSource(dic.Params.Output[0]);
+            build.Feed(7, new GH_Guid(Thing(rhino, "base")));
+            build.ExpireSolution(true);
+            Assert.Equal("2", rhino.Objects.FindId(id).Attributes.GetUserString("n"));
+            Assert.EndsWith("UserData", c.OutText(0).Single());
         }
 
         [Fact]
@@ -246,6 +265,8 @@ namespace LegoPod.Tests
             list.ExpireSolution(true);
             Assert.Equal(new[] { "b" }, c.OutText(0));
             Assert.Equal(new[] { "2" }, c.OutText(1));
+            Host.DoubleClick(c);
+            Assert.Same(list, ListOn(c, 1));
         }
 
         [Fact]
@@ -281,6 +302,8 @@ namespace LegoPod.Tests
             list.ToggleItem(1);
             list.ExpireSolution(true);
             Assert.Equal(new[] { "t" }, get.OutText(1));
+            Host.DoubleClick(get);
+            Assert.Same(list, ListOn(get, 1));
         }
 
         [Fact]
@@ -314,6 +337,8 @@ namespace LegoPod.Tests
 
             Host.DoubleClick(c);
             Assert.Equal(new[] { "h" }, ListOn(c, 1).ListItems.Select(i => i.Name));
+            Host.DoubleClick(c);
+            Assert.Single(c.Params.Input[1].Sources);
         }
 
         [Fact]
@@ -343,6 +368,11 @@ namespace LegoPod.Tests
             Assert.Equal("picked", a[6].Value.Name);
             Assert.Equal("Reference Attribute", a[7].ToString());
             Assert.Equal("picked", a[7].Value.Name);
+            var g = new Param_Guid();
+            p.OnPingDocument().AddObject(g, false);
+            g.AddSource(p);
+            g.ExpireSolution(true);
+            Assert.Equal(id, ((GH_Guid)g.VolatileData.AllData(true).ElementAt(6)).Value);
 
             rhino.Objects.Select(id);
             Host.ClickMenu(p, "Set one Attribute");
@@ -373,12 +403,13 @@ namespace LegoPod.Tests
             var p = new Param_Material();
             Host.Place(p);
             p.SetPersistentData(new GH_Colour(Color.Red), new GH_Colour(Color.Red), new GH_Colour(SColors.ByParent), "ByLayer", " brick",
-                new GH_Material(new DisplayMaterial(Color.Blue, 0.5)), new GH_Material { RdkMaterialId = rhino.Materials.FindName("Brick").Id });
+                new GH_Material(new DisplayMaterial(Color.Blue, 0.5)), new GH_Material { RdkMaterialId = rhino.Materials.FindName("Brick").Id }, new GH_Material(new DisplayMaterial(Color.Blue, 0.5)));
             p.OnPingDocument().Solve();
 
             var m = p.VolatileData.AllData(false).Cast<MatGoo>().ToList();
-            Assert.Equal(new[] { "GH-Mat:FFFF0000", "GH-Mat:FFFF0000", "By Parent", "", null, "0000FF:7F:0:FFFFFF:00", "Brick" }, m.Select(i => i?.ToString()));
+            Assert.Equal(new[] { "GH-Mat:FFFF0000", "GH-Mat:FFFF0000", "By Parent", "", null, "0000FF:7F:0:FFFFFF:00", "Brick", "0000FF:7F:0:FFFFFF:00" }, m.Select(i => i?.ToString()));
             Assert.Equal(m[0].index, m[1].index);
+            Assert.Equal(m[5].index, m[7].index);
             Assert.Equal(MatGoo.MSource.ByParrent, m[2].MatSource);
             Assert.Equal(MatGoo.MSource.ByLayer, m[3].MatSource);
             Assert.Equal(3, rhino.Materials.Count());
