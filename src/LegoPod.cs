@@ -422,8 +422,9 @@ namespace LegoPod
                         def = definitions.GetList(false)[index];
                     }
                     else { index = def.Index; }
-                    blocks.Add(new BlockDefGoo(def));
                     definitions.UpdateLinkedInstanceDefinition(index, f, true, true);
+                    // Made once the file is loaded, so the goo's box is that of the file's geometry.
+                    blocks.Add(new BlockDefGoo(def));
                     // UpdateType is compared with the menu index plus one (Embed 0 → 1, Embed and
                     // Link 1 → 2, Link 2 → 3). The block manager script runs only when the
                     // definition's current mode differs from the chosen one.

@@ -121,6 +121,21 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void XrefBlockWiredIntoInsertByBoxFitsTheLinkedFilesBox()
+        {
+            var d = Host.NewRhino();
+            var c = new DefBlockXref();
+            var box = new InsertBlockRefBox();
+            Host.Place(c, box);
+            box.Params.Input[0].AddSource(c.Params.Output[0]);
+            // The file spans (0,0,0)-(11,11,1): twice its size.
+            box.Feed(2, new Box(new BoundingBox(Point3d.Origin, new Point3d(22, 22, 2))));
+            c.Feed(0, File3dm);
+            Host.PressButton(c);
+            AssertNear(new Point3d(22, 22, 2), ((InstanceObject)d.Objects.FindId(Bake(box))).InstanceXform * new Point3d(11, 11, 1));
+        }
+
+        [Fact]
         public void BlockListRefreshesOnTheButtonAndFiltersByPattern()
         {
             var d = Furnished();
