@@ -139,9 +139,11 @@ namespace LegoPod.Blocks
             // item's attributes.
             att = Defatt;
             int index = 0;
+            // Cleared first, since a failed GetData would keep the previous item's definition.
+            def = null;
             DA.GetData(index, ref def);
 
-            // Reading ID throws for an invalid definition, which is used here as the validity
+            // Reading ID throws when no definition was got, which is used here as the validity
             // test.
             try
             {

@@ -404,6 +404,24 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void InsertBlockByBoxOrTransformWarnsOfAMissingBlockAndPlacesNothingForIt()
+        {
+            Furnished();
+            foreach (var c in new GH_Component[] { new InsertBlockRefBox(), new InsertBlockTransform() })
+            {
+                var doc = Host.Place(c);
+                c.Feed(0, "Chair", "Nope");
+                c.Feed(2, c is InsertBlockRefBox ? (object)new Box(new BoundingBox(Point3d.Origin, new Point3d(1, 1, 1))) : Transform.Identity);
+                doc.Solve();
+                Assert.Equal(new[] { "Chair" }, c.Out(0).Select(i => ((GH_Block_Instance)i).DEF.Name));
+                Assert.Equal("Invalid Block", c.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
+                c.Feed(0, "Nope");
+                doc.NewSolution(true);
+                Assert.Empty(c.Out(0));
+            }
+        }
+
+        [Fact]
         public void FileBlockStatisticsReadsDefinitionsAndUsesOfA3dmFile()
         {
             Host.NewRhino();
