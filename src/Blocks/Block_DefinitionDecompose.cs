@@ -91,15 +91,17 @@ namespace LegoPod.Blocks
                 // geometry in Objects, not with every item.
                 if (item is InstanceObject)
                 {
-                    blocks.Add(new GH_Block_Instance((InstanceObject)item));
+                    // Nested instances come out only while the "Instances" menu item is ticked.
+                    if (GetValue("insta", true)) blocks.Add(new GH_Block_Instance((InstanceObject)item));
                     continue;
                 }
                 if (item is TextObject) { blocks.Add(new GH_Text((TextObject)item)); continue; }
                 if (item is TextDotObject) { blocks.Add(new GH_Text((TextDotObject)item)); continue; }
                 if (item is HatchObject) { blocks.Add(new GH_Hatch((HatchObject)item)); continue; }
 
-                // Invalid plain geometry is skipped altogether.
-                if (item.Geometry.IsValid)
+                // Invalid plain geometry is skipped altogether, and all plain geometry while the
+                // "Geometry" menu item is unticked.
+                if (GetValue("geo", true) && item.Geometry.IsValid)
                 {
                     list.Add(new GH_Attribute(item.Attributes));
 

@@ -187,6 +187,23 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void BlockExplodeMenuLeavesOutThePlainGeometryOrTheNestedInstances()
+        {
+            var d = Furnished();
+            d.InstanceDefinitions.Add("Mixed", "", Point3d.Origin, new GeometryBase[] { L(0, 0, 0, 1, 0, 0), Ref(d, "Chair", Transform.Identity), new TextDot("A", Point3d.Origin) });
+            var c = new Block_DefinitionDecompose();
+            Host.Place(c);
+            c.Feed(0, "Mixed");
+            Host.ClickMenu(c, "Geometry");
+            Assert.Equal(new[] { typeof(GH_Block_Instance), typeof(GH_Text) }, c.Out(0).Select(o => o.GetType()));
+            Assert.Empty(c.Out(1));
+            Host.ClickMenu(c, "Geometry");
+            Host.ClickMenu(c, "Instances");
+            Assert.Equal(new[] { typeof(GH_Curve), typeof(GH_Text) }, c.Out(0).Select(o => o.GetType()));
+            Assert.Single(c.Out(1));
+        }
+
+        [Fact]
         public void InstanceListScansOnTheButtonAndDoubleClickListsTheNames()
         {
             var d = Furnished();
