@@ -139,11 +139,12 @@ namespace LegoPod.Params
 
         public override bool Read(GH_IReader reader)
         {
-            // The fields are restored from the value table before base.Read; the property setters
-            // are not used here, so nothing is written back.
+            // The fields are restored once base.Read has restored the value table; the property
+            // setters are not used here, so nothing is written back.
+            var read = base.Read(reader);
             _computing = GetValue("CF", false);
             _rough = GetValue("RA", false);
-            return base.Read(reader);
+            return read;
         }
     }
 }

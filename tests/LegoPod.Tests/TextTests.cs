@@ -281,6 +281,23 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void TextParamReopensWithItsComputeFormulaAndRoughUtfOptions()
+        {
+            Host.NewRhino();
+            var p = new Param_Text();
+            Host.Place(p);
+            Host.ClickMenu(p, "Compute Formula");
+            var archive = new GH_Archive();
+            archive.AppendObject(p, "p");
+            var read = new GH_Archive();
+            read.Deserialize_Xml(archive.Serialize_Xml());
+            var back = new Param_Text();
+            Assert.True(read.ExtractObject(back, "p"));
+            var menu = Host.Items(back.BuildContextMenu().Items).OfType<ToolStripMenuItem>().ToList();
+            Assert.Equal((true, false), (menu.Single(i => i.Text == "Compute Formula").Checked, menu.Single(i => i.Text == "Rough UTF").Checked));
+        }
+
+        [Fact]
         public void ReviseTurnsOnlyWholeSectionListsIntoTheirTextAndFieldsComputeEachField()
         {
             Host.NewRhino();
