@@ -224,8 +224,8 @@ namespace LegoPod
             if (!CheryBox.Any())
                 return;
 
-            // In Replace mode this removes the objects baked by the previous solution.
-            if (forDeleteGuids.Any())
+            // In Replace mode only, this removes the objects baked by the previous solution.
+            if (G_State.mode == GroupingMode.Replace && forDeleteGuids.Any())
                 doc.Objects.Delete(forDeleteGuids, true);
             
 

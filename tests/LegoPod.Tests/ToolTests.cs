@@ -109,6 +109,22 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void QuickBakeDeletesThePreviousBakeOnlyInReplaceMode()
+        {
+            var rh = Host.NewRhino();
+            var qb = new Tools_QuickBake();
+            Host.Place(qb);
+            qb.Feed(0, P(1));
+            Host.ClickMenu(qb, "Replace Previous");
+            Host.PressButton(qb);
+            var replaced = Ids(qb);
+            qb.ExpireSolution(true);
+            Host.ClickMenu(qb, "No Group");
+            Host.PressButton(qb);
+            Assert.Equal(replaced.Concat(Ids(qb)), rh.Objects.Select(o => o.Id));
+        }
+
+        [Fact]
         public void QuickBakeDeletesObjectsCarryingTheBakeTagOfItsAttributes()
         {
             var rh = Host.NewRhino();
