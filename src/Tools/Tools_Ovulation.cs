@@ -105,8 +105,9 @@ namespace LegoPod.Tools
             var n = e.KeyCode;
             if (n == System.Windows.Forms.Keys.Cancel || n == System.Windows.Forms.Keys.Escape)
             {
-                // Restores the row size the menu opened with, kept in the control's Tag.
-                RowSize = Convert.ToInt32((sender.Control.Tag));
+                // Restores the row size the menu opened with, kept in the control's Tag, and its
+                // stored value.
+                SetValue("RowSize", RowSize = Convert.ToInt32((sender.Control.Tag)));
                 Attributes.ExpireLayout();
                 ExpireSolution(true);
             }

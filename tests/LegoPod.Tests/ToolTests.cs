@@ -218,6 +218,8 @@ namespace LegoPod.Tests
             box.Value = 4;
             escape.Invoke(box, new object[] { new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Escape) });
             Assert.Equal(new Vector3d(30, 5, 0), V(ov));
+            // The menu opens again on the restored size.
+            Assert.Equal(5, RowSize(ov).Value);
         }
 
         [Fact]
