@@ -121,6 +121,21 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void XrefBlockWiredIntoInsertByBoxFitsTheLinkedFilesBox()
+        {
+            var d = Host.NewRhino();
+            var c = new DefBlockXref();
+            var box = new InsertBlockRefBox();
+            Host.Place(c, box);
+            box.Params.Input[0].AddSource(c.Params.Output[0]);
+            // The file spans (0,0,0)-(11,11,1): twice its size.
+            box.Feed(2, new Box(new BoundingBox(Point3d.Origin, new Point3d(22, 22, 2))));
+            c.Feed(0, File3dm);
+            Host.PressButton(c);
+            AssertNear(new Point3d(22, 22, 2), ((InstanceObject)d.Objects.FindId(Bake(box))).InstanceXform * new Point3d(11, 11, 1));
+        }
+
+        [Fact]
         public void BlockListRefreshesOnTheButtonAndFiltersByPattern()
         {
             var d = Furnished();
@@ -169,6 +184,23 @@ namespace LegoPod.Tests
             c.Feed(0, "Sign");
             doc.NewSolution(true);
             Assert.Equal("▪ EXIT", c.OutText(0).Single());
+        }
+
+        [Fact]
+        public void BlockExplodeMenuLeavesOutThePlainGeometryOrTheNestedInstances()
+        {
+            var d = Furnished();
+            d.InstanceDefinitions.Add("Mixed", "", Point3d.Origin, new GeometryBase[] { L(0, 0, 0, 1, 0, 0), Ref(d, "Chair", Transform.Identity), new TextDot("A", Point3d.Origin) });
+            var c = new Block_DefinitionDecompose();
+            Host.Place(c);
+            c.Feed(0, "Mixed");
+            Host.ClickMenu(c, "Geometry");
+            Assert.Equal(new[] { typeof(GH_Block_Instance), typeof(GH_Text) }, c.Out(0).Select(o => o.GetType()));
+            Assert.Empty(c.Out(1));
+            Host.ClickMenu(c, "Geometry");
+            Host.ClickMenu(c, "Instances");
+            Assert.Equal(new[] { typeof(GH_Curve), typeof(GH_Text) }, c.Out(0).Select(o => o.GetType()));
+            Assert.Single(c.Out(1));
         }
 
         [Fact]
@@ -386,6 +418,24 @@ namespace LegoPod.Tests
             ((IGH_BakeAwareObject)c.Params.Output[0]).BakeGeometry(d, ids);
             Assert.Equal(new[] { "Chair", "Table" }, ids.Select(i => ((InstanceObject)d.Objects.FindId(i)).InstanceDefinition.Name));
             Assert.All(ids, i => AssertNear(new Point3d(0, 0, 9), ((InstanceObject)d.Objects.FindId(i)).InsertionPoint));
+        }
+
+        [Fact]
+        public void InsertBlockByBoxOrTransformWarnsOfAMissingBlockAndPlacesNothingForIt()
+        {
+            Furnished();
+            foreach (var c in new GH_Component[] { new InsertBlockRefBox(), new InsertBlockTransform() })
+            {
+                var doc = Host.Place(c);
+                c.Feed(0, "Chair", "Nope");
+                c.Feed(2, c is InsertBlockRefBox ? (object)new Box(new BoundingBox(Point3d.Origin, new Point3d(1, 1, 1))) : Transform.Identity);
+                doc.Solve();
+                Assert.Equal(new[] { "Chair" }, c.Out(0).Select(i => ((GH_Block_Instance)i).DEF.Name));
+                Assert.Equal("Invalid Block", c.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Single());
+                c.Feed(0, "Nope");
+                doc.NewSolution(true);
+                Assert.Empty(c.Out(0));
+            }
         }
 
         [Fact]
