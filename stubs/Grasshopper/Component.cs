@@ -161,7 +161,7 @@ namespace Grasshopper.Kernel
 
         internal override IEnumerable<IGH_ActiveObject> DownStream() => Params.Output.SelectMany(p => p.Recipients).Select(p => GH_Param<IGH_Goo>.TopLevel(p));
 
-        /// <summary>One solution: collect the inputs, then BeforeSolveInstance, the iterations and AfterSolveInstance.</summary>
+        /// <summary>One solution: collect the inputs, then BeforeSolveInstance, the iterations, the outputs' collected data and AfterSolveInstance.</summary>
         internal override void ComputeData()
         {
             ClearRuntimeMessages();
@@ -187,7 +187,19 @@ namespace Grasshopper.Kernel
             else
             {
                 var access = new GH_DataAccess(this);
-                access.Run(SolveInstance);
+                try
+                {
+                    access.Run(SolveInstance);
+                }
+                catch (Exception e)
+                {
+                    // A failing solve stays on its component: its message becomes an error and the solution goes on.
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.Message);
+                }
+            }
+            foreach (var p in Params.Output.OfType<IParamLink>())
+            {
+                p.DataCollected();
             }
             AfterSolveInstance();
         }

@@ -14,7 +14,8 @@ namespace Grasshopper.Kernel
     /// <summary>
     /// Walks a component's iterations: the input with most branches leads; other inputs take the branch with the
     /// same path, else the one at the same index (the last repeats); item inputs run longest list; list inputs get
-    /// the whole branch; tree inputs the whole tree.
+    /// the whole branch; tree inputs the whole tree. When a branch has several item runs, each run's list and tree
+    /// outputs go on their own branch {p;i}.
     /// </summary>
     internal sealed class GH_DataAccess : IGH_DataAccess
     {
@@ -31,6 +32,7 @@ namespace Grasshopper.Kernel
         private readonly GH_Component m_component;
         private readonly IList[] m_branches;
         private int m_item;
+        private int m_runs;
         private GH_Path m_path = new GH_Path(0);
 
         public GH_DataAccess(GH_Component component)
@@ -57,7 +59,8 @@ namespace Grasshopper.Kernel
                     m_branches[i] = p == null ? new List<IGH_Goo>() : tree.get_Branch(p);
                 }
                 var items = inputs.Select((p, i) => p.Access == GH_ParamAccess.item ? m_branches[i].Count : 0).DefaultIfEmpty(0).Max();
-                for (m_item = 0; m_item < Math.Max(1, items); m_item++)
+                m_runs = Math.Max(1, items);
+                for (m_item = 0; m_item < m_runs; m_item++)
                 {
                     solve(this);
                     Iteration++;
@@ -65,7 +68,8 @@ namespace Grasshopper.Kernel
             }
         }
 
-        public GH_Path ParameterTargetPath(int index) => m_path;
+        public GH_Path ParameterTargetPath(int index) =>
+            m_runs > 1 && Output(index) is IGH_Param p && p.Access != GH_ParamAccess.item ? m_path.AppendElement(m_item) : m_path;
 
         private int InputIndex(string name) => m_component.Params.Input.FindIndex(p => p.Name == name || p.NickName == name);
         private int OutputIndex(string name) => m_component.Params.Output.FindIndex(p => p.Name == name || p.NickName == name);
@@ -183,7 +187,7 @@ namespace Grasshopper.Kernel
         public bool SetData(int index, object data)
         {
             var output = Output(index);
-            output?.AppendValue(data, m_path);
+            output?.AppendValue(data, ParameterTargetPath(index));
             return output != null;
         }
 
@@ -198,7 +202,7 @@ namespace Grasshopper.Kernel
             }
             foreach (var item in data)
             {
-                output.AppendValue(item, m_path);
+                output.AppendValue(item, ParameterTargetPath(index));
             }
             return true;
         }
@@ -214,6 +218,7 @@ namespace Grasshopper.Kernel
             }
             foreach (var path in tree.Paths.ToList())
             {
+                output.EnsurePath(path);
                 foreach (var item in tree.Branch(path))
                 {
                     output.AppendValue(item, path);

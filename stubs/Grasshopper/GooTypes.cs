@@ -83,6 +83,8 @@ namespace Grasshopper.Kernel
                 case Vector3d v: return new GH_Vector(v);
                 case Plane pl: return new GH_Plane(pl);
                 case Line l: return new GH_Line(l);
+                case Circle c: return new GH_Circle(c);
+                case Arc a: return new GH_Arc(a);
                 case Box b: return new GH_Box(b);
                 case Rectangle3d r: return new GH_Rectangle(r);
                 case Curve c: return new GH_Curve(c);
@@ -519,6 +521,34 @@ namespace Grasshopper.Kernel.Types
         public override string TypeName => "Line";
     }
 
+    public class GH_Circle : GH_GeometricGoo<Circle>
+    {
+        public GH_Circle()
+        {
+        }
+
+        public GH_Circle(Circle value) : base(value)
+        {
+        }
+
+        public override string TypeName => "Circle";
+        public override bool CastTo<Q>(ref Q target) => GH_Curve.CastCurve(new ArcCurve(m_value), ref target) || base.CastTo(ref target);
+    }
+
+    public class GH_Arc : GH_GeometricGoo<Arc>
+    {
+        public GH_Arc()
+        {
+        }
+
+        public GH_Arc(Arc value) : base(value)
+        {
+        }
+
+        public override string TypeName => "Arc";
+        public override bool CastTo<Q>(ref Q target) => GH_Curve.CastCurve(new ArcCurve(m_value), ref target) || base.CastTo(ref target);
+    }
+
     public class GH_Box : GH_GeometricGoo<Box>
     {
         public GH_Box()
@@ -554,16 +584,7 @@ namespace Grasshopper.Kernel.Types
 
         public override string TypeName => "Rectangle";
 
-        public override bool CastTo<Q>(ref Q target)
-        {
-            if (typeof(Q) == typeof(Curve) || typeof(Q) == typeof(GH_Curve))
-            {
-                var curve = m_value.ToNurbsCurve();
-                target = typeof(Q) == typeof(Curve) ? (Q)(object)curve : (Q)(object)new GH_Curve(curve);
-                return true;
-            }
-            return base.CastTo(ref target);
-        }
+        public override bool CastTo<Q>(ref Q target) => GH_Curve.CastCurve(m_value.ToNurbsCurve(), ref target) || base.CastTo(ref target);
     }
 
     public class GH_Curve : GH_GeometricGoo<Curve>
@@ -577,6 +598,17 @@ namespace Grasshopper.Kernel.Types
         }
 
         public override string TypeName => "Curve";
+
+        /// <summary>Hands a curve out as a Curve or a GH_Curve (the casts of goo that are curves).</summary>
+        internal static bool CastCurve<Q>(Curve curve, ref Q target)
+        {
+            if (typeof(Q) != typeof(Curve) && typeof(Q) != typeof(GH_Curve))
+            {
+                return false;
+            }
+            target = typeof(Q) == typeof(Curve) ? (Q)(object)curve : (Q)(object)new GH_Curve(curve);
+            return true;
+        }
 
         public override bool CastFrom(object source)
         {

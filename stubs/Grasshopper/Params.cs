@@ -48,6 +48,8 @@ namespace Grasshopper.Kernel
         IGH_Component OwnerComponent { get; set; }
         GH_ParamKind ParamKind { set; }
         void AppendValue(object value, GH_Path path);
+        void EnsurePath(GH_Path path);
+        void DataCollected();
     }
 
     public interface IGH_Param : IGH_ActiveObject
@@ -158,7 +160,20 @@ namespace Grasshopper.Kernel
                 CollectVolatileData_Custom();
             }
             ApplyMapping();
-            OnVolatileDataCollected();
+            DataCollected();
+        }
+
+        /// <summary>Runs OnVolatileDataCollected; as in a solve, an exception stays on the parameter as an error (its component reports it too).</summary>
+        private void DataCollected()
+        {
+            try
+            {
+                OnVolatileDataCollected();
+            }
+            catch (Exception e)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.Message);
+            }
         }
 
         protected virtual void CollectVolatileData_Custom()
@@ -242,6 +257,19 @@ namespace Grasshopper.Kernel
         internal virtual T Prepare(T item) => item;
 
         void IParamLink.AppendValue(object value, GH_Path path) => m_data.Append(Convert(value, true), path);
+        void IParamLink.EnsurePath(GH_Path path) => m_data.EnsurePath(path);
+        void IParamLink.DataCollected() => DataCollected();
+
+        /// <summary>An output's data comes from its component, so expiring an output expires its component (which solves again).</summary>
+        public override void ExpireSolution(bool recompute)
+        {
+            if (m_kind == GH_ParamKind.output)
+            {
+                m_owner.ExpireSolution(recompute);
+                return;
+            }
+            base.ExpireSolution(recompute);
+        }
 
         internal override void ClearData() => m_data.Clear();
 

@@ -311,6 +311,8 @@ namespace LegoPod.Tests
             values.Append(new GH_String("Delete"), new GH_Path(0));
             Host.PressButton(c);
             Assert.Equal(new[] { "x", "7" }, c.OutText(0));
+            // Vertex 0 has no value left: its branch stays, empty.
+            Assert.Equal(new[] { 0, 1, 1 }, tree.Paths.Select(p => tree.get_Branch(p).Count));
 
             Host.DoubleClick(c);
             Assert.Equal(new[] { "h" }, ListOn(c, 1).ListItems.Select(i => i.Name));

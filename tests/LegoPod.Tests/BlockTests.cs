@@ -169,6 +169,14 @@ namespace LegoPod.Tests
             c.Feed(0, "Sign");
             doc.NewSolution(true);
             Assert.Equal("▪ EXIT", c.OutText(0).Single());
+
+            // Two definitions in one branch: each run's objects get their own branch, the ids stay on {0}.
+            c.Feed(0, "Chair", "Table");
+            doc.NewSolution(true);
+            var objects2 = c.Params.Output[0].VolatileData;
+            Assert.Equal(new[] { "{0;0}2", "{0;1}2" }, objects2.Paths.Select(p => p.ToString() + objects2.get_Branch(p).Count));
+            Assert.Equal(new[] { "{0}" }, c.Params.Output[2].VolatileData.Paths.Select(p => p.ToString()));
+            Assert.Equal(new[] { Id(d, "Chair"), Id(d, "Table") }, c.Out(2).Select(g => ((GH_Guid)g).Value));
         }
 
         [Fact]

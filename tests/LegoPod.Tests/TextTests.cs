@@ -235,6 +235,22 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void ComputeFormulaOnCreateTextsOutputGivesTheComputedTextDownstream()
+        {
+            var rhino = Host.NewRhino();
+            var rect = rhino.Objects.AddRectangle(new Rectangle3d(Plane.WorldXY, 2, 3));
+            var make = new Text_Create();
+            var text = new Grasshopper.Kernel.Parameters.Param_String();
+            Host.Place(make, text);
+            text.AddSource(make.Params.Output[0]);
+            make.Feed(0, Plane.WorldXY);
+            make.Feed(1, $"A=%<Area(\"{rect}\")>%");
+            Host.ClickMenu(make.Params.Output[0], "Compute Formula");
+            Assert.Equal(new[] { "▫ A=6.00" }, make.OutText(0));
+            Assert.Equal(new[] { "▫ A=6.00" }, text.VolatileData.AllData(false).Select(t => t.ToString()));
+        }
+
+        [Fact]
         public void TextParamPicksPreviewsComputesFieldsShowsRoughTextCastsAndRoundTrips()
         {
             var rhino = Host.NewRhino();

@@ -210,18 +210,20 @@ namespace LegoPod.Tests
             var rh = Host.NewRhino();
             var a = rh.Objects.AddPoint(P(0));
             var b = rh.Objects.AddPoint(P(1));
+            var c = rh.Objects.AddPoint(P(2));
             var rp = new ToolsReplacer();
             var doc = Host.Place(rp);
-            rp.Feed(0, a, b);
-            rp.Feed(1, new Point3d(5, 5, 5), new Line(P(0), P(3)));
+            rp.Feed(0, a, b, c);
+            rp.Feed(1, new Point3d(5, 5, 5), new Line(P(0), P(3)), new Circle(P(2), 1));
             Host.PressButton(rp);
             Assert.IsType<Rhino.Geometry.Point>(rh.Objects.FindId(b).Geometry);
             doc.Solve();
             Assert.Equal(new Point3d(5, 5, 5), ((Rhino.Geometry.Point)rh.Objects.FindId(a).Geometry).Location);
             Assert.Equal(3, ((Curve)rh.Objects.FindId(b).Geometry).GetLength(), 6);
-            Assert.Contains(rh.UndoRecords, r => r.Description == "Heteroptera Replace");
+            var circle = Assert.IsType<ArcCurve>(rh.Objects.FindId(c).Geometry);
+            Assert.Equal(2 * Math.PI, circle.GetLength(), 1);            Assert.Contains(rh.UndoRecords, r => r.Description == "Heteroptera Replace");
             Host.DoubleClick(rp);
-            Assert.Equal(new[] { a, b }, rh.Objects.GetSelectedObjects(false, false).Select(o => o.Id));
+            Assert.Equal(new[] { a, b, c }, rh.Objects.GetSelectedObjects(false, false).Select(o => o.Id));
         }
 
         [Fact]
@@ -267,7 +269,7 @@ namespace LegoPod.Tests
         }
 
         [Fact]
-        public void FileInfoAndDirectoryReadRealFiles()
+        public void FileInfoAndDirectoryReadRealFilesAndAMissingFileErrsOnFileInfoAlone()
         {
             var dir = Path.Combine(Path.GetTempPath(), "legopod-" + Guid.NewGuid().ToString("n"));
             Directory.CreateDirectory(Path.Combine(dir, "sub"));
@@ -292,6 +294,14 @@ namespace LegoPod.Tests
                 pd.Feed(1, "*.txt");
                 pd.ExpireSolution(true);
                 Assert.Equal(new[] { Path.Combine(dir, "c.txt") }, pd.OutText(0));
+
+                fi.Feed(0, Path.Combine(dir, "missing.3dm"));
+                pd.Feed(1, "*.3dm");
+                doc.NewSolution(true);
+                Assert.Contains("missing.3dm", fi.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
+                Assert.Equal(new[] { "missing" }, fi.OutText(0));
+                Assert.Empty(fi.Out(4));
+                Assert.Equal(new[] { a }, pd.OutText(0));
             }
             finally
             {
