@@ -239,7 +239,8 @@ namespace LegoPod.Tests
             Assert.Equal(new Point3d(5, 5, 5), ((Rhino.Geometry.Point)rh.Objects.FindId(a).Geometry).Location);
             Assert.Equal(3, ((Curve)rh.Objects.FindId(b).Geometry).GetLength(), 6);
             var circle = Assert.IsType<ArcCurve>(rh.Objects.FindId(c).Geometry);
-            Assert.Equal(2 * Math.PI, circle.GetLength(), 1);            Assert.Contains(rh.UndoRecords, r => r.Description == "Heteroptera Replace");
+            Assert.Equal(2 * Math.PI, circle.GetLength(), 1);
+            Assert.Contains(rh.UndoRecords, r => r.Description == "Heteroptera Replace");
             Host.DoubleClick(rp);
             Assert.Equal(new[] { a, b, c }, rh.Objects.GetSelectedObjects(false, false).Select(o => o.Id));
         }
