@@ -82,9 +82,10 @@ namespace LegoPod.Params {
         /// <param name="other"></param>
         public GH_Hatch(GH_Hatch other) {
             ReferenceID = other.ReferenceID;
-            // The Hatch is shared with the source, not duplicated, and Body and Boundaries stay
-            // null, so preview of a copy depends on them being set later.
+            // The Hatch, Body and Boundaries are shared with the source, not duplicated.
             Value       = other.Value;
+            Body        = other.Body;
+            Boundaries  = other.Boundaries;
         }
 
         /// <summary>
@@ -451,7 +452,8 @@ namespace LegoPod.Params {
             writer.SetBoolean("isref", IsReferencedGeometry);
             if (IsReferencedGeometry) {
                 writer.SetByteArray("ID", ReferenceID.ToByteArray());
-            } else {
+            } else if (IsValid) {
+                // An invalid hatch writes no json, so reading it back fails.
                 writer.SetString("json", m_value.ToJSON(JS));
             }
 

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Grasshopper.Kernel;
 using LegoPod.Kernel;
 using LegoPod.Properties;
+using Rhino.Commands;
 using Rhino.Input;
 
 namespace LegoPod.Params
@@ -29,9 +30,10 @@ namespace LegoPod.Params
         protected override GH_GetterResult Prompt_Singular(ref Pattern_Goo value)
         {
             int i = 0;
-            // The index defaults to 0 when the prompt is cancelled; an out-of-range index surfaces
-            // as an error message.
-            RhinoGet.GetInteger("Type the index of the pattern:",true, ref i);
+            // A cancelled prompt keeps the data; Enter alone takes index 0, and an out-of-range
+            // index surfaces as an error message.
+            if (RhinoGet.GetInteger("Type the index of the pattern:",true, ref i) == Result.Cancel)
+                return GH_GetterResult.cancel;
             try
             {
                 value = new Pattern_Goo(Server.ActiveRhinoDoc.HatchPatterns[i]);

@@ -105,8 +105,8 @@ namespace LegoPod.Params {
 
         public override bool Write(GH_IWriter writer) {
             // Saved by name only, so loading depends on a pattern with that name existing in the
-            // active document.
-            writer.SetString("Pattern", Value.Name);
+            // active document; an invalid pattern saves an empty name and reads back invalid.
+            writer.SetString("Pattern", Value?.Name ?? "");
             return base.Write(writer);
         }
 

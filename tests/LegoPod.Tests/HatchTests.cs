@@ -246,6 +246,46 @@ namespace LegoPod.Tests
             RhinoGet.NextInteger = 1;
             Host.ClickMenu(p, "Set one Hatch Pattern");
             Assert.Equal(new[] { "Hatch1" }, p.VolatileData.AllData(true).Select(i => i.ToString()));
+            // Escape on the prompt keeps the pattern.
+            Host.ClickMenu(p, "Set one Hatch Pattern");
+            Assert.Equal(new[] { "Hatch1" }, p.VolatileData.AllData(true).Select(i => i.ToString()));
+        }
+
+        [Fact]
+        public void HatchCopyPreviewsItsBoundaryAndBody()
+        {
+            var rhino = Host.NewRhino();
+            var p = new Param_Hatch();
+            var doc = Host.Place(p);
+            var source = new GH_Hatch(rhino.Objects.FindId(AddHatch(rhino, 0, Square(0, 2))) as HatchObject);
+            Host.SetData(p, new GH_Hatch(source));
+            doc.Solve();
+            Assert.Equal("DrawCurve DrawLines DrawBrepShaded", Methods(Draw(p)));
+        }
+
+        [Fact]
+        public void InvalidHatchesAndPatternsSaveWithTheDefinition()
+        {
+            var rhino = Host.NewRhino();
+            rhino.HatchPatterns.Add(new HatchPattern { Name = "Custom" });
+            var p = new Param_Hatch_Pattern();
+            Host.SetData(p, "Custom");
+            var archive = new GH_Archive();
+            archive.AppendObject(p, "p");
+
+            // Reopened where the pattern is missing, the pattern reads invalid and saves again as such.
+            Host.NewRhino();
+            var q = new Param_Hatch_Pattern();
+            Assert.True(archive.ExtractObject(q, "p"));
+            archive = new GH_Archive();
+            archive.AppendObject(q, "q");
+            var r = new Param_Hatch_Pattern();
+            Assert.True(archive.ExtractObject(r, "q"));
+            Assert.Equal(new[] { "Invalid Pattern" }, r.PersistentData.AllData(true).Select(i => i.ToString()));
+
+            var h = new Param_Hatch();
+            Host.SetData(h, new GH_Hatch((ObjRef)null));
+            new GH_Archive().AppendObject(h, "h");
         }
 
         [Fact]
