@@ -49,17 +49,16 @@ namespace LegoPod.Hatch
         
         /// <summary>
         /// Lists the document's named hatch patterns as "index: name" lines and adds each as a
-        /// named value on the given integer parameter. Indices are counted after unnamed patterns
-        /// are dropped, so they match the table only when every pattern has a name.
+        /// named value on the given integer parameter. Unnamed patterns are left out; each name
+        /// keeps its table index.
         /// </summary>
         string FillParameter(Param_Integer w)
         {
-            // Select runs after Where, so i is the position in the filtered list. With patterns
-            // named "A", "", "B", "B" gets 1, not 2.
+            // With patterns named "A", "", "B", "B" gets 2, its index in the table.
             List<z<int, string>> tik = Server.ActiveRhinoDoc
                 .HatchPatterns.ToList()
                 .Where(i => i.Name != "")
-                .Select((x, i) => new z<int, string>(i, x.Name)).ToList();
+                .Select(x => new z<int, string>(x.Index, x.Name)).ToList();
             StringBuilder sb = new StringBuilder("Hatching Pattern index: \n");
             tik.ForEach(i => sb.Append(string.Format("\n  {0:00}: {1}", i.index, i.name)));
             if (tik.Count > 0)

@@ -27,9 +27,8 @@ namespace LegoPod.Hatch {
 			var pats = doc.HatchPatterns.ToList ();
 			
 			var sp = new System.Text.StringBuilder ("Hatching Pattern index: \n");
-			// The number shown counts only named patterns, so after an unnamed one it no longer
-			// matches the pattern's Index.
-			pats.Where (i => i.Name != "").Select ((x, i) => new z<int, string> (i, x.Name))
+			// Unnamed patterns are left out; each name is shown with its pattern's Index.
+			pats.Where (i => i.Name != "").Select (x => new z<int, string> (x.Index, x.Name))
 				.ToList ()
 				.ForEach (i => sp.Append ($"\n  {i.index:00}: {i.name}"));
 

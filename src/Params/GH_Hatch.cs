@@ -193,7 +193,9 @@ namespace LegoPod.Params {
                 return;
             }
 
-            var material = args.Material;
+            // A copy, so the colour override does not change the material shared with other
+            // geometry.
+            var material = new DisplayMaterial(args.Material);
 
             if (Col != Color.Empty) {
                 material.Diffuse      = Col;
@@ -205,8 +207,7 @@ namespace LegoPod.Params {
                 material.Emission     = Col;
             }
 
-            // Draws with args.Material, which is the same object just edited above.
-            args.Pipeline.DrawBrepShaded(Body, args.Material);
+            args.Pipeline.DrawBrepShaded(Body, material);
         }
 
         public BoundingBox ClippingBox => Value.GetBoundingBox(false);
@@ -281,7 +282,9 @@ namespace LegoPod.Params {
         }
 
         public override IGH_GeometricGoo Morph(SpaceMorph xmorph) {
-            return Value as IGH_GeometricGoo;
+            // Morphs a duplicate; a hatch the morph cannot take gives null.
+            var d = Value.Duplicate() as Hatch;
+            return xmorph.Morph(d) ? new GH_Hatch(d) : null;
         }
 
         // Base Cast Methods
@@ -290,9 +293,9 @@ namespace LegoPod.Params {
                 return false;
             }
 
-            // Guid is tested first, so the referenced-only Guid branch further down is never
-            // reached and a non-referenced hatch still casts to an empty Guid.
-            if (typeof(TQ).IsAssignableFrom(typeof(GH_Guid))) {
+            // A non-referenced hatch passes on to the referenced-only Guid branch further down,
+            // which refuses it.
+            if (typeof(TQ).IsAssignableFrom(typeof(GH_Guid)) && IsReferencedGeometry) {
                 output = (TQ)(object)new GH_Guid(ReferenceID);
                 return true;
             }

@@ -75,8 +75,8 @@ namespace LegoPod.Params {
         public override string TypeDescription => "Hatch Pattern, Convertable FROM or TO index or name";
 
         public override bool CastTo<Q>(ref Q target) {
-            if (typeof(Q).IsAssignableFrom(typeof(GH_Integer))) {
-                // Value is not checked for null before this cast.
+            // An invalid pattern passes on to the base cast, which fails.
+            if (typeof(Q).IsAssignableFrom(typeof(GH_Integer)) && IsValid) {
                 target = (Q)(object)new GH_Integer(Value.Index);
                 return true;
             }

@@ -26,6 +26,15 @@ namespace Rhino.Display
             Transparency = transparency;
         }
 
+        public DisplayMaterial(DisplayMaterial other)
+        {
+            Diffuse = other.Diffuse;
+            Specular = other.Specular;
+            Emission = other.Emission;
+            Transparency = other.Transparency;
+            Shine = other.Shine;
+        }
+
         public Color Diffuse { get; set; }
         public Color Specular { get; set; } = Color.White;
         public Color Emission { get; set; } = Color.Black;
