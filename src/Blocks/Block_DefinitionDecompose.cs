@@ -77,7 +77,7 @@ namespace LegoPod.Blocks
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             BlockDefGoo definition = new BlockDefGoo();
-            DA.GetData(0, ref definition);
+            if (!DA.GetData(0, ref definition)) return;
 
             InstanceDefinition def = definition.Value;
             List<RhinoObject> objes = def.GetObjects().ToList();

@@ -43,8 +43,7 @@ namespace LegoPod.Blocks
             Params.BlockDefGoo wrapper = null;
             Params.BlockDefGoo nested = null;
             // Get Data from Inputs
-            DA.GetData(0, ref wrapper);
-            DA.GetData(1, ref nested);
+            if (!DA.GetData(0, ref wrapper) || !DA.GetData(1, ref nested)) return;
             // Matching is by definition name rather than index, so counting relies on block names
             // being unique in the document.
             search = nested.Name;

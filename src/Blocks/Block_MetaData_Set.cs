@@ -63,7 +63,7 @@ namespace LegoPod.Blocks
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             Params.BlockDefGoo def = null;
-            DA.GetData(0, ref def);
+            if (!DA.GetData(0, ref def)) return;
             List<string> keys = new List<string>();
             List<IGH_Goo> values = new List<IGH_Goo>();
 

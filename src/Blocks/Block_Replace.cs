@@ -76,7 +76,7 @@ namespace LegoPod.Blocks
             GH_Block_Instance res = new GH_Block_Instance();
 
             DA.GetData(0, ref res);
-            DA.GetData(1, ref def);
+            if (!DA.GetData(1, ref def)) return;
 
             // The transform is unset because the replacement keeps the existing object's
             // placement.

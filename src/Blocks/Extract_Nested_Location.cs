@@ -44,8 +44,8 @@ namespace LegoPod.Blocks
         {
             GH_Block_Instance instance = null;
             BlockDefGoo definition = null;
-            DA.GetData(0, ref instance);
-            DA.GetData(1, ref definition);
+            // A missing instance or definition item gives no planes for it.
+            if (!DA.GetData(0, ref instance) || !DA.GetData(1, ref definition)) return;
             search = definition.Name;
             DA.SetDataList(0, Investigator(instance.DEF.Value, instance.Xform));
         }

@@ -59,9 +59,9 @@ namespace LegoPod.Params
 
         void Initialaze()
         {
-            // Starts from a default box and unions in every object's box, so each member's
-            // geometry widens the result; with no objects the default box stands.
-            BoundingBox b = new BoundingBox();
+            // Starts from an empty box and unions in every object's box, so the result spans
+            // the members' geometry only; with no objects the box stays empty.
+            BoundingBox b = BoundingBox.Empty;
             foreach (var obj in Value.GetObjects())
             {
                 // Passing true asks for an accurate box rather than a fast, looser one, so BBox
@@ -181,18 +181,21 @@ namespace LegoPod.Params
             }
             if (source is GH_Block_Instance)
             {
-                // Checks the source itself; when it is goo, the value is taken only if it is
-                // another BlockDefGoo, otherwise Value becomes null and the cast fails.
+                // Checks the source itself; when it is goo, the instance's definition and box are
+                // taken, and the cast fails when the definition is missing.
                 if (!(source is IGH_Goo)) return base.CastFrom(source);
 
-                Value = ((source as BlockDefGoo)?.Value);
+                BlockDefGoo def = (source as GH_Block_Instance).DEF;
+                Value = def.Value;
+                BBox = def.BBox;
                 return (Value != null);
             }
 
-            // Any other source reloads from the current Value's id, which refreshes the definition
-            // and box from the document; this requires Value to be set already.
-            Initialaze(Value.Id);
-            return true;
+            // A definition id loads the definition and box from the document; any other source
+            // fails.
+            if (!(source is GH_Guid)) return false;
+            Initialaze((source as GH_Guid).Value);
+            return (Value != null);
         }
 
         /// <summary>

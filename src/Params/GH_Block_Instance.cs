@@ -95,8 +95,10 @@ namespace LegoPod.Params
 			set
 			{
 				m_value = value;
-				// Assigning null throws here, because ParentIdefId is read after the field is set.
-				ReferenceID = value.ParentIdefId;
+				// Geometry assigned here is held only here, like geometry given to the constructor,
+				// and its definition is looked up again.
+				ReferenceID = Guid.Empty;
+				_definition = null;
 			}
 		}
 
@@ -148,7 +150,7 @@ namespace LegoPod.Params
         }
 		public void DrawViewportMeshes(GH_PreviewMeshArgs args) { }
 
-	    public BoundingBox ClippingBox => Value.GetBoundingBox(false);
+	    public BoundingBox ClippingBox => IsValid ? Value.GetBoundingBox(false) : BoundingBox.Empty;
 
 		public override object ScriptVariable()
 		{
@@ -369,6 +371,7 @@ namespace LegoPod.Params
 		        // Fails when the id is missing or points to something other than a block instance.
 		        if (!(doc.Objects.FindId(ReferenceID) is InstanceObject instance)) return false;
 		        m_value = instance.Geometry as InstanceReferenceGeometry;
+		        _definition = null;
 		    }
 		    catch (Exception)
 		    {
@@ -379,6 +382,7 @@ namespace LegoPod.Params
 
 		public override void ClearCaches()
 		{
+			_definition = null;
 		}
 
 		public override bool Write(GH_IWriter writer)

@@ -212,6 +212,24 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void BlockExplodeTakesADefinitionIdAndBoxesOnlyItsGeometry()
+        {
+            var d = Furnished();
+            d.InstanceDefinitions.Add("Shelf", "", Point3d.Origin, new GeometryBase[] { L(5, 5, 5, 6, 7, 8) });
+            var c = new Block_DefinitionDecompose();
+            var doc = Host.Place(c);
+            c.Feed(0, new GH_Guid(Id(d, "Shelf")));
+            doc.Solve();
+            Assert.Equal(Id(d, "Shelf"), ((GH_Guid)c.Out(2)[0]).Value);
+            AssertNear(new Point3d(5, 5, 5), ((GH_Box)c.Out(3)[0]).Value.BoundingBox.Min);
+
+            // A definition that is not found gives nothing; the next one is still exploded.
+            c.Feed(0, "Nope", "Shelf");
+            doc.NewSolution(true);
+            Assert.Equal(Id(d, "Shelf"), ((GH_Guid)c.Out(2).Single()).Value);
+        }
+
+        [Fact]
         public void InstanceListScansOnTheButtonAndDoubleClickListsTheNames()
         {
             var d = Furnished();
@@ -329,6 +347,11 @@ namespace LegoPod.Tests
             AssertNear(new Point3d(100, 1, 0), planes[0].Origin);
             AssertNear(new Point3d(90, 0, 5), planes[1].Origin);
             Assert.True((planes[1].XAxis - Vector3d.YAxis).Length < 1e-9);
+
+            // A definition that is not found leaves its item empty; the next one is still searched.
+            c.Feed(1, "Nope", "Chair");
+            doc.NewSolution(true);
+            Assert.Equal(2, c.Out(0).Count);
         }
 
         [Fact]
@@ -532,6 +555,12 @@ namespace LegoPod.Tests
             Assert.Equal(id, item.ReferenceID);
             Assert.True(item.IsGeometryLoaded);
             Assert.Equal(x, item.Xform);
+
+            // An id whose instance is gone loads nothing, and previews no box.
+            var gone = new Param_Block_Instance();
+            Host.SetData(gone, Guid.NewGuid());
+            Host.Place(gone).Solve();
+            Assert.False(gone.ClippingBox.IsValid);
         }
     }
 }
