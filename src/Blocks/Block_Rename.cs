@@ -80,14 +80,14 @@ namespace LegoPod.Blocks
             if (!Activate) return;
 
             BlockDefGoo def = null;
-            DA.GetData(0, ref def);
-            string name = "";
-            string desc = "";
+            // Without a definition nothing is queued.
+            if (!DA.GetData(0, ref def)) return;
+            // A name or description left empty keeps the definition's own.
+            string name = def.Value.Name;
+            string desc = def.Value.Description;
             DA.GetData(1, ref name);
             DA.GetData(2, ref desc);
 
-            // If no definition is supplied this dereference throws, even though the input is
-            // marked optional.
             bank.Add(new BlockModif(def.Value.Index, name, desc));
         }
         protected override void AfterSolveInstance()

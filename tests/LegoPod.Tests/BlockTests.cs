@@ -282,6 +282,18 @@ namespace LegoPod.Tests
             Host.PressButton(c);
             Assert.Null(d.InstanceDefinitions.Find("Chair"));
             Assert.Equal("A seat", d.InstanceDefinitions.Find("Seat").Description);
+
+            // An input left empty keeps the definition's name or description.
+            c.Feed(0, "Seat");
+            c.Feed(1, "Stool");
+            c.Feed(2);
+            Host.PressButton(c);
+            Assert.Equal("A seat", d.InstanceDefinitions.Find("Stool").Description);
+            c.Feed(0, "Stool");
+            c.Feed(1);
+            c.Feed(2, "Low");
+            Host.PressButton(c);
+            Assert.Equal("Low", d.InstanceDefinitions.Find("Stool").Description);
         }
 
         [Fact]
