@@ -370,10 +370,10 @@ namespace LegoPod
                 case "Embed and Link": index = 1; break;
                 case "Embed": index = 0; break;
             }
-            SetValue("referenceAll", index);
-            // The undo event is recorded, and the solution is expired with a recompute so the new
-            // mode applies at once.
+            // The undo event is recorded before the mode is stored, so undo restores it, and the
+            // solution is expired with a recompute so the new mode applies at once.
             RecordUndoEvent("reference mode");
+            SetValue("referenceAll", index);
             ExpireSolution(true);
 
         }

@@ -42,6 +42,8 @@ namespace LegoPod.Blocks
         }
         public void clicx(object sender, System.EventArgs e)
         {
+            // The undo record is made before the flag changes, so undo restores it.
+            RecordUndoEvent("Enabled Changed");
             // Chooses the branch by the item's text, so it must stay equal to the labels used in
             // AppendAdditionalMenuItems.
             switch (sender.ToString())
@@ -55,7 +57,6 @@ namespace LegoPod.Blocks
                     break;
             }
 
-            RecordUndoEvent("Enabled Changed");
             ExpireSolution(true);
         }
 
