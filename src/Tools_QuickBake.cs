@@ -224,9 +224,12 @@ namespace LegoPod
             if (!CheryBox.Any())
                 return;
 
-            // In Replace mode only, this removes the objects baked by the previous solution.
+            // In Replace mode only, this removes the objects baked by the previous solution; a
+            // bake in another mode keeps them, so a later Replace bake does not delete them.
             if (G_State.mode == GroupingMode.Replace && forDeleteGuids.Any())
                 doc.Objects.Delete(forDeleteGuids, true);
+            else if (G_State.mode != GroupingMode.Replace)
+                guids.Clear();
             
 
             // Objects already in the document carrying the same tag are deleted, so a re-bake

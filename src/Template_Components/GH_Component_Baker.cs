@@ -54,9 +54,10 @@ namespace LegoPod.Template_Components
 
         public override bool Read(GH_IO.Serialization.GH_IReader reader)
         {
-            // The lock flag is read once the base has restored the value table.
+            // The lock flag is read once the base has restored the value table, and the button
+            // shows it as the menu's toggle does.
             var read = base.Read(reader);
-            _islive = GetValue(locker, false);
+            Live = _islive = GetValue(locker, false);
             return read;
         }
 

@@ -60,6 +60,7 @@ namespace LegoPod.Tests
             var read = new Tools_QuickBake();
             Assert.True(back.ExtractObject(read, "qb"));
             Assert.True(read.IsLive);
+            Assert.True(read.Live);
 
             Host.ClickMenu(qb, "Activation Lock");
             qb.ExpireSolution(true);
@@ -121,7 +122,12 @@ namespace LegoPod.Tests
             qb.ExpireSolution(true);
             Host.ClickMenu(qb, "No Group");
             Host.PressButton(qb);
-            Assert.Equal(replaced.Concat(Ids(qb)), rh.Objects.Select(o => o.Id));
+            var kept = replaced.Concat(Ids(qb)).ToList();
+            Assert.Equal(kept, rh.Objects.Select(o => o.Id));
+            // Back in Replace mode, the next bake replaces nothing baked before the switch.
+            Host.ClickMenu(qb, "Replace Previous");
+            Host.PressButton(qb);
+            Assert.Equal(kept.Concat(Ids(qb)), rh.Objects.Select(o => o.Id));
         }
 
         [Fact]
