@@ -39,13 +39,14 @@ namespace LegoPod
         public override void Task(RhinoDoc doc)
         {
             var ObjTab = doc.Objects;
-            // Each stored item is cast to IGH_GeometricGoo, so a non-geometry item throws here.
+            // Each stored item is cast to IGH_GeometricGoo; a missing one stays null.
             foreach (var a in Guid_history.Zip(Geo_History, (i, j) => new { Guid = i, Geo = (IGH_GeometricGoo)j }))
             {
                 var geo = a.Geo;
                 var id = a.Guid;
-                // The switch uses the goo's display type name, so other type names are skipped.
-                switch (geo.TypeName)
+                // The switch uses the goo's display type name, so other type names (and a missing
+                // geometry) are skipped.
+                switch (geo?.TypeName)
                 {
                     // A plane is cast to a point, so only its origin is kept.
                     case "Plane":
@@ -129,8 +130,8 @@ namespace LegoPod
 
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            // When the input is empty the placeholder object stays, and Task's cast then fails.
-            object ghgeo = new object();
+            // When the input is empty null is kept, so the ids stay in step and Task skips it.
+            object ghgeo = null;
             Guid id = new Guid();
             da.GetData(0, ref id);
             da.GetData(1, ref ghgeo);

@@ -55,7 +55,9 @@ namespace LegoPod.Tools
             Guid _guid = new Guid();
             Transform x = new Transform();
             da.GetData(0, ref _guid);
-            da.GetData(1, ref x);
+            // An object without a transform is skipped, not collapsed by the empty matrix.
+            if (!da.GetData(1, ref x))
+                return;
             _Guid_history.Add(_guid);
             _xs.Add(x);
         }

@@ -268,6 +268,28 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void ReplaceAndTransformSkipAnObjectGivenNoGeometryOrTransform()
+        {
+            var rh = Host.NewRhino();
+            var a = rh.Objects.AddPoint(P(0));
+            var b = rh.Objects.AddPoint(P(1));
+            var rp = new ToolsReplacer();
+            var doc = Host.Place(rp);
+            rp.Feed(0, a, b);
+            rp.Feed(1, null, new Point3d(5, 5, 5));
+            Host.PressButton(rp);
+            doc.Solve();
+            var xf = new ToolsTransformation();
+            doc = Host.Place(xf);
+            xf.Feed(0, a, b);
+            xf.Feed(1, Transform.Translation(0, 2, 0), null);
+            Host.PressButton(xf);
+            doc.Solve();
+            Assert.Equal(new Point3d(0, 2, 0), ((Rhino.Geometry.Point)rh.Objects.FindId(a).Geometry).Location);
+            Assert.Equal(new Point3d(5, 5, 5), ((Rhino.Geometry.Point)rh.Objects.FindId(b).Geometry).Location);
+        }
+
+        [Fact]
         public void GroupReusesANamedGroupAndAddsAnUnnamedOneThenSelects()
         {
             var rh = Host.NewRhino();
