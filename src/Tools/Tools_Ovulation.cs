@@ -280,18 +280,29 @@ namespace LegoPod.Tools
             if (!DA.GetData("Boundary", ref r))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Use a Rectangle as boundary");
+                doc.EndUndoRecord(undorec);
                 return;
             }
 
             // Text height scales with the boundary height, e.g. a 130-unit tall rectangle gives 2.
             var textsize = r.Y.Length / 65;
+            textsize = Math.Abs(textsize);
+
+            // Stored statically so Baker can push the new height into the shared dimension style
+            // before baking.
+            FontSize = textsize;
+
             // Column index of this run; the row is derived below, so with RowSize 8, Count 10
             // gives column 2, row 1.
             var colcount = Count % RowSize;
             GH_Structure<IGH_GeometricGoo> gs;
             DA.GetDataTree(0, out gs);
 
-            if (gs.IsEmpty) return;
+            if (gs.IsEmpty)
+            {
+                doc.EndUndoRecord(undorec);
+                return;
+            }
 
             GH_Structure<GH_Attribute> gA;
             DA.GetDataTree(1, out gA);
@@ -346,12 +357,6 @@ namespace LegoPod.Tools
                 attitr.Dispose();
             }
             enm.Dispose();
-
-            textsize = Math.Abs(textsize);
-
-            // Stored statically so Baker can push the new height into the shared dimension style
-            // before baking.
-            FontSize = textsize;
 
             txP += new Vector3d(4 * textsize, textsize, 0);
 

@@ -229,6 +229,19 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void OvulateWithoutBoundaryErrsAndEndsItsUndoRecord()
+        {
+            var rh = Host.NewRhino();
+            var ov = new Tools_Ovulation();
+            Host.Place(ov);
+            ov.Feed(0, P(1));
+            ov.Feed(2, (object)null);
+            Host.PressButton(ov);
+            Assert.Equal("Use a Rectangle as boundary", ov.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
+            Assert.All(rh.UndoRecords, r => Assert.True(r.Ended));
+        }
+
+        [Fact]
         public void ReplaceObjectsReplacesAtTheNextSolutionAndDoubleClickSelects()
         {
             var rh = Host.NewRhino();
