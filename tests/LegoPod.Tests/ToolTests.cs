@@ -329,7 +329,7 @@ namespace LegoPod.Tests
         }
 
         [Fact]
-        public void FileInfoAndDirectoryReadRealFilesAndAMissingFileErrsOnFileInfoAlone()
+        public void FileInfoAndDirectoryReadRealFilesAndAMissingFileErrsOnTheFileReaders()
         {
             var dir = Path.Combine(Path.GetTempPath(), "legopod-" + Guid.NewGuid().ToString("n"));
             Directory.CreateDirectory(Path.Combine(dir, "sub"));
@@ -342,7 +342,8 @@ namespace LegoPod.Tests
                 Host.NewRhino();
                 var fi = new FilePathDecompose();
                 var pd = new PathDirectory();
-                var doc = Host.Place(fi, pd);
+                var fs = new Block_FileStatus();
+                var doc = Host.Place(fi, pd, fs);
                 fi.Feed(0, a);
                 pd.Feed(0, dir);
                 doc.Solve();
@@ -356,8 +357,10 @@ namespace LegoPod.Tests
                 Assert.Equal(new[] { Path.Combine(dir, "c.txt") }, pd.OutText(0));
 
                 fi.Feed(0, Path.Combine(dir, "missing.3dm"));
+                fs.Feed(0, Path.Combine(dir, "missing.3dm"));
                 pd.Feed(1, "*.3dm");
                 doc.NewSolution(true);
+                Assert.Equal("Couldn't read the file " + Path.Combine(dir, "missing.3dm"), fs.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
                 Assert.Contains("missing.3dm", fi.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
                 Assert.Equal(new[] { "missing" }, fi.OutText(0));
                 Assert.Empty(fi.Out(4));
