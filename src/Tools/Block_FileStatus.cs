@@ -61,8 +61,9 @@ namespace LegoPod.Tools
             var References = new Dictionary<Guid, string>();
             var data = "";
             DA.GetData(0, ref data);
-            // File3dm.Read returns null for a file it cannot read.
-            var f3dm = File3dm.Read(data);
+            // File3dm.Read returns null for a file it cannot read; the read file is released
+            // after the solve.
+            using var f3dm = File3dm.Read(data);
             if (f3dm == null)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Couldn't read the file " + data);

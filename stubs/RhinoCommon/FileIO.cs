@@ -50,10 +50,13 @@ namespace Rhino.FileIO
     /// from its JSON: curves as polylines through their points, meshes as vertices, breps as the box
     /// around their points.
     /// </summary>
-    public class File3dm
+    public class File3dm : IDisposable
     {
         public File3dmInstanceDefinitionTable AllInstanceDefinitions { get; } = new File3dmInstanceDefinitionTable();
         public List<File3dmObject> Objects { get; } = new List<File3dmObject>();
+
+        /// <summary>The read file holds no native memory here.</summary>
+        public void Dispose() { }
 
         public static File3dm Read(string path)
         {
