@@ -57,9 +57,9 @@ namespace LegoPod.Tools
             // FileInfo.Length throws if the file is missing, after the first four outputs have
             // already been set.
             var bytes = new FileInfo(x).Length;
-            // The cast truncates files of 2 GiB or more. For example, 3,000,000,000 bytes becomes
-            // a negative number.
-            var size = (int)bytes;
+            // A file of 2 GiB or more does not fit the integer output, and errs instead of giving
+            // a wrapped, negative size.
+            var size = checked((int)bytes);
             DA.SetData(4, size);
         }
     }
