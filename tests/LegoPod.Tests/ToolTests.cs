@@ -60,6 +60,7 @@ namespace LegoPod.Tests
             var read = new Tools_QuickBake();
             Assert.True(back.ExtractObject(read, "qb"));
             Assert.True(read.IsLive);
+            Assert.True(read.Live);
 
             Host.ClickMenu(qb, "Activation Lock");
             qb.ExpireSolution(true);
@@ -121,7 +122,12 @@ namespace LegoPod.Tests
             qb.ExpireSolution(true);
             Host.ClickMenu(qb, "No Group");
             Host.PressButton(qb);
-            Assert.Equal(replaced.Concat(Ids(qb)), rh.Objects.Select(o => o.Id));
+            var kept = replaced.Concat(Ids(qb)).ToList();
+            Assert.Equal(kept, rh.Objects.Select(o => o.Id));
+            // Back in Replace mode, the next bake replaces nothing baked before the switch.
+            Host.ClickMenu(qb, "Replace Previous");
+            Host.PressButton(qb);
+            Assert.Equal(kept.Concat(Ids(qb)), rh.Objects.Select(o => o.Id));
         }
 
         [Fact]
@@ -223,6 +229,19 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void OvulateWithoutBoundaryErrsAndEndsItsUndoRecord()
+        {
+            var rh = Host.NewRhino();
+            var ov = new Tools_Ovulation();
+            Host.Place(ov);
+            ov.Feed(0, P(1));
+            ov.Feed(2, (object)null);
+            Host.PressButton(ov);
+            Assert.Equal("Use a Rectangle as boundary", ov.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
+            Assert.All(rh.UndoRecords, r => Assert.True(r.Ended));
+        }
+
+        [Fact]
         public void ReplaceObjectsReplacesAtTheNextSolutionAndDoubleClickSelects()
         {
             var rh = Host.NewRhino();
@@ -262,6 +281,28 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void ReplaceAndTransformSkipAnObjectGivenNoGeometryOrTransform()
+        {
+            var rh = Host.NewRhino();
+            var a = rh.Objects.AddPoint(P(0));
+            var b = rh.Objects.AddPoint(P(1));
+            var rp = new ToolsReplacer();
+            var doc = Host.Place(rp);
+            rp.Feed(0, a, b);
+            rp.Feed(1, null, new Point3d(5, 5, 5));
+            Host.PressButton(rp);
+            doc.Solve();
+            var xf = new ToolsTransformation();
+            doc = Host.Place(xf);
+            xf.Feed(0, a, b);
+            xf.Feed(1, Transform.Translation(0, 2, 0), null);
+            Host.PressButton(xf);
+            doc.Solve();
+            Assert.Equal(new Point3d(0, 2, 0), ((Rhino.Geometry.Point)rh.Objects.FindId(a).Geometry).Location);
+            Assert.Equal(new Point3d(5, 5, 5), ((Rhino.Geometry.Point)rh.Objects.FindId(b).Geometry).Location);
+        }
+
+        [Fact]
         public void GroupReusesANamedGroupAndAddsAnUnnamedOneThenSelects()
         {
             var rh = Host.NewRhino();
@@ -288,7 +329,7 @@ namespace LegoPod.Tests
         }
 
         [Fact]
-        public void FileInfoAndDirectoryReadRealFilesAndAMissingFileErrsOnFileInfoAlone()
+        public void FileInfoAndDirectoryReadRealFilesAndAMissingFileErrsOnTheFileReaders()
         {
             var dir = Path.Combine(Path.GetTempPath(), "legopod-" + Guid.NewGuid().ToString("n"));
             Directory.CreateDirectory(Path.Combine(dir, "sub"));
@@ -301,7 +342,8 @@ namespace LegoPod.Tests
                 Host.NewRhino();
                 var fi = new FilePathDecompose();
                 var pd = new PathDirectory();
-                var doc = Host.Place(fi, pd);
+                var fs = new Block_FileStatus();
+                var doc = Host.Place(fi, pd, fs);
                 fi.Feed(0, a);
                 pd.Feed(0, dir);
                 doc.Solve();
@@ -315,8 +357,10 @@ namespace LegoPod.Tests
                 Assert.Equal(new[] { Path.Combine(dir, "c.txt") }, pd.OutText(0));
 
                 fi.Feed(0, Path.Combine(dir, "missing.3dm"));
+                fs.Feed(0, Path.Combine(dir, "missing.3dm"));
                 pd.Feed(1, "*.3dm");
                 doc.NewSolution(true);
+                Assert.Equal("Couldn't read the file " + Path.Combine(dir, "missing.3dm"), fs.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
                 Assert.Contains("missing.3dm", fi.RuntimeMessages(GH_RuntimeMessageLevel.Error).Single());
                 Assert.Equal(new[] { "missing" }, fi.OutText(0));
                 Assert.Empty(fi.Out(4));
