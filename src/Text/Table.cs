@@ -225,7 +225,7 @@ namespace LegoPod.Text
                  {
                      node += d;
                      x_nodes.Add(node);
-                     var ln = new Rhino.Geometry.Line(node, 0, 0, node, -gy, 0);
+                     var ln = new Rhino.Geometry.Line(node, 0, 0, node, gy, 0);
                      ln.Transform(xform);
                      return ln;
                  }
@@ -335,7 +335,7 @@ namespace LegoPod.Text
                     RowAlign.Add(X_Daligner(colX, item));
 
                     colX += item;
-                    var ln = new Rhino.Geometry.Line(colX, 0, 0, colX, -gy, 0);
+                    var ln = new Rhino.Geometry.Line(colX, 0, 0, colX, gy, 0);
                     ln.Transform(xform);
                     horizontalBars.Add(ln);
                 }

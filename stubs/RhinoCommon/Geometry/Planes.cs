@@ -433,9 +433,10 @@ namespace Rhino.Geometry
 
         public static Rectangle3d Unset => new Rectangle3d(Plane.Unset, Interval.Unset, Interval.Unset);
         public bool IsValid => Plane.IsValid && X.IsValid && Y.IsValid;
-        public double Width => Math.Abs(X.Length);
-        public double Height => Math.Abs(Y.Length);
-        public double Area => Width * Height;
+        /// <summary>Signed, as in the host: a rectangle built with a negative height has a negative Height.</summary>
+        public double Width => X.Length;
+        public double Height => Y.Length;
+        public double Area => Math.Abs(Width * Height);
         public Point3d Center => Plane.PointAt(X.Mid, Y.Mid);
         public BoundingBox BoundingBox => new BoundingBox(new[] { Corner(0), Corner(1), Corner(2), Corner(3) });
 
