@@ -304,10 +304,10 @@ namespace LegoPod.Text
                 var RH = valuesStyle.TextHeight + y_margin * 2;
 
                 // With headings, each column is as wide as the wider of its heading and widest
-                // value; Zip truncates to the shorter of headings and branches. Without headings,
-                // only the values count.
-                var Cwidths = Hboolean ? LH
-                    .Zip(replicaTextbank, (h, v) => Math.Max(h.Width(), v.Max(i => i.Width()))
+                // value; a branch beyond the headings has only its values. Without headings, only
+                // the values count.
+                var Cwidths = Hboolean ? replicaTextbank
+                    .Select((v, c) => Math.Max(c < LH.Count ? LH[c].Width() : 0, v.Max(i => i.Width()))
                     + x_margin * 2).ToList()
                     : replicaTextbank.Select(u => u.Max(i => i.Width() + 2 * x_margin)).ToList();
 

@@ -110,6 +110,19 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void CreateTableGivesABranchBeyondTheHeadingsAColumnAsWideAsItsValues()
+        {
+            Host.NewRhino();
+            var (doc, t, _) = Wired("a,bbb,c", "cc,d,eeee");
+            t.Feed(1, "H1", "H2");
+            doc.Solve();
+            Assert.Equal("1,-1 4.2,-1", Anchors(t, 0));
+            Assert.Equal("a,cc,bbb,d,c,eeee", Texts(t, 1));
+            Assert.Equal("1,-4 1,-7 4.2,-4 4.2,-7 8,-4 8,-7", Anchors(t, 1));
+            Assert.Equal("3.2,0>3.2,-9 7,0>7,-9", Lines(t, 4));
+        }
+
+        [Fact]
         public void CreateTableCopiesItsDataToTheClipboardAsRowsWithOrWithoutHeaders()
         {
             Host.NewRhino();
