@@ -65,8 +65,8 @@ namespace LegoPod.Text
         {
             int format = 0;
             DA.GetData(1, ref format);
-            // Format values wrap around, so 5 selects CSV and 4 selects TSV.
-            format %= SEPARATOES.Length;
+            // Format values wrap around, so 5 selects CSV, 4 selects TSV and -1 selects DSV.
+            format = (format % SEPARATOES.Length + SEPARATOES.Length) % SEPARATOES.Length;
             // Shows the chosen format's short label on the component.
             Message = SEPARATOESMessages[format];
             var separator = SEPARATOES[format];
@@ -97,11 +97,11 @@ namespace LegoPod.Text
                 // {p;1}=b,d.
                 var splitted = array.Select(i => i.Split(separator).ToList());
                 // The column count comes from the first line, so extra fields in longer lines are
-                // not output.
-                var length = splitted.First().Count;
+                // not output and the missing fields of shorter lines are empty.
+                var length = splitted.FirstOrDefault()?.Count ?? 0;
                 for (var i = 0; i < length; i++)
                 {
-                    data.AddRange(splitted.Select(u => u[i]), p.AppendElement(i));
+                    data.AddRange(splitted.Select(u => i < u.Count ? u[i] : ""), p.AppendElement(i));
                 }
             }
 

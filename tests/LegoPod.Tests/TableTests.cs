@@ -314,13 +314,16 @@ namespace LegoPod.Tests
         }
 
         [Fact]
-        public void TableTsvDataWrapsTheFormatKeepsInputPathsAndTakesColumnsFromTheFirstLine()
+        public void TableTsvDataWrapsTheFormatKeepsInputPathsAndTakesColumnsFromTheFirstLineLeavingShortLinesEmpty()
         {
             Host.NewRhino();
             var tsv = Tsv(5, new[] { "a,b", "c,d,x" }, "e,f");
             Host.Place(tsv).Solve();
             Assert.Equal("CSV", tsv.Message);
             Assert.Equal("{0;0}a,c {0;1}b,d {1;0}e {1;1}f", Tree(tsv, 0));
+            tsv.Feed(0, "a,b,c", "d");
+            tsv.ExpireSolution(true);
+            Assert.Equal("{0;0}a,d {0;1}b, {0;2}c,", Tree(tsv, 0));
         }
     }
 }
