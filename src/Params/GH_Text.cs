@@ -574,9 +574,10 @@ namespace LegoPod.Params
             table.Modify(ds, ds.Index, true);
             if (!AssignStyle) return ds;
 
-            // Only text objects are restyled; the reference must resolve to a TextObject when
-            // AssignStyle is true.
+            // Only text objects are restyled; a text with no TextObject behind it (unbaked, or a
+            // dot) leaves the style written but restyles nothing.
             var txt = ReferenceTextObject(doc);
+            if (txt == null) return ds;
             var ann = txt.AnnotationGeometry;
             ann.DimensionStyleId = ds.Id;
             ann.SetOverrideDimStyle(ds);

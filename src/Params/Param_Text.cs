@@ -133,8 +133,8 @@ namespace LegoPod.Params
                 m_data = m_data.Duplicate();
             }
 
-            m_data.FlattenData().ForEach(i => i.SetComputing(_computing));
-            m_data.FlattenData().ForEach(i => i.SetRough(_rough));
+            m_data.FlattenData().ForEach(i => i?.SetComputing(_computing));
+            m_data.FlattenData().ForEach(i => i?.SetRough(_rough));
         }
 
         public override bool Read(GH_IReader reader)

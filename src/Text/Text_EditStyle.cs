@@ -53,6 +53,8 @@ namespace LegoPod.Text
         {
             GH_Text obj = new GH_Text();
             DA.GetData(0, ref obj);
+            // Each request is a copy, so one text matched with several inputs keeps each of them.
+            obj = new GH_Text(obj);
             string content = "";
             // A null Reg_ value means "leave unchanged". Only inputs that actually deliver data
             // set a replacement.
@@ -86,10 +88,11 @@ namespace LegoPod.Text
             foreach (var atxt in txts)
             {
                 // Text dots carry no dimension style, so only their text and font height are
-                // applied.
+                // applied. A request with no Rhino object behind it (unbaked or no text) is skipped.
                 if (atxt.IsDot)
                 {
                     var txt = atxt.ReferenceDotObject(doc);
+                    if (txt == null) continue;
                     var geo = txt.Geometry as TextDot;
                     if (atxt.Reg_PlainText != null)
                         geo.Text = atxt.Reg_PlainText;
@@ -100,6 +103,7 @@ namespace LegoPod.Text
                 else
                 {
                     var txt = atxt.ReferenceTextObject(doc);
+                    if (txt == null) continue;
                     var geo = txt.AnnotationGeometry;
                     if (atxt.Reg_PlainText != null)
                         geo.PlainText = atxt.Reg_PlainText;

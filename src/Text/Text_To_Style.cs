@@ -59,7 +59,8 @@ namespace LegoPod.Text
     }
 
     /// <summary>
-    /// Text dots carry no annotation style, so they are skipped and never reach Task.
+    /// Text dots carry no annotation style, so they are skipped and never reach Task; so are items
+    /// that are no text.
     /// </summary>
     protected override void SolveInstance(IGH_DataAccess DA)
     {
@@ -68,10 +69,11 @@ namespace LegoPod.Text
       GH_Text T = null;
       DA.GetData(1, ref Name);
       DA.GetData(0, ref T);
-      if (T.IsDot)
+      if (T == null || T.IsDot)
         return;
-      // The style name travels on the text object itself, so Task needs only the list.
-      T.Reg_StyleName = Name;
+      // The style name travels on a copy of the text object, so Task needs only the list and a
+      // text matched with several names keeps each of them.
+      T = new GH_Text(T) { Reg_StyleName = Name };
       txts.Add(T);
     }
 

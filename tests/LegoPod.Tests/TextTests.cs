@@ -112,7 +112,7 @@ namespace LegoPod.Tests
         }
 
         [Fact]
-        public void EditTextCommitsContentHeightAndStyleOfTextsAndDotsAtTheNextSolution()
+        public void EditTextCommitsContentHeightAndStyleOfTextsAndDotsAtTheNextSolutionEachOfOneTextAndSkipsNoText()
         {
             var rhino = Host.NewRhino();
             var text = AddText(rhino, "old", 1, Point3d.Origin);
@@ -138,6 +138,16 @@ namespace LegoPod.Tests
             doc.Solve();
             edited = ((TextObject)rhino.Objects.FindId(text)).TextGeometry;
             Assert.Equal(("styled", "Named"), (edited.PlainText, edited.DimensionStyle.Name));
+
+            // One text with two style names writes both; an object that is no text is skipped.
+            Pick(c.Params.Input[0], text);
+            c.Feed(3, "S1", "S2");
+            Host.PressButton(c);
+            doc.Solve();
+            Assert.NotNull(rhino.DimStyles.FindName("S1"));
+            c.Feed(0, rhino.Objects.AddLine(new Line(Point3d.Origin, new Point3d(1, 0, 0))));
+            Host.PressButton(c);
+            doc.Solve();
         }
 
         [Fact]
@@ -161,6 +171,36 @@ namespace LegoPod.Tests
             Assert.Equal(2, rhino.DimStyles.Count);
         }
     
+        [Fact]
+        public void StyleFromTextWritesEachNameOfOneTextSkipsItemsThatAreNoTextAndTakesUnbakedTexts()
+        {
+            var rhino = Host.NewRhino();
+            var text = AddText(rhino, "big", 3, Point3d.Origin);
+            var make = new Text_Create();
+            var c = new Text_To_Style();
+            var doc = Host.Place(make, c);
+            Pick(c.Params.Input[0], text);
+            c.Feed(1, "A", "B");
+            Host.PressButton(c);
+            doc.Solve();
+            Assert.Equal(new double?[] { 3, 3 }, new[] { "A", "B" }.Select(n => rhino.DimStyles.FindName(n)?.TextHeight));
+
+            c.Feed(0, rhino.Objects.AddLine(new Line(Point3d.Origin, new Point3d(1, 0, 0))));
+            c.ExpireSolution(true);
+            Assert.Empty(c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+
+            // An unbaked text writes its style and restyles nothing.
+            make.Feed(0, Plane.WorldXY);
+            make.Feed(1, "t");
+            make.Feed(2, 2.0);
+            c.Params.Input[0].AddSource(make.Params.Output[0]);
+            c.Feed(1, "Inline");
+            make.ExpireSolution(true);
+            Host.PressButton(c);
+            doc.Solve();
+            Assert.Equal(2.0, rhino.DimStyles.FindName("Inline").TextHeight);
+        }
+
         [Fact]
         public void GroupByPatternSplitsMatchedByKeyFromUnmatched()
         {
