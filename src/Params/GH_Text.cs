@@ -295,10 +295,14 @@ namespace LegoPod.Params
         public override void ClearCaches() { }
 
         /// <summary>
-        /// Shallow copy: the clone shares the same TextEntity instance.
+        /// The clone gets its own copy of the TextEntity, so restyling one leaves the other alone.
         /// </summary>
-        public override IGH_GeometricGoo DuplicateGeometry() =>
-            MemberwiseClone() as IGH_GeometricGoo;
+        public override IGH_GeometricGoo DuplicateGeometry()
+        {
+            var dup = (GH_Text)MemberwiseClone();
+            dup.m_value = m_value?.Duplicate() as TextEntity;
+            return dup;
+        }
 
         public override BoundingBox GetBoundingBox(Transform xform) =>
             m_value.GetBoundingBox(xform);
@@ -417,9 +421,9 @@ namespace LegoPod.Params
                 if (v == "UserText")
                 {
                     string ts = m.Groups[@"T"].Value;
-                    // Strips the leading comma-quote and trailing quote, e.g. ,"Key" of length 6
-                    // gives Key.
-                    var tso = ts.Substring(2, ts.Length - 3);
+                    // Strips the leading comma-quote and trailing quote, e.g. ,"Key" gives Key; a
+                    // field without the key argument gives an empty key.
+                    var tso = ts.Trim(',', '"');
 
                     txt = txt.Replace(m.Value, Rhino.Runtime.TextFields.UserText(m.Groups[@"id"].Value, tso));
                     continue;
@@ -595,9 +599,8 @@ namespace LegoPod.Params
 
         public void SetStyle(DimensionStyle o)
         {
-            // When Value is null, Text reads m_value.PlainText and throws before a new entity is
-            // made.
-            if(Value == null) Value = new TextEntity() { PlainText = Text };
+            // When Value is null there is no text to keep, so a new empty entity is made.
+            if(Value == null) Value = new TextEntity() { PlainText = "" };
             Value.DimensionStyleId = o.Id;
             Value.Font = o.Font;
             Value.ClearPropertyOverrides();

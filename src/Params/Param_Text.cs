@@ -126,12 +126,9 @@ namespace LegoPod.Params
         protected override void OnVolatileDataCollected()
         {
             base.OnVolatileDataCollected();
-            // When either option is on, the data is duplicated before the items are changed, so
-            // the items coming from upstream are not modified.
-            if (Rough || Computing)
-            {
-                m_data = m_data.Duplicate();
-            }
+            // The data is duplicated before the items are changed, so the items coming from
+            // upstream are not modified, whether the options are on or off.
+            m_data = m_data.Duplicate();
 
             m_data.FlattenData().ForEach(i => i?.SetComputing(_computing));
             m_data.FlattenData().ForEach(i => i?.SetRough(_rough));
