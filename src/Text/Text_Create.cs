@@ -198,13 +198,13 @@ namespace LegoPod.Text
 
     /// <summary>
     /// Brings the shared UTF gate into line with this component's setting; if the gate is already
-    /// on while the setting is off, only the setting is written.
+    /// on while the setting is off, only the setting is written, turned on.
     /// </summary>
     public override void OnDoubleClick()
     {
       var active = GetValue(Resources.t_Enhanced_Unicode, false);
       if (GH_Text.UtfActivation & !active)
-        SetValue(Resources.t_Enhanced_Unicode, false);
+        SetValue(Resources.t_Enhanced_Unicode, true);
       else
         GH_Text.ActivateUTFGate(active);
     }

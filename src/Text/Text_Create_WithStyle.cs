@@ -103,14 +103,15 @@ namespace LegoPod.Text
 
     /// <summary>
     /// Offers the document's style names for the StyleName input, then brings the shared UTF gate
-    /// into line with this component's setting.
+    /// into line with this component's setting; if the gate is already on while the setting is
+    /// off, the setting is turned on instead.
     /// </summary>
     public override void OnDoubleClick()
     {
       AddValuList(2,Server.ActiveRhinoDoc.DimStyles.Select(i => i.Name));
       var active = GetValue(Resources.t_Enhanced_Unicode, false);
       if (GH_Text.UtfActivation & !active)
-        SetValue(Resources.t_Enhanced_Unicode, false);
+        SetValue(Resources.t_Enhanced_Unicode, true);
       else
         GH_Text.ActivateUTFGate(active);
     }
