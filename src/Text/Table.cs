@@ -201,13 +201,13 @@ namespace LegoPod.Text
             {
                 double rowHeight = Math.Max(headingStyle.TextHeight, valuesStyle.TextHeight) + y_margin * 2;
                 // In the flipped layout the first column holds the headings and every later column
-                // is sized by its widest value across all rows. This assumes every branch has at
-                // least as many items as the first one, or indexing throws.
+                // is sized by its widest value across all rows; the longest branch gives the
+                // column count, and a shorter branch leaves its last cells empty.
                 var X_Nodes = new List<double>() { LH.Max(i => i.Width()) + 2 * x_margin };
 
                 // Example: with x_margin 1 and values 3 and 5 wide in column i, that column is 5 +
                 // 2 = 7 wide.
-                for (int i = 0; i < replicaTextbank[0].Count; i++) X_Nodes.Add(replicaTextbank.Max(u => u[i].Width()) + 2 * x_margin);
+                for (int i = 0; i < replicaTextbank.Max(u => u.Count); i++) X_Nodes.Add(replicaTextbank.Max(u => i < u.Count ? u[i].Width() : 0) + 2 * x_margin);
 
                 int rows = LH.Count;
                 // The height is negative so the table grows downward from the plane origin along
@@ -279,8 +279,9 @@ namespace LegoPod.Text
                     {
                         var align_x = COL_Xaligned[u];
 
-                        // Row i of the values comes from branch i, so in the flipped layout the
-                        // number of branches must be at least the number of headings.
+                        // Row i of the values comes from branch i; a heading without a branch, or
+                        // a branch shorter than the columns, leaves its cells empty.
+                        if (i >= replicaTextbank.Count || u >= replicaTextbank[i].Count) break;
                         var txt_V = replicaTextbank[i][u];
                         plane = Plane.WorldXY;
                         plane.Origin = new Point3d(align_x, peimRow, 0);
@@ -311,9 +312,9 @@ namespace LegoPod.Text
                     + x_margin * 2).ToList()
                     : replicaTextbank.Select(u => u.Max(i => i.Width() + 2 * x_margin)).ToList();
 
-                // The row count comes from the first branch only; a branch longer than that
-                // indexes past rowHeights.
-                var colLenTots = replicaTextbank.First().Count + 1;
+                // The row count comes from the longest branch; a shorter branch leaves its last
+                // cells empty.
+                var colLenTots = replicaTextbank.Max(b => b.Count) + 1;
 
                 // Example: with 3 values per branch, RH 4 and HTI 3, the height is -(3 * 4 + 3) =
                 // -15.
@@ -355,12 +356,12 @@ namespace LegoPod.Text
                 }
 
                 // The enumerator is advanced once for each heading; there are as many alignments
-                // as widths, so extra headings beyond the columns would read past the end.
+                // as widths, so extra headings beyond the columns are left out.
                 var xconsta = Xconstants.GetEnumerator();
                 var halfLen = measureHeight(headingStyle);
                 LH?.ForEach(t =>
                 {
-                    xconsta.MoveNext();
+                    if (!xconsta.MoveNext()) return;
                     var plane = Plane.WorldXY;
                     plane.Origin = new Point3d(xconsta.Current, -halfLen, 0);
                     plane.Transform(xform);
@@ -404,9 +405,9 @@ namespace LegoPod.Text
             ALL_TEXT.AddRange(text_values);
 
             // Headings are prepended only for the clipboard text, after the geometry has been
-            // built. This assumes there are no more headings than branches.
+            // built; a branch without a heading gets an empty one, and extra headings are left out.
             if (GetValue(INCLUDEHEADERS, false) && H != null)
-                for (int i =0; i< H.Count; i++) dumDat[i].Insert(0, H[i]);
+                for (int i =0; i< dumDat.Count; i++) dumDat[i].Insert(0, i < H.Count ? H[i] : "");
            
 
             if (ftable)
@@ -417,11 +418,11 @@ namespace LegoPod.Text
             else
             {
                 U_Data = new List<List<string>>();
-                // Otherwise branches are columns and are transposed into rows, using the first
-                // branch's length as the row count.
-                int eachHeaderCount = dumDat.First().Count;
+                // Otherwise branches are columns and are transposed into rows, using the longest
+                // branch's length as the row count; a shorter branch gives empty cells.
+                int eachHeaderCount = dumDat.Max(u => u.Count);
                 for (int header_i = 0; header_i < eachHeaderCount; header_i++)
-                { U_Data.Add(dumDat.Select(u => u[header_i]).ToList()); }
+                { U_Data.Add(dumDat.Select(u => header_i < u.Count ? u[header_i] : "").ToList()); }
             }
 
         }

@@ -123,6 +123,27 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void CreateTableLeavesTheMissingCellsOfShortBranchesEmptyAndExtraHeadingsOutOfTheColumns()
+        {
+            Host.NewRhino();
+            var (doc, t, tsv) = Wired("a,bbb,c", "d,e");
+            tsv.Feed(2, true);
+            t.Feed(1, "H1", "H2", "H3");
+            doc.Solve();
+            Assert.Equal("H1,H2", Texts(t, 0));
+            Assert.Equal("a,bbb,c,d,e", Texts(t, 1));
+            Assert.Equal("1,-4 1,-7 1,-10 4.8,-4 4.8,-7", Anchors(t, 1));
+            Host.ClickMenu(t, "Include Headers");
+            Host.ClickMenu(t, "Copy Data To Clipboard");
+            Assert.Equal("H1\tH2\na\td\nbbb\te\nc\t", Clipboard.GetText());
+
+            // Flipped: the row of H3 has no branch, the row of d,e no third cell.
+            Host.ClickMenu(t, "Flip Table");
+            Assert.Equal("H1,H2,H3", Texts(t, 0));
+            Assert.Equal("4.2,-1 6.8,-1 10.6,-1 4.2,-4 6.8,-4", Anchors(t, 1));
+        }
+
+        [Fact]
         public void CreateTableCopiesItsDataToTheClipboardAsRowsWithOrWithoutHeaders()
         {
             Host.NewRhino();
