@@ -492,8 +492,11 @@ namespace LegoPod.Params
             return base.Write(writer);
         }
 
+        /// <summary>
+        /// A text with no object in the document has the attributes it is baked with.
+        /// </summary>
         public ObjectAttributes Attributes(RhinoDoc doc) =>
-            doc.Objects.FindId(ReferenceID).Attributes;
+            doc.Objects.FindId(ReferenceID)?.Attributes ?? TextAttribute ?? GH_Attribute.BaseAtt;
 
         public override bool LoadGeometry(RhinoDoc doc) 
         {

@@ -252,6 +252,23 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void GroupByLayerTakesTheAttributesOfAnUnbakedText()
+        {
+            var rhino = Host.NewRhino();
+            rhino.Layers.Add("L2", System.Drawing.Color.Blue);
+            var make = new Text_Create();
+            var c = new Text__Group();
+            var doc = Host.Place(make, c);
+            c.Params.Input[0].AddSource(make.Params.Output[0]);
+            make.Feed(0, Plane.WorldXY);
+            make.Feed(1, "a");
+            make.Feed(3, new GH_Attribute(new ObjectAttributes { LayerIndex = 1 }));
+            c.Feed(1, 7);
+            doc.Solve();
+            Assert.Equal(new[] { "L2" }, c.OutText(1));
+        }
+
+        [Fact]
         public void ExplodeTextGivesPlaneTypedTextSizeAndStyleOfAWiredText()
         {
             Host.NewRhino();
