@@ -47,7 +47,9 @@ namespace LegoPod.Params
 
         public override void BakeGeometry(RhinoDoc doc, List<Guid> obj_ids)
         {
+            // An item that is no text (a null entry) is left out.
             m_data.FlattenData().ForEach(i => {
+                if (i == null) return;
                 Guid id;
                 i.BakeGeometry(doc, GH_Attribute.BaseAtt, out id);
                 obj_ids.Add(id);
@@ -57,6 +59,7 @@ namespace LegoPod.Params
         public override void BakeGeometry(RhinoDoc doc, ObjectAttributes att, List<Guid> obj_ids)
         {
             m_data.FlattenData().ForEach(i => {
+                if (i == null) return;
                 Guid id;
                 i.BakeGeometry(doc, att, out id);
                 obj_ids.Add(id);

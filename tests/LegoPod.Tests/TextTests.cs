@@ -354,6 +354,20 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void TextParamBakesItsTextsPastAnItemThatIsNoText()
+        {
+            var rhino = Host.NewRhino();
+            var line = rhino.Objects.AddLine(new Line(Point3d.Origin, new Point3d(1, 0, 0)));
+            var p = new Param_Text();
+            var doc = Host.Place(p);
+            Host.SetData(p, line, AddText(rhino, "t", 1, Point3d.Origin));
+            doc.Solve();
+            var ids = new List<Guid>();
+            p.BakeGeometry(rhino, ids);
+            Assert.Equal("t", ((TextObject)rhino.Objects.FindId(ids.Single())).TextGeometry.PlainText);
+        }
+
+        [Fact]
         public void TextParamReopensWithItsComputeFormulaAndRoughUtfOptions()
         {
             Host.NewRhino();
