@@ -140,7 +140,8 @@ namespace LegoPod.Text
 
             // Each inner list is one branch of the group; in the default layout a branch is one
             // column, and in the flipped layout it is one row.
-            var dumDat = bank[current_iteration].Select(p => dataRou.EnsurePath(p).Select(i => i.Value).ToList()).ToList();
+            // A null item (a gap) is an empty cell.
+            var dumDat = bank[current_iteration].Select(p => dataRou.EnsurePath(p).Select(i => i?.Value ?? "").ToList()).ToList();
 
             Plane P = Plane.Unset;
             DA.GetData(0, ref P);

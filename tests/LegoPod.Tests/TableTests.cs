@@ -323,10 +323,16 @@ namespace LegoPod.Tests
         }
 
         [Fact]
-        public void TableGapFillerKeepsGapsWithoutFillerTakesTheLaterRepeatedFieldAndRefusesUnpairedBranches()
+        public void TableGapFillerKeepsGapsWithoutFillerThatATableShowsEmptyTakesTheLaterRepeatedFieldAndRefusesUnpairedBranches()
         {
             var (g, values) = GapFiller(new[] { "b,a,b", "c,a" }, new[] { "1,2,5", "3,4" });
             Assert.Equal("{0}2,4 {1}5,null {2}null,3", Tree(g, 1));
+            var t = new Table();
+            g.OnPingDocument().AddObject(t, false);
+            t.Feed(0, Plane.WorldXY);
+            t.Params.Input[2].AddSource(g.Params.Output[1]);
+            t.ExpireSolution(true);
+            Assert.Equal("2,4,5,,,3", Texts(t, 1));
 
             // Equal counts and paths, but a field without its value in one branch.
             values.Feed(0, "1,2,5,3", "4");
