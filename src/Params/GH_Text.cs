@@ -295,10 +295,14 @@ namespace LegoPod.Params
         public override void ClearCaches() { }
 
         /// <summary>
-        /// Shallow copy: the clone shares the same TextEntity instance.
+        /// The clone gets its own copy of the TextEntity, so restyling one leaves the other alone.
         /// </summary>
-        public override IGH_GeometricGoo DuplicateGeometry() =>
-            MemberwiseClone() as IGH_GeometricGoo;
+        public override IGH_GeometricGoo DuplicateGeometry()
+        {
+            var dup = (GH_Text)MemberwiseClone();
+            dup.m_value = m_value?.Duplicate() as TextEntity;
+            return dup;
+        }
 
         public override BoundingBox GetBoundingBox(Transform xform) =>
             m_value.GetBoundingBox(xform);
@@ -417,9 +421,9 @@ namespace LegoPod.Params
                 if (v == "UserText")
                 {
                     string ts = m.Groups[@"T"].Value;
-                    // Strips the leading comma-quote and trailing quote, e.g. ,"Key" of length 6
-                    // gives Key.
-                    var tso = ts.Substring(2, ts.Length - 3);
+                    // Strips the leading comma-quote and trailing quote, e.g. ,"Key" gives Key; a
+                    // field without the key argument gives an empty key.
+                    var tso = ts.Trim(',', '"');
 
                     txt = txt.Replace(m.Value, Rhino.Runtime.TextFields.UserText(m.Groups[@"id"].Value, tso));
                     continue;
@@ -488,8 +492,11 @@ namespace LegoPod.Params
             return base.Write(writer);
         }
 
+        /// <summary>
+        /// A text with no object in the document has the attributes it is baked with.
+        /// </summary>
         public ObjectAttributes Attributes(RhinoDoc doc) =>
-            doc.Objects.FindId(ReferenceID).Attributes;
+            doc.Objects.FindId(ReferenceID)?.Attributes ?? TextAttribute ?? GH_Attribute.BaseAtt;
 
         public override bool LoadGeometry(RhinoDoc doc) 
         {
@@ -574,9 +581,10 @@ namespace LegoPod.Params
             table.Modify(ds, ds.Index, true);
             if (!AssignStyle) return ds;
 
-            // Only text objects are restyled; the reference must resolve to a TextObject when
-            // AssignStyle is true.
+            // Only text objects are restyled; a text with no TextObject behind it (unbaked, or a
+            // dot) leaves the style written but restyles nothing.
             var txt = ReferenceTextObject(doc);
+            if (txt == null) return ds;
             var ann = txt.AnnotationGeometry;
             ann.DimensionStyleId = ds.Id;
             ann.SetOverrideDimStyle(ds);
@@ -594,9 +602,8 @@ namespace LegoPod.Params
 
         public void SetStyle(DimensionStyle o)
         {
-            // When Value is null, Text reads m_value.PlainText and throws before a new entity is
-            // made.
-            if(Value == null) Value = new TextEntity() { PlainText = Text };
+            // When Value is null there is no text to keep, so a new empty entity is made.
+            if(Value == null) Value = new TextEntity() { PlainText = "" };
             Value.DimensionStyleId = o.Id;
             Value.Font = o.Font;
             Value.ClearPropertyOverrides();

@@ -47,7 +47,9 @@ namespace LegoPod.Params
 
         public override void BakeGeometry(RhinoDoc doc, List<Guid> obj_ids)
         {
+            // An item that is no text (a null entry) is left out.
             m_data.FlattenData().ForEach(i => {
+                if (i == null) return;
                 Guid id;
                 i.BakeGeometry(doc, GH_Attribute.BaseAtt, out id);
                 obj_ids.Add(id);
@@ -57,6 +59,7 @@ namespace LegoPod.Params
         public override void BakeGeometry(RhinoDoc doc, ObjectAttributes att, List<Guid> obj_ids)
         {
             m_data.FlattenData().ForEach(i => {
+                if (i == null) return;
                 Guid id;
                 i.BakeGeometry(doc, att, out id);
                 obj_ids.Add(id);
@@ -126,15 +129,12 @@ namespace LegoPod.Params
         protected override void OnVolatileDataCollected()
         {
             base.OnVolatileDataCollected();
-            // When either option is on, the data is duplicated before the items are changed, so
-            // the items coming from upstream are not modified.
-            if (Rough || Computing)
-            {
-                m_data = m_data.Duplicate();
-            }
+            // The data is duplicated before the items are changed, so the items coming from
+            // upstream are not modified, whether the options are on or off.
+            m_data = m_data.Duplicate();
 
-            m_data.FlattenData().ForEach(i => i.SetComputing(_computing));
-            m_data.FlattenData().ForEach(i => i.SetRough(_rough));
+            m_data.FlattenData().ForEach(i => i?.SetComputing(_computing));
+            m_data.FlattenData().ForEach(i => i?.SetRough(_rough));
         }
 
         public override bool Read(GH_IReader reader)

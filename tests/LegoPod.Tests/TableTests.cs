@@ -110,6 +110,40 @@ namespace LegoPod.Tests
         }
 
         [Fact]
+        public void CreateTableGivesABranchBeyondTheHeadingsAColumnAsWideAsItsValues()
+        {
+            Host.NewRhino();
+            var (doc, t, _) = Wired("a,bbb,c", "cc,d,eeee");
+            t.Feed(1, "H1", "H2");
+            doc.Solve();
+            Assert.Equal("1,-1 4.2,-1", Anchors(t, 0));
+            Assert.Equal("a,cc,bbb,d,c,eeee", Texts(t, 1));
+            Assert.Equal("1,-4 1,-7 4.2,-4 4.2,-7 8,-4 8,-7", Anchors(t, 1));
+            Assert.Equal("3.2,0>3.2,-9 7,0>7,-9", Lines(t, 4));
+        }
+
+        [Fact]
+        public void CreateTableLeavesTheMissingCellsOfShortBranchesEmptyAndExtraHeadingsOutOfTheColumns()
+        {
+            Host.NewRhino();
+            var (doc, t, tsv) = Wired("a,bbb,c", "d,e");
+            tsv.Feed(2, true);
+            t.Feed(1, "H1", "H2", "H3");
+            doc.Solve();
+            Assert.Equal("H1,H2", Texts(t, 0));
+            Assert.Equal("a,bbb,c,d,e", Texts(t, 1));
+            Assert.Equal("1,-4 1,-7 1,-10 4.8,-4 4.8,-7", Anchors(t, 1));
+            Host.ClickMenu(t, "Include Headers");
+            Host.ClickMenu(t, "Copy Data To Clipboard");
+            Assert.Equal("H1\tH2\na\td\nbbb\te\nc\t", Clipboard.GetText());
+
+            // Flipped: the row of H3 has no branch, the row of d,e no third cell.
+            Host.ClickMenu(t, "Flip Table");
+            Assert.Equal("H1,H2,H3", Texts(t, 0));
+            Assert.Equal("4.2,-1 6.8,-1 10.6,-1 4.2,-4 6.8,-4", Anchors(t, 1));
+        }
+
+        [Fact]
         public void CreateTableCopiesItsDataToTheClipboardAsRowsWithOrWithoutHeaders()
         {
             Host.NewRhino();
@@ -289,10 +323,16 @@ namespace LegoPod.Tests
         }
 
         [Fact]
-        public void TableGapFillerKeepsGapsWithoutFillerTakesTheLaterRepeatedFieldAndRefusesUnpairedBranches()
+        public void TableGapFillerKeepsGapsWithoutFillerThatATableShowsEmptyTakesTheLaterRepeatedFieldAndRefusesUnpairedBranches()
         {
             var (g, values) = GapFiller(new[] { "b,a,b", "c,a" }, new[] { "1,2,5", "3,4" });
             Assert.Equal("{0}2,4 {1}5,null {2}null,3", Tree(g, 1));
+            var t = new Table();
+            g.OnPingDocument().AddObject(t, false);
+            t.Feed(0, Plane.WorldXY);
+            t.Params.Input[2].AddSource(g.Params.Output[1]);
+            t.ExpireSolution(true);
+            Assert.Equal("2,4,5,,,3", Texts(t, 1));
 
             // Equal counts and paths, but a field without its value in one branch.
             values.Feed(0, "1,2,5,3", "4");
@@ -301,13 +341,16 @@ namespace LegoPod.Tests
         }
 
         [Fact]
-        public void TableTsvDataWrapsTheFormatKeepsInputPathsAndTakesColumnsFromTheFirstLine()
+        public void TableTsvDataWrapsTheFormatKeepsInputPathsAndTakesColumnsFromTheFirstLineLeavingShortLinesEmpty()
         {
             Host.NewRhino();
             var tsv = Tsv(5, new[] { "a,b", "c,d,x" }, "e,f");
             Host.Place(tsv).Solve();
             Assert.Equal("CSV", tsv.Message);
             Assert.Equal("{0;0}a,c {0;1}b,d {1;0}e {1;1}f", Tree(tsv, 0));
+            tsv.Feed(0, "a,b,c", "d");
+            tsv.ExpireSolution(true);
+            Assert.Equal("{0;0}a,d {0;1}b, {0;2}c,", Tree(tsv, 0));
         }
     }
 }

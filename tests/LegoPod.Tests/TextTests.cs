@@ -112,7 +112,7 @@ namespace LegoPod.Tests
         }
 
         [Fact]
-        public void EditTextCommitsContentHeightAndStyleOfTextsAndDotsAtTheNextSolution()
+        public void EditTextCommitsContentHeightAndStyleOfTextsAndDotsAtTheNextSolutionEachOfOneTextAndSkipsNoText()
         {
             var rhino = Host.NewRhino();
             var text = AddText(rhino, "old", 1, Point3d.Origin);
@@ -138,6 +138,16 @@ namespace LegoPod.Tests
             doc.Solve();
             edited = ((TextObject)rhino.Objects.FindId(text)).TextGeometry;
             Assert.Equal(("styled", "Named"), (edited.PlainText, edited.DimensionStyle.Name));
+
+            // One text with two style names writes both; an object that is no text is skipped.
+            Pick(c.Params.Input[0], text);
+            c.Feed(3, "S1", "S2");
+            Host.PressButton(c);
+            doc.Solve();
+            Assert.NotNull(rhino.DimStyles.FindName("S1"));
+            c.Feed(0, rhino.Objects.AddLine(new Line(Point3d.Origin, new Point3d(1, 0, 0))));
+            Host.PressButton(c);
+            doc.Solve();
         }
 
         [Fact]
@@ -161,6 +171,36 @@ namespace LegoPod.Tests
             Assert.Equal(2, rhino.DimStyles.Count);
         }
     
+        [Fact]
+        public void StyleFromTextWritesEachNameOfOneTextSkipsItemsThatAreNoTextAndTakesUnbakedTexts()
+        {
+            var rhino = Host.NewRhino();
+            var text = AddText(rhino, "big", 3, Point3d.Origin);
+            var make = new Text_Create();
+            var c = new Text_To_Style();
+            var doc = Host.Place(make, c);
+            Pick(c.Params.Input[0], text);
+            c.Feed(1, "A", "B");
+            Host.PressButton(c);
+            doc.Solve();
+            Assert.Equal(new double?[] { 3, 3 }, new[] { "A", "B" }.Select(n => rhino.DimStyles.FindName(n)?.TextHeight));
+
+            c.Feed(0, rhino.Objects.AddLine(new Line(Point3d.Origin, new Point3d(1, 0, 0))));
+            c.ExpireSolution(true);
+            Assert.Empty(c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+
+            // An unbaked text writes its style and restyles nothing.
+            make.Feed(0, Plane.WorldXY);
+            make.Feed(1, "t");
+            make.Feed(2, 2.0);
+            c.Params.Input[0].AddSource(make.Params.Output[0]);
+            c.Feed(1, "Inline");
+            make.ExpireSolution(true);
+            Host.PressButton(c);
+            doc.Solve();
+            Assert.Equal(2.0, rhino.DimStyles.FindName("Inline").TextHeight);
+        }
+
         [Fact]
         public void GroupByPatternSplitsMatchedByKeyFromUnmatched()
         {
@@ -209,6 +249,23 @@ namespace LegoPod.Tests
                 "Font-Family: Arial = a1,a2,b1",
                 "Color: Color [Red] = a1,a2 | Color [Blue] = b1",
                 "Layer: Default = a1 | L2 = a2,b1" }, keys);
+        }
+
+        [Fact]
+        public void GroupByLayerTakesTheAttributesOfAnUnbakedText()
+        {
+            var rhino = Host.NewRhino();
+            rhino.Layers.Add("L2", System.Drawing.Color.Blue);
+            var make = new Text_Create();
+            var c = new Text__Group();
+            var doc = Host.Place(make, c);
+            c.Params.Input[0].AddSource(make.Params.Output[0]);
+            make.Feed(0, Plane.WorldXY);
+            make.Feed(1, "a");
+            make.Feed(3, new GH_Attribute(new ObjectAttributes { LayerIndex = 1 }));
+            c.Feed(1, 7);
+            doc.Solve();
+            Assert.Equal(new[] { "L2" }, c.OutText(1));
         }
 
         [Fact]
@@ -294,6 +351,20 @@ namespace LegoPod.Tests
                 if (back.IsReferencedGeometry) back.LoadGeometry(rhino);
                 Assert.Equal((goo.ReferenceID, goo.IsDot, goo.Text, goo.Value.Plane.Origin), (back.ReferenceID, back.IsDot, back.Text, back.Value.Plane.Origin));
             }
+        }
+
+        [Fact]
+        public void TextParamBakesItsTextsPastAnItemThatIsNoText()
+        {
+            var rhino = Host.NewRhino();
+            var line = rhino.Objects.AddLine(new Line(Point3d.Origin, new Point3d(1, 0, 0)));
+            var p = new Param_Text();
+            var doc = Host.Place(p);
+            Host.SetData(p, line, AddText(rhino, "t", 1, Point3d.Origin));
+            doc.Solve();
+            var ids = new List<Guid>();
+            p.BakeGeometry(rhino, ids);
+            Assert.Equal("t", ((TextObject)rhino.Objects.FindId(ids.Single())).TextGeometry.PlainText);
         }
 
         [Fact]
