@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Drawing;
 using Grasshopper.Kernel;
 using LegoPod.Kernel;
@@ -57,8 +59,21 @@ namespace LegoPod.Tools
             // The "All" input defaults to true, so subfolders are searched unless it is turned
             // off.
             var se = setting ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-            // The enumeration is lazy, so the folder is only read when the output list is filled.
-            DA.SetDataList(0, Directory.EnumerateFiles(la, fa, se));
+            DA.SetDataList(0, Files(la, fa, se));
+        }
+
+        /// <summary>
+        /// The files of a folder, and with AllDirectories those of its subfolders; a subfolder that
+        /// can't be read is skipped, so the rest of the result stays.
+        /// </summary>
+        static List<string> Files(string folder, string pattern, SearchOption se)
+        {
+            var files = Directory.GetFiles(folder, pattern).ToList();
+            if (se == SearchOption.AllDirectories)
+                foreach (var sub in Directory.GetDirectories(folder))
+                    try { files.AddRange(Files(sub, pattern, se)); }
+                    catch (UnauthorizedAccessException) { }
+            return files;
         }
         #endregion
     }
