@@ -61,10 +61,14 @@ base("Paint Attribute", "Paint", "Change the attribute of a Referenced Geometrie
       if (!Activate)
         return;
 
+                // An id not in the document has no object to paint.
+                if (Server.ActiveRhinoDoc.Objects.FindId(id) == null)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "No Rhino object with this id");
+                    return;
+                }
                 // Changes the document straight away during the solution, not in Backeron.
                 att.ApplyOn(Server.ActiveRhinoDoc, id);
-                // ObjRef.Object() returns null for an id not in the document, so this line then
-                // throws.
                 var msg = new Rhino.DocObjects.ObjRef(id).Object().ObjectType.ToString() + " -> " + att?.ToString();
       DA.SetData(0, msg);
     }

@@ -78,7 +78,7 @@ namespace LegoPod.Attributes
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             GH_Attribute Input = null;
-            DA.GetData(0, ref Input);
+            if (!DA.GetData(0, ref Input)) return;
 
             ObjectAttributes _input = Input.Value;
 

@@ -63,6 +63,7 @@ namespace LegoPod.Kernel
             if (index == -1)
                 throw new Exception("Couldnt fine a material with such name");
             Value = m;
+            MatSource = MSource.Reference;
             Desciption = "From Name";
         }
 
@@ -127,8 +128,9 @@ namespace LegoPod.Kernel
                     {
                         var rend = RenderContent.FromId(Server.ActiveRhinoDoc, material.RdkMaterialId) as RenderMaterial;
                         // The render material is looked up by name in the material table. A name
-                        // that is not found makes Value null and the following line throws.
-                        Value = FromString(rend.Name);
+                        // that is not found there fails the cast.
+                        Value = FromString(rend?.Name);
+                        if (Value == null) return false;
                         index = Value.Index;
                         Desciption = "From Reference";
                         return true;
@@ -200,14 +202,15 @@ namespace LegoPod.Kernel
         public override bool CastTo<Q>(ref Q target)
         {
             // Each check is a type test on Q, so a Q that can hold GH_Colour, such as IGH_Goo,
-            // always gets the colour. A null Value throws here.
-            if (typeof(Q).IsAssignableFrom(typeof(GH_Colour)))
+            // always gets the colour. A by-layer or by-parent tag colour (null Value) has no colour
+            // or id to give.
+            if (typeof(Q).IsAssignableFrom(typeof(GH_Colour)) && Value != null)
             {
                 target = (Q)(object)new GH_Colour(Value.DiffuseColor);
                 return true;
             }
 
-            if (typeof(Q).IsAssignableFrom(typeof(GH_Guid)))
+            if (typeof(Q).IsAssignableFrom(typeof(GH_Guid)) && Value != null)
             {
                 target = (Q)(object)new GH_Guid(Value.Id);
                 return true;

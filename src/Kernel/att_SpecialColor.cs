@@ -64,9 +64,9 @@ namespace LegoPod.Kernel
 
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
         {
-            // Only the Wires channel gets the custom capsule; the other channels use the base
+            // Only the Objects channel gets the custom capsule; the other channels use the base
             // rendering.
-            if (channel != GH_CanvasChannel.Wires)
+            if (channel != GH_CanvasChannel.Objects)
             {
                 base.Render(canvas, graphics, channel);
                 return;
@@ -95,6 +95,8 @@ namespace LegoPod.Kernel
             int ind = clickrects.ToList().FindIndex(i => i.Contains(e.CanvasLocation));
             if (ind < 0) return base.RespondToMouseDown(sender, e);
 
+            // The undo record is taken before mod changes, so undo brings back the earlier choice.
+            Owner.RecordUndoEvent("Color.S");
             Owner.mod = (byte)ind;
             Owner.ExpireSolution(true);
             return GH_ObjectResponse.Release;

@@ -75,6 +75,8 @@ namespace LegoPod.Params
             {
                 Reset(IsNew); ;
             }
+
+            public Change Copy() => (Change)MemberwiseClone();
         }
 
         public static List<string> GetEnumNames<T>()
@@ -174,10 +176,9 @@ namespace LegoPod.Params
         public GH_Attribute(ObjectAttributes val, Change cangeset) { Overrides = cangeset; Value = val; }
         public GH_Attribute(ObjectAttributes val, Change cangeset, string madef) { Overrides = cangeset; Value = val; matdef = madef; }
         /// <summary>
-        /// this() has already assigned BaseAtt once, and the second assignment then reads Value
-        /// again.
+        /// The name is set on m_value first, so the Value assignment builds the description with it.
         /// </summary>
-        public GH_Attribute(string n) : this() { Value = BaseAtt; Value.Name = n; }
+        public GH_Attribute(string n) : this() { Overrides.name = true; m_value.Name = n; Value = m_value; }
         public GH_Attribute(ObjectAttributes val, Change cangeset, string madef,GH_Dictionary dico) { Overrides = cangeset; Value = val; matdef = madef; SetupData(dico); }
         /// <summary>
         /// Writes the dictionary keys straight onto Value without merging. dico.MergingMethod is
@@ -313,7 +314,7 @@ namespace LegoPod.Params
         /// </summary>
         public static Layer DiscoverLayer(string name)
         {
-            return DiscoverLayer(Regex.Split(name, @":+").Select(i => i.Trim()).ToList(), Color.Black);
+            return DiscoverLayer(Regex.Split(name, @":+").Select(i => i.Trim()).Where(i => i != "").ToList(), Color.Black);
         }
 
         /// <summary>
@@ -325,18 +326,23 @@ namespace LegoPod.Params
         {
             var layerT = Server.ActiveRhinoDoc.Layers;
             string name = names.Last();
-            names.Remove(name);
+            names.RemoveAt(names.Count - 1);
             Layer t = layerT.FindName(name);
             if (t == null) t = layerT[layerT.Add(name, color)];
             if (!names.Any()) return t;
 
-            t.ParentLayerId = DiscoverLayer(names, color).Id;
+            Layer p = DiscoverLayer(names, color);
+            // A layer that already is p or one of its parents (a name met again in the path) keeps
+            // its parent, so no layer becomes its own ancestor.
+            for (int i = p.Index; i != -1; i = layerT.Find(layerT[i].ParentLayerId, true, -1))
+                if (i == t.Index) return t;
+            t.ParentLayerId = p.Id;
             return t;
         }
 
         public Layer SetLayer(string name)
         {
-            List<string> names = Regex.Split(name, @":+").Select(i => i.Trim()).ToList();
+            List<string> names = Regex.Split(name, @":+").Select(i => i.Trim()).Where(i => i != "").ToList();
             // New layers take the object colour only if a colour override is already set.
             Color color = Overrides.color ? Value.ObjectColor : System.Drawing.Color.Black;
             Layer t = DiscoverLayer(names, color);
@@ -373,7 +379,7 @@ namespace LegoPod.Params
             }
             if (typeof(Q).IsAssignableFrom(typeof(GH_Boolean)))
             {
-                target = (Q)(object)m_value.ObjectColor;
+                target = (Q)(object)new GH_Boolean(m_value.Visible);
                 return true;
             }
             if (typeof(Q).IsAssignableFrom(typeof(GH_Guid)))
@@ -428,8 +434,7 @@ namespace LegoPod.Params
             GH_Number gn = source as GH_Number;
             if (gn != null)
             {
-                // The number is truncated to an int, so 0.35 becomes 0.
-                int j = (int)gn.Value;
+                double j = gn.Value;
                 Overrides.thickness = true;
                 val.PlotWeight = j;
                 val.PlotWeightSource = ObjectPlotWeightSource.PlotWeightFromObject;
@@ -473,9 +478,10 @@ namespace LegoPod.Params
             GH_Material gmat = source as GH_Material;
             if (gmat != null)
             {
-                Overrides.material = true;
+                Overrides.color = true;
                 DisplayMaterial dm = gmat.Value;
                 val.ObjectColor = dm.Diffuse;
+                val.ColorSource = ObjectColorSource.ColorFromObject;
                 Value = val;
                 matdef = "From GH.Mat";
                 return true;
@@ -554,12 +560,14 @@ namespace LegoPod.Params
 
 
         /// <summary>
-        /// A shallow copy: the ObjectAttributes and the Overrides object stay shared with the
-        /// original.
+        /// The copy has its own ObjectAttributes and Overrides, so changing it leaves the original as it was.
         /// </summary>
         public override IGH_Goo Duplicate()
         {
-            return (MemberwiseClone() as IGH_Goo);
+            GH_Attribute d = (GH_Attribute)MemberwiseClone();
+            d.m_value = m_value?.Duplicate();
+            d.Overrides = Overrides.Copy();
+            return d;
         }
 
         public string LayerName()

@@ -18,9 +18,10 @@ namespace LegoPod.Params
 
         public override IGH_Goo Duplicate()
         {
-            // MemberwiseClone copies the reference, so the duplicate shares its dictionary with
-            // this instance.
-            return MemberwiseClone() as IGH_Goo;
+            // The duplicate gets its own copy of the dictionary, so adding to it leaves this one alone.
+            GH_Dictionary d = (GH_Dictionary)MemberwiseClone();
+            if (m_value != null) d.m_value = new Dictionary<string, string>(m_value);
+            return d;
         }
         public GH_Dictionary()
         {
@@ -42,9 +43,10 @@ namespace LegoPod.Params
         }
         public GH_Dictionary(Guid id)
         {
-            // Find returns null for an id not in the active document, which makes this line throw
-            // rather than produce an empty dictionary.
-            ArchivableDictionary a = Server.ActiveRhinoDoc.Objects.Find(id).Attributes.UserDictionary;
+            // Find returns null for an id not in the active document, which leaves the value
+            // null, so the dictionary is not valid.
+            ArchivableDictionary a = Server.ActiveRhinoDoc.Objects.Find(id)?.Attributes.UserDictionary;
+            if (a == null) return;
             m_value = m_value = a.Keys
                 .Zip(a.Values, (k, v) => new KeyValuePair<string, string>(k, v.ToString()))
                 .ToDictionary(i => i.Key, i => i.Value);
@@ -114,7 +116,9 @@ namespace LegoPod.Params
                     // from; plain geometry is rejected.
                     if (o.IsReferencedGeometry && o.IsReferencedGeometry)
                     {
-                        dictionary = Server.ActiveRhinoDoc.Objects.Find(o.ReferenceID).Attributes.UserDictionary;
+                        // A deleted object is not found, and the cast fails.
+                        dictionary = Server.ActiveRhinoDoc.Objects.Find(o.ReferenceID)?.Attributes.UserDictionary;
+                        if (dictionary == null) return false;
                         m_value = m_value = dictionary.Keys
                             .Zip(dictionary.Values, (k, v) => new KeyValuePair<string, string>(k, v.ToString()))
                             .ToDictionary(i => i.Key, i => i.Value);

@@ -42,7 +42,6 @@ namespace LegoPod.Params
         /// </summary>
         protected override void CollectVolatileData_Custom()
         {
-            base.RecordUndoEvent("Color.S");
             m_data.Clear();
             m_data.Append(new GH_Colour(setcol[mod]));
         }

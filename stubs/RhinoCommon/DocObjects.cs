@@ -37,6 +37,7 @@ namespace Rhino.DocObjects
         public int MaterialIndex { get; set; } = -1;
         public ObjectMaterialSource MaterialSource { get; set; }
         public ObjectDecoration ObjectDecoration { get; set; }
+        public bool Visible { get; set; } = true;
         public ArchivableDictionary UserDictionary => _userDictionary;
         public int UserStringCount => _userStrings.Count;
         internal List<int> GroupIndices = new List<int>();

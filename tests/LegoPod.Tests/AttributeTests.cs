@@ -158,6 +158,11 @@ namespace LegoPod.Tests
             Host.ClickMenu(c.Params.Input[3], "Tile");
             Assert.Equal(rhino.Materials.Find("Tile", true), Att(c).Value.MaterialIndex);
             Assert.Equal(ObjectMaterialSource.MaterialFromObject, Att(c).Value.MaterialSource);
+            // So is a material made from its name.
+            c.Feed(3, new MatGoo("Brick"));
+            c.ExpireSolution(true);
+            Assert.Equal(rhino.Materials.Find("Brick", true), Att(c).Value.MaterialIndex);
+            Assert.Equal(ObjectMaterialSource.MaterialFromObject, Att(c).Value.MaterialSource);
         }
 
         [Fact]
@@ -226,6 +231,27 @@ namespace LegoPod.Tests
             build.ExpireSolution(true);
             Assert.Equal("2", rhino.Objects.FindId(id).Attributes.GetUserString("n"));
             Assert.EndsWith("UserData", c.OutText(0).Single());
+        }
+
+        [Fact]
+        public void PaintAttributeGivesAGhMaterialsColourAndWarnsOnAnIdNotInTheDocument()
+        {
+            var rhino = Host.NewRhino();
+            var id = Thing(rhino, "keep");
+            var c = new Att_Paint();
+            Host.Place(c);
+            c.Feed(0, id);
+            c.Feed(1, new GH_Material(new DisplayMaterial(Color.Blue, 0)));
+            c.OnPingDocument().Solve();
+            Host.PressButton(c);
+            var att = rhino.Objects.FindId(id).Attributes;
+            Assert.Equal(Color.Blue.ToArgb(), att.ObjectColor.ToArgb());
+            Assert.Equal(ObjectColorSource.ColorFromObject, att.ColorSource);
+
+            rhino.Objects.Delete(id, true);
+            Host.PressButton(c);
+            Assert.Empty(c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.Single(c.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
         }
 
         [Fact]
@@ -362,7 +388,7 @@ namespace LegoPod.Tests
             Assert.Equal("Q", rhino.Layers[a[1].Value.LayerIndex].Name);
             Assert.Equal("Layer→P:Q", a[1].ToString());
             Assert.Equal(ObjectColorSource.ColorFromMaterial, a[2].Value.ColorSource);
-            Assert.Equal(2.0, a[3].Value.PlotWeight);
+            Assert.Equal(2.7, a[3].Value.PlotWeight);
             Assert.Equal(rhino.Materials.Find("Brick", true), a[4].Value.MaterialIndex);
             Assert.Equal(Color.Olive.ToArgb(), a[4].Value.ObjectColor.ToArgb());
             Assert.Equal("v", a[5].Value.GetUserString("k"));
@@ -375,6 +401,11 @@ namespace LegoPod.Tests
             g.AddSource(p);
             g.ExpireSolution(true);
             Assert.Equal(id, ((GH_Guid)g.VolatileData.AllData(true).ElementAt(6)).Value);
+            var visible = new Param_Boolean();
+            p.OnPingDocument().AddObject(visible, false);
+            visible.AddSource(p);
+            visible.ExpireSolution(true);
+            Assert.All(visible.VolatileData.AllData(true), i => Assert.True(((GH_Boolean)i).Value));
 
             rhino.Objects.Select(id);
             Host.ClickMenu(p, "Set one Attribute");
@@ -395,6 +426,15 @@ namespace LegoPod.Tests
 
             Assert.Equal("w", Att(c).Value.GetUserString("u"));
             Assert.Null(Att(c).Value.GetUserString("a"));
+            // Referenced geometry whose object was deleted gives no dictionary.
+            var pt = new Param_Point();
+            c.OnPingDocument().AddObject(pt, false);
+            rhino.Objects.Delete(id, true);
+            pt.SetPersistentData(new GH_Point(new Point3d()) { ReferenceID = id });
+            c.Params.Input[6].RemoveAllSources();
+            c.Params.Input[6].AddSource(pt);
+            c.ExpireSolution(true);
+            Assert.Null(Att(c).Value.GetUserString("u"));
         }
 
         [Fact]
@@ -415,6 +455,13 @@ namespace LegoPod.Tests
             Assert.Equal(MatGoo.MSource.ByParrent, m[2].MatSource);
             Assert.Equal(MatGoo.MSource.ByLayer, m[3].MatSource);
             Assert.Equal(3, rhino.Materials.Count());
+            // A by-parent material has no colour to give.
+            var colour = new Param_Colour();
+            p.OnPingDocument().AddObject(colour, false);
+            colour.AddSource(p);
+            colour.ExpireSolution(true);
+            Assert.Equal(Color.Red.ToArgb(), ((GH_Colour)colour.VolatileData.AllData(false).First()).Value.ToArgb());
+            Assert.Null(colour.VolatileData.AllData(false).ElementAt(2));
 
             Host.ClickMenu(p, "Brick");
             var single = (MatGoo)p.VolatileData.AllData(false).Single();
@@ -435,7 +482,11 @@ namespace LegoPod.Tests
             var cell = p.Attributes.Bounds;
             // second radio cell: border 7, row height (70 - 14) / 3
             var at = new PointF(cell.Left + 7 + 9, cell.Top + 7 + 56f / 3 + 9);
+            p.OnPingDocument().Solve();
+            Assert.Empty(p.OnPingDocument().UndoRecords);
             p.Attributes.RespondToMouseDown(new GH_Canvas { Document = p.OnPingDocument() }, new GH_CanvasMouseEvent(MouseButtons.Left, at));
+            // Only the click is an undo step, not each solution.
+            Assert.Equal(new[] { "SPC: Color.S" }, p.OnPingDocument().UndoRecords);
 
             Assert.Equal(1, p.mod);
             Assert.Equal(SColors.ByParent, ((GH_Colour)p.VolatileData.AllData(true).Single()).Value);
@@ -497,6 +548,13 @@ namespace LegoPod.Tests
             Assert.Equal(4, rhino.Layers.Count());
             a.SetLayer("B");
             Assert.Equal("A:B", a.LayerName());
+
+            // A name met again in the path, or a parent that already sits below, is never made its own ancestor.
+            var p = new Param_Attribute();
+            Host.Place(p);
+            p.SetPersistentData(new GH_String("%D::D"), new GH_String("%B::A"));
+            p.OnPingDocument().Solve();
+            Assert.Equal(new[] { "Layer→D", "Layer→A" }, p.VolatileData.AllData(true).Select(i => i.ToString()));
         }
     }
 }
