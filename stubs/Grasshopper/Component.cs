@@ -168,7 +168,7 @@ namespace Grasshopper.Kernel
             ClearData();
             foreach (var p in Params.Input)
             {
-                (p as GH_ActiveObject)?.ClearRuntimeMessages();
+                p.ClearRuntimeMessages();
                 p.CollectData();
                 foreach (var level in new[] { GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Error })
                 {

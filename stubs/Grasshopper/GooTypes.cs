@@ -298,9 +298,8 @@ namespace Grasshopper.Kernel.Types
                         m_value = n.Length == 3 ? Color.FromArgb(n[0], n[1], n[2]) : Color.FromArgb(n[0], n[1], n[2], n[3]);
                         return true;
                     }
-                    var named = Color.FromName(s.Value.Trim());
-                    m_value = named;
-                    return named.IsKnownColor;
+                    m_value = Color.FromName(s.Value.Trim());
+                    return m_value.IsKnownColor;
                 default:
                     return base.CastFrom(source);
             }
