@@ -16,9 +16,8 @@ namespace Rhino.Geometry
             Origin = origin;
             _x = xDirection;
             _x.Unitize();
-            var z = Vector3d.CrossProduct(xDirection, yDirection);
-            z.Unitize();
-            _z = z;
+            _z = Vector3d.CrossProduct(xDirection, yDirection);
+            _z.Unitize();
             _y = Vector3d.CrossProduct(_z, _x);
             _y.Unitize();
         }
@@ -28,10 +27,9 @@ namespace Rhino.Geometry
             Origin = origin;
             _z = normal;
             _z.Unitize();
-            var x = new Vector3d();
-            x.PerpendicularTo(_z);
-            x.Unitize();
-            _x = x;
+            _x = new Vector3d();
+            _x.PerpendicularTo(_z);
+            _x.Unitize();
             _y = Vector3d.CrossProduct(_z, _x);
         }
 
