@@ -55,15 +55,15 @@ namespace LegoPod.Hatch
         string FillParameter(Param_Integer w)
         {
             // With patterns named "A", "", "B", "B" gets 2, its index in the table.
-            List<z<int, string>> tik = Server.ActiveRhinoDoc
+            List<z<int, string>> patterns = Server.ActiveRhinoDoc
                 .HatchPatterns.ToList()
                 .Where(i => i.Name != "")
                 .Select(x => new z<int, string>(x.Index, x.Name)).ToList();
             StringBuilder sb = new StringBuilder("Hatching Pattern index: \n");
-            tik.ForEach(i => sb.Append(string.Format("\n  {0:00}: {1}", i.index, i.name)));
-            if (tik.Count > 0)
+            patterns.ForEach(i => sb.Append(string.Format("\n  {0:00}: {1}", i.index, i.name)));
+            if (patterns.Count > 0)
             {
-                tik.ForEach(i => w.AddNamedValue(i.name, i.index));
+                patterns.ForEach(i => w.AddNamedValue(i.name, i.index));
             }
             w.Description = sb.ToString();
             return sb.ToString();
@@ -110,12 +110,12 @@ namespace LegoPod.Hatch
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            bool sw = true;
+            bool bake = true;
 
             //1.Curve
             List<Curve> cs = new List<Curve>();
             DA.GetDataList(0, cs);
-            // Null and open curves are dropped before Hatch.Create. If none are left, temp is
+            // Null and open curves are dropped before Hatch.Create. If none are left, hatches is
             // empty and the component outputs nothing.
             cs = cs.Where(i => (i != null) && (i.IsClosed)).ToList();
 
@@ -136,7 +136,7 @@ namespace LegoPod.Hatch
             var index = (DA.GetData(1, ref p)) ? p.Value.Index : 0;
             DA.GetData(3, ref scale);
             DA.GetData(2, ref angle);
-            var temp = Rhino.Geometry.Hatch.Create(cs, index, angle, scale, GH_Attribute.Tolerance).ToList();
+            var hatches = Rhino.Geometry.Hatch.Create(cs, index, angle, scale, GH_Attribute.Tolerance).ToList();
 
             //3.origin(0,0,0)
             Point3d origin = Point3d.Origin;
@@ -144,21 +144,21 @@ namespace LegoPod.Hatch
             // Hatch.Create is kept.
             if (DA.GetData(4, ref origin))
             {
-                temp.ForEach(i => i.BasePoint = origin);
+                hatches.ForEach(i => i.BasePoint = origin);
             }
 
 
             //4.Additional Stuff
             Color color = GH_Attribute.GetColor(att);
 
-            DA.GetData("Bake", ref sw);
+            DA.GetData("Bake", ref bake);
 
 
             #region // 5.output //
 
             // output is a lazy query. Both AddRange and SetDataList enumerate it, so each one gets
             // its own set of GH_Hatch objects.
-            var output = temp.Select(i => new GH_Hatch(i) { Switch = sw, Col = color, Att = att });
+            var output = hatches.Select(i => new GH_Hatch(i) { Switch = bake, Col = color, Att = att });
             bank.AddRange(output);
             DA.SetDataList(0, output);
             #endregion

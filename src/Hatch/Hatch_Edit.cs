@@ -53,17 +53,17 @@ namespace LegoPod.Hatch {
 
 		protected override void SolveInstance(GH.IGH_DataAccess DA) {
 
-			GH_Hatch gGb0 = null;
-			// Without a hatch, gGb0 stays null and reading its Value throws.
-			DA.GetData (0, ref gGb0);
+			GH_Hatch hatchGoo = null;
+			// Without a hatch, hatchGoo stays null and reading its Value throws.
+			DA.GetData (0, ref hatchGoo);
 
 
-			var gain = 1.0;
+			var scale = 1.0;
 			var angl = 0.0;
 			// The starting values serve only as holders; each field changes only when its input
 			// has data.
 			Params.Pattern_Goo pat = new Params.Pattern_Goo ();
-			var hat = gGb0.Value;
+			var hat = hatchGoo.Value;
 
 			if (DA.GetData (1, ref pat)) {
 				hat.PatternIndex = pat.Value.Index;
@@ -71,14 +71,14 @@ namespace LegoPod.Hatch {
 			if (DA.GetData (2, ref angl)) {
 				hat.PatternRotation = angl;
 			}
-			if (DA.GetData (3, ref gain)) {
-				hat.PatternScale = gain;
+			if (DA.GetData (3, ref scale)) {
+				hat.PatternScale = scale;
 			}
 
 
 			// Edited hatches are kept until the button triggers Task, which commits them all to
 			// the document.
-			bank.Add (gGb0);
+			bank.Add (hatchGoo);
 		}
 
 		protected override System.Drawing.Bitmap Icon => Properties.Resources.Hatch_Modify;

@@ -40,19 +40,19 @@ namespace LegoPod.Hatch {
 
 		protected override void SolveInstance(GH.IGH_DataAccess DA) {
 
-			Params.GH_Hatch gGb0 = null;
-			// Without an input hatch, gGb0 stays null and the calls below throw.
-			DA.GetData (0, ref gGb0);
+			Params.GH_Hatch hatch = null;
+			// Without an input hatch, hatch stays null and the calls below throw.
+			DA.GetData (0, ref hatch);
 
-			// Returns the boundary curves and sets A to the hatch area in the same call.
-			var h = gGb0.GetBaundary (out double A);
+			// Returns the boundary curves and sets area to the hatch area in the same call.
+			var h = hatch.GetBaundary (out double area);
 			DA.SetDataList (0, h);
-			DA.SetData (1, gGb0.Pattern);
-			DA.SetData (2, gGb0.Scale);
-			DA.SetData (3, gGb0.Rotation);
-			DA.SetData (4, A);
+			DA.SetData (1, hatch.Pattern);
+			DA.SetData (2, hatch.Scale);
+			DA.SetData (3, hatch.Rotation);
+			DA.SetData (4, area);
 			// Lines drawn by the pattern inside the boundary, apart from the outline curves.
-			DA.SetDataList (5, gGb0.PatternLines);
+			DA.SetDataList (5, hatch.PatternLines);
 
 		}
 
