@@ -91,29 +91,29 @@ namespace LegoPod.Params {
         /// <summary>
         /// Construct by Hatch
         /// </summary>
-        /// <param name="contex"></param>
-        public GH_Hatch(HatchObject contex) {
-            ReferenceID = contex.Id;
-            InitiateByHatch(contex.HatchGeometry);
+        /// <param name="hatchObject"></param>
+        public GH_Hatch(HatchObject hatchObject) {
+            ReferenceID = hatchObject.Id;
+            InitiateByHatch(hatchObject.HatchGeometry);
         }
 
-        public GH_Hatch(Hatch contex) {
-            InitiateByHatch(contex);
+        public GH_Hatch(Hatch hatch) {
+            InitiateByHatch(hatch);
         }
 
-        public GH_Hatch(ObjRef contex) {
-            if (contex == null) {
+        public GH_Hatch(ObjRef objRef) {
+            if (objRef == null) {
                 // A null or non-hatch reference yields an empty, invalid instance instead of an
                 // exception.
                 return;
             }
 
-            if (!(contex.Object() is HatchObject)) {
+            if (!(objRef.Object() is HatchObject)) {
                 return;
             }
 
-            ReferenceID = contex.ObjectId;
-            InitiateByHatch(contex.Hatch());
+            ReferenceID = objRef.ObjectId;
+            InitiateByHatch(objRef.Hatch());
         }
 
         public Brep Body { get; private set; }
@@ -424,11 +424,11 @@ namespace LegoPod.Params {
         }
 
         public override bool Read(GH_IReader reader) {
-            var b = true;
-            reader.TryGetBoolean("isref", ref b);
+            var isReference = true;
+            reader.TryGetBoolean("isref", ref isReference);
             // A referenced hatch stores only its id; the geometry is loaded later from the
             // document.
-            if (b) {
+            if (isReference) {
                 ReferenceID = new Guid(reader.GetByteArray("ID"));
                 // Placed after the id is set and before returning; Value stays null until
                 // LoadGeometry runs.

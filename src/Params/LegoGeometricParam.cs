@@ -63,11 +63,11 @@ namespace LegoPod.Params
         {
             get
             {
-                var get = BoundingBox.Empty;
+                var box = BoundingBox.Empty;
                 // Starts empty so that the first union takes on the first item's box; with no data
                 // the empty box stays as it is.
-                m_data.FlattenData().ForEach(i=>get.Union(i.ClippingBox));
-                return get;
+                m_data.FlattenData().ForEach(i=>box.Union(i.ClippingBox));
+                return box;
             }
         }
 

@@ -30,8 +30,8 @@ namespace LegoPod.Params {
             Value = hatchPattern;
         }
 
-        public Pattern_Goo(int hatchPattern) {
-            Value = Server.ActiveRhinoDoc.HatchPatterns[hatchPattern];
+        public Pattern_Goo(int index) {
+            Value = Server.ActiveRhinoDoc.HatchPatterns[index];
         }
 
         public override object ScriptVariable() {
