@@ -29,7 +29,7 @@ namespace LegoPod.Params
         /// Shared by all Param_Hatch instances; it is set from the owning document's value table
         /// each time a context menu is built and is read back when an option is toggled.
         /// </summary>
-        private static GH_SettingsServer dic; 
+        private static GH_SettingsServer valueTable; 
         public Param_Hatch() : base("Represents Hatch objects") { }
 
         public override Guid ComponentGuid => new Guid("{66310107-BBD0-4A95-A1F1-E9CBD78CC56A}");
@@ -109,19 +109,19 @@ namespace LegoPod.Params
             base.AppendAdditionalMenuItems(menu);
             // ColoredView and DetaiedView are static, so they are reloaded from this document's
             // value table here. Both default to true when no value is stored.
-            dic = OnPingDocument().ValueTable;
-            GH_Hatch.ColoredView = dic.GetValue(Cl, true);
-            GH_Hatch.DetaiedView = dic.GetValue(DD, true);
+            valueTable = OnPingDocument().ValueTable;
+            GH_Hatch.ColoredView = valueTable.GetValue(Cl, true);
+            GH_Hatch.DetaiedView = valueTable.GetValue(DD, true);
             GH_DocumentObject.Menu_AppendSeparator(menu);
-            GH_DocumentObject.Menu_AppendItem(menu, Cl, changeQm, true, GH_Hatch.ColoredView).ToolTipText = "Drawing colored Hatch-pattern. ";
-            GH_DocumentObject.Menu_AppendItem(menu, DD, changeQm, true, GH_Hatch.DetaiedView).ToolTipText = "Drawing detailed Hatch-pattern. It may makes the displaypipeline slow";
+            GH_DocumentObject.Menu_AppendItem(menu, Cl, ToggleOption, true, GH_Hatch.ColoredView).ToolTipText = "Drawing colored Hatch-pattern. ";
+            GH_DocumentObject.Menu_AppendItem(menu, DD, ToggleOption, true, GH_Hatch.DetaiedView).ToolTipText = "Drawing detailed Hatch-pattern. It may makes the displaypipeline slow";
         }
 
         /// <summary>
         /// Tells the two menu items apart by their text, so the item captions must stay equal to Cl
         /// and DD.
         /// </summary>
-        private void changeQm(object sender, EventArgs e)
+        private void ToggleOption(object sender, EventArgs e)
         {
             // The undo event is recorded before the flag flips.
             RecordUndoEvent("Option");
@@ -129,12 +129,12 @@ namespace LegoPod.Params
             if (sender.ToString() == Cl)
             {
                 GH_Hatch.ColoredView = !GH_Hatch.ColoredView;
-                dic.SetValue(Cl, GH_Hatch.ColoredView);
+                valueTable.SetValue(Cl, GH_Hatch.ColoredView);
             }
             else
             {
                 GH_Hatch.DetaiedView = !GH_Hatch.DetaiedView;
-                dic.SetValue(DD, GH_Hatch.DetaiedView);
+                valueTable.SetValue(DD, GH_Hatch.DetaiedView);
             }
 
             // Only the preview is expired, because the options affect drawing and not the data.

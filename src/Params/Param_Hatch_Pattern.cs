@@ -53,15 +53,15 @@ namespace LegoPod.Params
 
         public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
         {
-            // Menu labels are "NN: Name" with a two-digit index; ECS finds the clicked label in
+            // Menu labels are "NN: Name" with a two-digit index; SelectPattern finds the clicked label in
             // this list to recover the index.
             PatternList = Server.ActiveRhinoDoc.HatchPatterns.Select((u, i) => i.ToString("00") + ": " +u.Name).ToList();
-            foreach (var s in PatternList) Menu_AppendItem(menu, s, ECS);
+            foreach (var s in PatternList) Menu_AppendItem(menu, s, SelectPattern);
             Menu_AppendSeparator(menu);
             base.AppendAdditionalMenuItems(menu);
         }
         
-        private void ECS(object sender, EventArgs e)
+        private void SelectPattern(object sender, EventArgs e)
         {
             RecordUndoEvent("changePattern");
             // Relies on the menu text matching PatternList exactly; an unmatched label gives index
