@@ -30,12 +30,12 @@ namespace LegoPod.Template_Components {
 
 			// The document is edited at the start of the next solution, outside this one, and the
 			// handler removes itself on first call so it runs once.
-			OnPingDocument ().SolutionStart += SolutionEnd;
+			OnPingDocument ().SolutionStart += OnSolutionStart;
 
 		}
 
-		private void SolutionEnd(object sender, GH.GH_SolutionEventArgs e) {
-			e.Document.SolutionStart -= SolutionEnd;
+		private void OnSolutionStart(object sender, GH.GH_SolutionEventArgs e) {
+			e.Document.SolutionStart -= OnSolutionStart;
 			if (!NormalActiviate) {
 				return;
 			}

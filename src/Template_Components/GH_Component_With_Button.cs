@@ -8,7 +8,7 @@ namespace LegoPod.Template_Components {
 		/// Set only by CreateAttributes; Activate reads it, so it is null until the attributes
 		/// exist.
 		/// </summary>
-		protected AttButt ATR;
+		protected AttButt buttonAtt;
 		public string ButName = "Commit";
 
 		public GH_Component_With_Button(string name, string nickname, string des, Cats cat) : base (name, nickname, des, cat) { }
@@ -18,14 +18,14 @@ namespace LegoPod.Template_Components {
 
 		public override void CreateAttributes () {
 			m_attributes = new AttButt (this);
-			ATR = m_attributes as AttButt;
+			buttonAtt = m_attributes as AttButt;
 		}
 
 		/// <summary>
 		/// True while the button on the component is pressed; subclasses may override to add other
 		/// conditions.
 		/// </summary>
-		public virtual bool Activate => ATR.Pushed;
+		public virtual bool Activate => buttonAtt.Pushed;
 
 		public bool Live { get; set; }
 

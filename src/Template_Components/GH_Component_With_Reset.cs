@@ -42,10 +42,10 @@ namespace LegoPod.Template_Components
 
             var obj = new GH_ValueList();
             obj.CreateAttributes();
-            var sourceddd = Params.Input[index].SourceCount;
+            var sourceCount = Params.Input[index].SourceCount;
             // Places the list to the left of the component, 30 units further down for each
             // existing source.
-            obj.Attributes.Pivot = new PointF(Attributes.DocObject.Attributes.Bounds.Left - obj.Attributes.Bounds.Width - 30, Params.Input[index].Attributes.Bounds.Y + sourceddd * 30);
+            obj.Attributes.Pivot = new PointF(Attributes.DocObject.Attributes.Bounds.Left - obj.Attributes.Bounds.Width - 30, Params.Input[index].Attributes.Bounds.Y + sourceCount * 30);
             obj.ListItems.Clear();
             for (int i = 0; i < names.Count(); i++)
             {
