@@ -52,35 +52,35 @@ namespace LegoPod
         /// Aggregate has no seed.
         /// </summary>
         public static int MaxIndex(this IEnumerable<double> a) =>
-            a.Select((v, i) => new y<double, int>(v, i)).Aggregate((max, next) => next.value > max.value ? next : max).index;
+            a.Select((v, i) => new IndexedValue<double, int>(v, i)).Aggregate((max, next) => next.value > max.value ? next : max).index;
         public static int MinIndex(this IEnumerable<double> a) =>
-            a.Select((v, i) => new y<double, int>(v, i)).Aggregate((min, next) => next.value < min.value ? next : min).index;
+            a.Select((v, i) => new IndexedValue<double, int>(v, i)).Aggregate((min, next) => next.value < min.value ? next : min).index;
         /// <summary>
         /// Same as above, but compares the key chosen by f. f runs once per element.
         /// </summary>
         public static int MaxIndex<T>(this IEnumerable<T> a,Func<T,double> f) =>
-            a.Select((v, i) => new y<double, int>(f(v), i)).Aggregate((max, next) => next.value > max.value ? next : max).index;
+            a.Select((v, i) => new IndexedValue<double, int>(f(v), i)).Aggregate((max, next) => next.value > max.value ? next : max).index;
         public static int MinIndex<T>(this IEnumerable<T> a, Func<T, double> f) =>
-        a.Select((v, i) => new y<double, int>(f(v), i)).Aggregate((min, next) => next.value < min.value ? next : min).index;
+        a.Select((v, i) => new IndexedValue<double, int>(f(v), i)).Aggregate((min, next) => next.value < min.value ? next : min).index;
 
     }
     /// <summary>
     /// A value with its position, for the index searches above.
     /// </summary>
-    public class y<TValue, TIndex>
+    public class IndexedValue<TValue, TIndex>
     {
         public TValue value;
         public TIndex index;
-        public y(TValue value, TIndex index) { this.value = value; this.index = index; }
+        public IndexedValue(TValue value, TIndex index) { this.value = value; this.index = index; }
     }
     /// <summary>
     /// An index with its name, as the pattern lists use it.
     /// </summary>
-    public class z<T1, T2>
+    public class NamedIndex<T1, T2>
     {
         public T1 index;
         public T2 name;
-        public z(T1 index, T2 name) { this.index = index; this.name = name; }
+        public NamedIndex(T1 index, T2 name) { this.index = index; this.name = name; }
     }
     public class BlockAttBuild : GH_Component_With_Reset
     {

@@ -55,10 +55,10 @@ namespace LegoPod.Hatch
         string FillParameter(Param_Integer w)
         {
             // With patterns named "A", "", "B", "B" gets 2, its index in the table.
-            List<z<int, string>> tik = Server.ActiveRhinoDoc
+            List<NamedIndex<int, string>> tik = Server.ActiveRhinoDoc
                 .HatchPatterns.ToList()
                 .Where(i => i.Name != "")
-                .Select(x => new z<int, string>(x.Index, x.Name)).ToList();
+                .Select(x => new NamedIndex<int, string>(x.Index, x.Name)).ToList();
             StringBuilder sb = new StringBuilder("Hatching Pattern index: \n");
             tik.ForEach(i => sb.Append(string.Format("\n  {0:00}: {1}", i.index, i.name)));
             if (tik.Count > 0)

@@ -28,7 +28,7 @@ namespace LegoPod.Hatch {
 			
 			var sp = new System.Text.StringBuilder ("Hatching Pattern index: \n");
 			// Unnamed patterns are left out; each name is shown with its pattern's Index.
-			pats.Where (i => i.Name != "").Select (x => new z<int, string> (x.Index, x.Name))
+			pats.Where (i => i.Name != "").Select (x => new NamedIndex<int, string> (x.Index, x.Name))
 				.ToList ()
 				.ForEach (i => sp.Append ($"\n  {i.index:00}: {i.name}"));
 
