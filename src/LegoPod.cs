@@ -120,12 +120,12 @@ namespace LegoPod
         {
             RhinoDoc doc = Server.ActiveRhinoDoc;
             GH_Attribute res = new GH_Attribute();
-            GH_Attribute.Change a = res.Overrides;
+            GH_Attribute.Change overrides = res.Overrides;
             ObjectAttributes att = null;
             // A supplied base attribute is duplicated and given a private copy, so later edits
             // never change the upstream object.
-            bool b = DA.GetData(7, ref att);
-            if (b)
+            bool hasBase = DA.GetData(7, ref att);
+            if (hasBase)
             {
                 att = att.Duplicate();
                 att.EnsurePrivateCopy();
@@ -140,7 +140,7 @@ namespace LegoPod
             if (DA.GetData(0, ref named))
             {
                 att.Name = named;
-                a.name = true;
+                overrides.name = true;
             }
             if (DA.GetData(2, ref color))
             {
@@ -166,7 +166,7 @@ namespace LegoPod
                 // Whenever a colour is supplied, the plot colour source ends as from-object,
                 // whatever the tag.
                 att.PlotColorSource = ObjectPlotColorSource.PlotColorFromObject;
-                a.color = true;
+                overrides.color = true;
             }
             if (DA.GetData(1, ref layername))
             {
@@ -176,7 +176,7 @@ namespace LegoPod
             // or more are ignored.
             if (DA.GetData(5, ref indexType) && indexType < 4)
             {
-                att.ObjectDecoration = Arrowtype[indexType]; a.arrow = true;
+                att.ObjectDecoration = Arrowtype[indexType]; overrides.arrow = true;
             }
             if (DA.GetData(4, ref width))
             {
@@ -188,7 +188,7 @@ namespace LegoPod
                     case -2: att.PlotWeightSource = ObjectPlotWeightSource.PlotWeightFromParent; break;
                     default: att.PlotWeight = width; att.PlotWeightSource = ObjectPlotWeightSource.PlotWeightFromObject; break;
                 }
-                a.thickness = true;
+                overrides.thickness = true;
             }
             MatGoo mat = null;
             if (DA.GetData(3, ref mat))
@@ -201,7 +201,7 @@ namespace LegoPod
                     case MatGoo.MSource.ByObject:
                     case MatGoo.MSource.Reference: att.MaterialSource = ObjectMaterialSource.MaterialFromObject; att.MaterialIndex = mat.index; break;
                 }
-                a.material = true;
+                overrides.material = true;
             }
             // When the layer name equals the object name, the layer itself is edited. It uses the
             // attribute colour and the width, which stays 1.0 if no thickness was given.
@@ -223,7 +223,7 @@ namespace LegoPod
             {
                 // With a base attribute, the new data overrides the existing data. Without one,
                 // the data starts fresh.
-                if (b) { res.SetDataBy(dict); res.Overrides.merge = DataMergeMethod.Override; }
+                if (hasBase) { res.SetDataBy(dict); res.Overrides.merge = DataMergeMethod.Override; }
                 else res.SetupData(dict);
             }
             if (DA.GetData(8, ref lable))
@@ -293,8 +293,8 @@ namespace LegoPod
             DA.GetData(3, ref pl);
             List<ObjectAttributes> att = new List<ObjectAttributes>();
             List<GH_Attribute> attrs = new List<GH_Attribute>();
-            bool b = DA.GetDataList(1, attrs);
-            if (b)
+            bool hasAttributes = DA.GetDataList(1, attrs);
+            if (hasAttributes)
             {
                 att = attrs.Select(j => j.Value).ToList();
                 while (att.Count < geos.Count) att.Add(att.Last());
@@ -316,13 +316,13 @@ namespace LegoPod
                 if (tmp != null)
                 {
                     index = tmp.Index;
-                    if (b) doc.InstanceDefinitions.ModifyGeometry(index, geos, att);
+                    if (hasAttributes) doc.InstanceDefinitions.ModifyGeometry(index, geos, att);
                     else doc.InstanceDefinitions.ModifyGeometry(index, geos);
                     def = new BlockDefGoo(tmp);
                 }
                 else
                 {
-                    if (b) index = doc.InstanceDefinitions.Add(newnam, "Hetero Block", Point3d.Origin, geos, att);
+                    if (hasAttributes) index = doc.InstanceDefinitions.Add(newnam, "Hetero Block", Point3d.Origin, geos, att);
                     else index = doc.InstanceDefinitions.Add(newnam, "Hetero Block", Point3d.Origin, geos);
                     def = new BlockDefGoo(doc.InstanceDefinitions.GetList(false)[index]);
                 }
