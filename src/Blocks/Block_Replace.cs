@@ -20,10 +20,10 @@ namespace LegoPod.Blocks
     public class Block_Replace : GH_Component_With_Button
     {
         /// <summary>
-        /// Last queued replacement; KDS holds all of them until AfterSolveInstance.
+        /// Last queued replacement; replacements holds all of them until AfterSolveInstance.
         /// </summary>
-        GH_Block_Instance KD;
-        List<GH_Block_Instance> KDS = new List<GH_Block_Instance>();
+        GH_Block_Instance replacement;
+        List<GH_Block_Instance> replacements = new List<GH_Block_Instance>();
         /// <summary>
         /// Initializes a new instance of the <see cref="Block_Replace"/> class.
         /// </summary>
@@ -80,11 +80,11 @@ namespace LegoPod.Blocks
 
             // The transform is unset because the replacement keeps the existing object's
             // placement.
-            KD = new GH_Block_Instance(def.ID, att, Transform.Unset);
+            replacement = new GH_Block_Instance(def.ID, att, Transform.Unset);
             // The new definition is tied to the document object being replaced.
-            KD.ReferenceID = res.ReferenceID;
+            replacement.ReferenceID = res.ReferenceID;
 
-            KDS.Add(KD);
+            replacements.Add(replacement);
             
 
         }
@@ -92,7 +92,7 @@ namespace LegoPod.Blocks
         {
             base.BeforeSolveInstance();
             // Cleared per solution so earlier replacements are not repeated.
-            KDS.Clear();
+            replacements.Clear();
         }
         protected override void AfterSolveInstance()
         {
@@ -101,7 +101,7 @@ namespace LegoPod.Blocks
 
             ObjectTable doc = LegoPod.Kernel.Server.ActiveRhinoDoc.Objects;
             // Replaces in place by object id; the boolean result from each call is not checked.
-            KDS.ForEach(i => doc.ReplaceInstanceObject(i.ReferenceID, i.DEF.Index));
+            replacements.ForEach(i => doc.ReplaceInstanceObject(i.ReferenceID, i.DEF.Index));
         }
         /// <summary>
         /// Gets the component icon.
