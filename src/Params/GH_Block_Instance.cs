@@ -175,31 +175,31 @@ namespace LegoPod.Params
 			return a;
 		}
 
-		public override bool CastTo<TQ>(ref TQ ttrg)
+		public override bool CastTo<TQ>(ref TQ target)
 		{
 			// The order of checks decides the result when a target type accepts more than one of
 			// these goos, such as object.
 			if (typeof(TQ).IsAssignableFrom(typeof(GH_Guid)))
 			{
-				ttrg = (TQ) (object) new GH_Guid(ReferenceID);
+				target = (TQ) (object) new GH_Guid(ReferenceID);
 				return true;
 			}
 
 			if (typeof(TQ).IsAssignableFrom(typeof(GH_Transform)))
 			{
-				ttrg = (TQ) (object) new GH_Transform(Value.Xform);
+				target = (TQ) (object) new GH_Transform(Value.Xform);
 				return true;
 			}
 
 			if (typeof(TQ).IsAssignableFrom(typeof(BlockDefGoo)))
 			{
-				ttrg = (TQ) (object) DEF;
+				target = (TQ) (object) DEF;
 				return true;
 			}
 
 			if (typeof(TQ).IsAssignableFrom(typeof(GH_Point)))
 			{
-				ttrg = (TQ) (object) new GH_Point(Value.Xform * Point3d.Origin);
+				target = (TQ) (object) new GH_Point(Value.Xform * Point3d.Origin);
 				return true;
 			}
 
@@ -207,7 +207,7 @@ namespace LegoPod.Params
 			{
 				Plane a = Plane.WorldXY;
 				a.Transform(Value.Xform);
-				ttrg = (TQ) (object) new GH_Plane(a);
+				target = (TQ) (object) new GH_Plane(a);
 				return true;
 			}
 
@@ -215,38 +215,37 @@ namespace LegoPod.Params
 			{
 				// A number cast gives only the X scale; a later branch that tests for GH_Number
 				// again is never reached for numbers.
-				ttrg = (TQ) (object) new GH_Number(GetScale().X);
+				target = (TQ) (object) new GH_Number(GetScale().X);
 				return true;
 			}
 
 			if (typeof(TQ).IsAssignableFrom(typeof(GH_Integer)))
 			{
-				ttrg = (TQ) (object) new GH_Integer(DEF.Index);
+				target = (TQ) (object) new GH_Integer(DEF.Index);
 				return true;
 			}
 
 			if (typeof(TQ).IsAssignableFrom(typeof(GH_Boolean)))
 			{
-				ttrg = (TQ) (object) new GH_Boolean(IsUniform);
+				target = (TQ) (object) new GH_Boolean(IsUniform);
 				return true;
 			}
 
 			if (typeof(TQ).IsAssignableFrom(typeof(GH_Number)) || typeof(TQ).IsAssignableFrom(typeof(GH_Vector)))
 			{
-				Transform xf = Value.Xform;
 				Box bbUsed = Bb;
-				if (!bbUsed.Transform(xf)) return base.CastTo(ref ttrg);
+				if (!bbUsed.Transform(Value.Xform)) return base.CastTo(ref target);
 				if (typeof(TQ).IsAssignableFrom(typeof(GH_Number)))
 				{
-					ttrg = (TQ) (object) new GH_Number(bbUsed.X.Length);
+					target = (TQ) (object) new GH_Number(bbUsed.X.Length);
 					return true;
 				}
 
-				ttrg = (TQ) (object) new GH_Vector(new Vector3d(bbUsed.X.Length, bbUsed.Y.Length, bbUsed.Z.Length));
+				target = (TQ) (object) new GH_Vector(new Vector3d(bbUsed.X.Length, bbUsed.Y.Length, bbUsed.Z.Length));
 				return true;
 			}
 
-			return base.CastTo(ref ttrg);
+			return base.CastTo(ref target);
 		}
 
 		public override bool CastFrom(object source)
