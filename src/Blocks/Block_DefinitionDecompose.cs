@@ -106,8 +106,7 @@ namespace LegoPod.Blocks
                 {
                     list.Add(new GH_Attribute(item.Attributes));
 
-                    GeometryBase geo = item.Geometry;
-                    blocks.Add(geo);
+                    blocks.Add(item.Geometry);
                 }
             }
             // Scans the whole document on every solve for instances whose definition id equals

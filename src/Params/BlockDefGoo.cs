@@ -336,9 +336,7 @@ namespace LegoPod.Params
             var transformer = Transform.PlaneToPlane(p1, p2);
             // Orientation matters: the plane-to-plane move is applied first, then the scale about
             // b2's plane, so the scale runs along b2's axes and not this box's.
-            var transform = sca * transformer;
-
-            return transform;
+            return sca * transformer;
         }
 
     }
