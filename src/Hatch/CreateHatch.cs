@@ -55,10 +55,10 @@ namespace LegoPod.Hatch
         string FillParameter(Param_Integer w)
         {
             // With patterns named "A", "", "B", "B" gets 2, its index in the table.
-            List<z<int, string>> patterns = Server.ActiveRhinoDoc
+            List<NamedIndex<int, string>> patterns = Server.ActiveRhinoDoc
                 .HatchPatterns.ToList()
                 .Where(i => i.Name != "")
-                .Select(x => new z<int, string>(x.Index, x.Name)).ToList();
+                .Select(x => new NamedIndex<int, string>(x.Index, x.Name)).ToList();
             StringBuilder sb = new StringBuilder("Hatching Pattern index: \n");
             patterns.ForEach(i => sb.Append(string.Format("\n  {0:00}: {1}", i.index, i.name)));
             if (patterns.Count > 0)
