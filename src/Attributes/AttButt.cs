@@ -14,7 +14,7 @@ namespace LegoPod.Attributes
     public  class AttButt : AttReset
     {
         private readonly int loffset = 5;
-        private readonly int wwww = 22;
+        private readonly int buttonHeight = 22;
         private RectangleF bound_base;
         private RectangleF bound_this;
         private GH_Component_With_Button Comp;
@@ -33,13 +33,13 @@ namespace LegoPod.Attributes
             // The bounds grow upward by the button height plus a gap, 22 + 5 = 27. With a body at
             // Y=100 and Height=60, Bounds becomes Y=73, Height=87 and the button spans 73 to 95,
             // leaving 5 px above the body.
-            int a = wwww + loffset;
+            int a = buttonHeight + loffset;
             bound_base = Bounds;
             bound_this = bound_base;
             bound_this.Height = bound_base.Height + a;
             bound_this.Y -= a;
             ButtonBounds = Rectangle.Round(bound_this);
-            ButtonBounds.Height = wwww;
+            ButtonBounds.Height = buttonHeight;
             ButtonBounds.Y = (int) bound_base.Top - a;
             Bounds = bound_this;
         }
