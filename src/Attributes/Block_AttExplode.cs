@@ -40,11 +40,11 @@ namespace LegoPod.Attributes
         {
             base.AppendAdditionalComponentMenuItems(menu);
             // The check mark shows the stored value, which is off until first toggled.
-            GH_DocumentObject.Menu_AppendItem(menu, "Pedigree Layer", sd, true, GetValue(pedigree, false)).ToolTipText =
+            GH_DocumentObject.Menu_AppendItem(menu, "Pedigree Layer", PedigreeClick, true, GetValue(pedigree, false)).ToolTipText =
                 "add layeres parent names (pedigree), seperated by ':', before the name of the layer  ";
         }
 
-        private void sd(object sender, EventArgs e)
+        private void PedigreeClick(object sender, EventArgs e)
         {
             // The undo record is taken before the flip so that undo restores the previous setting.
             RecordUndoEvent(pedigree);
@@ -87,8 +87,7 @@ namespace LegoPod.Attributes
             DA.SetData(2, _input.ObjectColor);
             // The material is looked up by index in the active Rhino document's table, not in the
             // attribute itself.
-            Material _mat = Server.ActiveRhinoDoc.Materials[_input.MaterialIndex];
-            DA.SetData(3, new MatGoo(_mat));
+            DA.SetData(3, new MatGoo(Server.ActiveRhinoDoc.Materials[_input.MaterialIndex]));
             // Plot weight is sent to the "Thickness" output.
             DA.SetData(4, _input.PlotWeight);
         }
