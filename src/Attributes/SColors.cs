@@ -15,7 +15,7 @@ namespace LegoPod.Attributes
         /// (A1 R1 G0 B0) gives 1+8+32+64 = 105, ByParent gives 2+4+32+64 = 102 and ByMat gives
         /// 2+8+16+64 = 90. Any channel other than 0 or 1, or A=0, gives Normal.
         /// </summary>
-        private static byte Colom(Color c)
+        private static byte ColorCode(Color c)
         {
             BitArray b = new BitArray(new[] {c.R == 1, c.R == 0, c.G == 1, c.G == 0, c.B == 1, c.B == 0, c.A == 1});
             byte[] sss = new byte[1];
@@ -32,7 +32,7 @@ namespace LegoPod.Attributes
 
         public static ColorTags GetTag(Color c)
         {
-            byte code = Colom(c);
+            byte code = ColorCode(c);
 
             switch (code)
             {
