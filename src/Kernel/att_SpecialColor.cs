@@ -20,12 +20,12 @@ namespace LegoPod.Kernel
         /// </summary>
         private const float sx = 100, sy = 70, border = 7f, offset = 5;
 
-        private RectangleF Sle;
+        private RectangleF filledDot;
         private Font FONT;
 
         private RectangleF[] clickrects = new RectangleF[3], circles = new RectangleF[3], textboxes = new RectangleF[3];
         private string[] tags = new string[] { "Layer", "Parent", "Mat/Def" };
-        private StringFormat mama = new StringFormat() { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center };
+        private StringFormat labelFormat = new StringFormat() { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center };
 
         public att_SpecialColor(Param_SpecialColors owner) : base(owner) { }
 
@@ -58,8 +58,8 @@ namespace LegoPod.Kernel
             FONT = GH_FontServer.StandardAdjusted;
             // Owner.mod indexes circles, so it must stay between 0 and 2. The filled dot is that
             // circle shrunk by 2 on each side.
-            Sle = circles[Owner.mod];
-            Sle.Inflate(-2, -2);
+            filledDot = circles[Owner.mod];
+            filledDot.Inflate(-2, -2);
         }
 
         protected override void Render(GH_Canvas canvas, Graphics graphics, GH_CanvasChannel channel)
@@ -82,10 +82,10 @@ namespace LegoPod.Kernel
             for (int i = 0; i < circles.Length; i++)
             {
                 graphics.DrawEllipse(Pens.Black, circles[i]);
-                graphics.DrawString(@"By " + tags[i], FONT, i == Owner.mod ? Brushes.Black : Brushes.Gray, textboxes[i], mama);
+                graphics.DrawString(@"By " + tags[i], FONT, i == Owner.mod ? Brushes.Black : Brushes.Gray, textboxes[i], labelFormat);
             }
 
-            graphics.FillEllipse(Brushes.DarkSlateGray, Sle);
+            graphics.FillEllipse(Brushes.DarkSlateGray, filledDot);
         }
 
         public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
