@@ -140,9 +140,9 @@ namespace LegoPod.Kernel
                         DisplayMaterial m = material.Value;
                         // The name is built from the display material fields, so equal display
                         // materials reuse the same table entry.
-                        string nn = MatNameDefine(m.Diffuse, m.Specular, m.Emission, m.Transparency, m.Shine);
+                        string matname = MatNameDefine(m.Diffuse, m.Specular, m.Emission, m.Transparency, m.Shine);
                         Material mm;
-                        int ind = Mindex(nn, out mm);
+                        int ind = Mindex(matname, out mm);
                         if (ind == -1)
                         {
                             mm = new Material
@@ -153,7 +153,7 @@ namespace LegoPod.Kernel
                                 Reflectivity = (m.Emission.GetBrightness()),
                                 ReflectionGlossiness = 1 - m.Shine,
                                 Transparency = m.Transparency,
-                                Name = nn
+                                Name = matname
                             };
                             ind = Rhino.RhinoDoc.ActiveDoc.Materials.Add(mm);
                         }
@@ -161,7 +161,7 @@ namespace LegoPod.Kernel
                         index = ind;
                         MatSource = MSource.ByObject;
                         Value = mm;
-                        Desciption = nn + " " + ind;
+                        Desciption = matname + " " + ind;
                         return true;
                     }
                 case GH_String _str:
