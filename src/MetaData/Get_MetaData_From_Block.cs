@@ -53,21 +53,18 @@ namespace LegoPod.MetaData {
 		/// The DA object can be used to retrieve data from input parameters and to store data in output parameters.
 		/// </param>
 		protected override void SolveInstance(GH.IGH_DataAccess DA) {
-			Params.BlockDefGoo gGb0 = null;
-			DA.GetData (0, ref gGb0);
-			if (gGb0 == null) {
+			Params.BlockDefGoo blockDef = null;
+			DA.GetData (0, ref blockDef);
+			if (blockDef == null) {
 				return;
 			}
 			var keys    = new List<string> ();
 			var values = new List<object> ();
 			DA.GetDataList (1, keys);
 
-			var Gb = gGb0.Value;
-
-			var ress = Gb.UserDictionary;
 			// Copied into a plain dictionary for key lookup and for listing keys and values in
 			// matching order.
-			var dic   = ress.ToDictionary (i => i.Key, i => i.Value);
+			var dic   = blockDef.Value.UserDictionary.ToDictionary (i => i.Key, i => i.Value);
 
 			var       allk = dic.Keys.ToList ();
 			// Accumulates across iterations so the pick list offers keys from every block, not

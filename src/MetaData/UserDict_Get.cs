@@ -43,9 +43,9 @@ namespace LegoPod.MetaData {
 		/// The DA object can be used to retrieve data from input parameters and to store data in output parameters.
 		/// </param>
 		protected override void SolveInstance(GH.IGH_DataAccess DA) {
-			Params.GH_Attribute gGb0 = null;
-			DA.GetData (0, ref gGb0);
-			if (gGb0 == null) {
+			Params.GH_Attribute att = null;
+			DA.GetData (0, ref att);
+			if (att == null) {
 				return;
 			}
 			// The list is kept as a field so a double click can offer the last keys in a check
@@ -55,7 +55,7 @@ namespace LegoPod.MetaData {
 
 			var vals = new List<string> ();
 
-			var src = gGb0.Value;
+			var src = att.Value;
 			if (keys.Count == 0) {
 				var ns = src.GetUserStrings ();
 				// With no keys given, every stored pair is returned; a key holding several values
