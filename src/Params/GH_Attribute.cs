@@ -39,12 +39,12 @@ namespace LegoPod.Params
         public string Lable = "";
 
         /// <summary>
-        /// Per-field flags saying which attribute fields this value overrides. The text in m, when
-        /// not empty, replaces the generated description.
+        /// Per-field flags saying which attribute fields this value overrides. The text in
+        /// fixedDescription, when not empty, replaces the generated description.
         /// </summary>
         public class Change 
         {
-            public string m = "";
+            public string fixedDescription = "";
 
             public bool arrow, layer, material, thickness, color, name, neo;
             internal bool userData;
@@ -130,8 +130,8 @@ namespace LegoPod.Params
             set
             {
                 base.Value = value;
-                desc = Overrides.m;
-                // A fixed text in Overrides.m wins and skips the field-by-field summary.
+                desc = Overrides.fixedDescription;
+                // A fixed text in Overrides.fixedDescription wins and skips the field-by-field summary.
                 if (desc != "") return;
                 // This label is overwritten below, because desc is always reassigned at the end of
                 // the setter.
@@ -423,9 +423,8 @@ namespace LegoPod.Params
             GH_Integer gi = source as GH_Integer;
             if (gi != null)
             {
-                int i = gi.Value;
                 Overrides.thickness = true;
-                val.PlotWeight = i;
+                val.PlotWeight = gi.Value;
                 val.PlotWeightSource = ObjectPlotWeightSource.PlotWeightFromObject;
                 Value = val;
                 return true;
@@ -434,9 +433,8 @@ namespace LegoPod.Params
             GH_Number gn = source as GH_Number;
             if (gn != null)
             {
-                double j = gn.Value;
                 Overrides.thickness = true;
-                val.PlotWeight = j;
+                val.PlotWeight = gn.Value;
                 val.PlotWeightSource = ObjectPlotWeightSource.PlotWeightFromObject;
                 Value = val;
                 return true;
@@ -447,10 +445,9 @@ namespace LegoPod.Params
             {
                 Overrides.color = true;
                 Color c = gc.Value;
-                SColors.ColorTags t = SColors.GetTag(c);
                 // Reserved colours from SColors switch the colour source instead of storing the
                 // colour itself.
-                switch (t)
+                switch (SColors.GetTag(c))
                 {
                     case SColors.ColorTags.Normal:
                         val.ObjectColor = c;
@@ -479,8 +476,7 @@ namespace LegoPod.Params
             if (gmat != null)
             {
                 Overrides.color = true;
-                DisplayMaterial dm = gmat.Value;
-                val.ObjectColor = dm.Diffuse;
+                val.ObjectColor = gmat.Value.Diffuse;
                 val.ColorSource = ObjectColorSource.ColorFromObject;
                 Value = val;
                 matdef = "From GH.Mat";
@@ -517,8 +513,7 @@ namespace LegoPod.Params
             {
                 // Only geometry that refers to a document object can supply attributes.
                 if (gg.IsReferencedGeometry == false) return false;
-                Guid id = gg.ReferenceID;
-                return (Idbase(id));
+                return Idbase(gg.ReferenceID);
             }
 
             GH_Guid gid = source as GH_Guid;
@@ -554,7 +549,7 @@ namespace LegoPod.Params
             // All flags are on except neo, and the user keys become the fixed description.
             Overrides = new Change(true) { neo = false };
             if (DataCount > 0)
-                Overrides.m = "UserDict: " + String.Join(", ", UserKeys);
+                Overrides.fixedDescription = "UserDict: " + String.Join(", ", UserKeys);
             return true;
         }
 
