@@ -47,7 +47,7 @@ namespace LegoPod.Params
             // null, so the dictionary is not valid.
             ArchivableDictionary a = Server.ActiveRhinoDoc.Objects.Find(id)?.Attributes.UserDictionary;
             if (a == null) return;
-            m_value = m_value = a.Keys
+            m_value = a.Keys
                 .Zip(a.Values, (k, v) => new KeyValuePair<string, string>(k, v.ToString()))
                 .ToDictionary(i => i.Key, i => i.Value);
         }
@@ -114,12 +114,12 @@ namespace LegoPod.Params
                 case IGH_GeometricGoo o:
                     // Only referenced geometry has an object in the document to read attributes
                     // from; plain geometry is rejected.
-                    if (o.IsReferencedGeometry && o.IsReferencedGeometry)
+                    if (o.IsReferencedGeometry)
                     {
                         // A deleted object is not found, and the cast fails.
                         dictionary = Server.ActiveRhinoDoc.Objects.Find(o.ReferenceID)?.Attributes.UserDictionary;
                         if (dictionary == null) return false;
-                        m_value = m_value = dictionary.Keys
+                        m_value = dictionary.Keys
                             .Zip(dictionary.Values, (k, v) => new KeyValuePair<string, string>(k, v.ToString()))
                             .ToDictionary(i => i.Key, i => i.Value);
                         return true;
