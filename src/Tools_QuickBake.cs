@@ -53,7 +53,7 @@ namespace LegoPod
             };
         GroupingTheoreom G_State;
         /// <summary>
-        /// Declared but never read in the shown code.
+        /// Declared but never read.
         /// </summary>
         List<int> gseq = new List<int>();
         List<Guid> guids = new List<Guid>();
@@ -155,7 +155,6 @@ namespace LegoPod
             GroupingName = "";
 
             List<GH_ObjectWrapper> objects = new List<GH_ObjectWrapper>();
-            List<string> lables = new List<string>();
             DA.GetDataList(0, objects);
 
 
@@ -169,8 +168,6 @@ namespace LegoPod
             if (Activate)
             {
                 //(-    Grab all inputs    -)
-                List<int> collIds = new List<int>();
-                List<int> obIds = new List<int>();
                 List<GH_Attribute> data = new List<GH_Attribute>();
                 bool Accepted = DA.GetDataList(1, data);
 
@@ -291,11 +288,11 @@ namespace LegoPod
         }
         public override BoundingBox ClippingBox => BoundingBox.Empty;
 
-        public static int GetLayerindex(string lana, RhinoDoc d)
+        public static int GetLayerindex(string layerName, RhinoDoc d)
         {
-            var x = d.Layers.FindName(lana);
+            var x = d.Layers.FindName(layerName);
             // Creates the layer when no layer by that name exists, and returns its index.
-            return (x == null) ? d.Layers.Add(new Layer() { Name = lana }) : x.Index;
+            return (x == null) ? d.Layers.Add(new Layer() { Name = layerName }) : x.Index;
         }
 
     }
