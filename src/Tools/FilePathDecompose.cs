@@ -46,17 +46,17 @@ namespace LegoPod.Tools
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            var x = "";
-            DA.GetData(0, ref x);
+            var path = "";
+            DA.GetData(0, ref path);
             // The Path calls only parse the string, so they work even for a file that does not
             // exist.
-            DA.SetData(0, Path.GetFileNameWithoutExtension(x));
-            DA.SetData(1, Path.GetExtension(x));
-            DA.SetData(2, Path.GetFileName(x));
-            DA.SetData(3, Path.GetDirectoryName(x));
+            DA.SetData(0, Path.GetFileNameWithoutExtension(path));
+            DA.SetData(1, Path.GetExtension(path));
+            DA.SetData(2, Path.GetFileName(path));
+            DA.SetData(3, Path.GetDirectoryName(path));
             // FileInfo.Length throws if the file is missing, after the first four outputs have
             // already been set.
-            var bytes = new FileInfo(x).Length;
+            var bytes = new FileInfo(path).Length;
             // A file of 2 GiB or more does not fit the integer output, and errs instead of giving
             // a wrapped, negative size.
             var size = checked((int)bytes);

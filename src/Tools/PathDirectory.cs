@@ -51,15 +51,15 @@ namespace LegoPod.Tools
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             var setting = false;
-            var la = "";
-            var fa = "";
-            DA.GetData(0, ref la);
-            DA.GetData(1, ref fa);
+            var folder = "";
+            var pattern = "";
+            DA.GetData(0, ref folder);
+            DA.GetData(1, ref pattern);
             DA.GetData(2, ref setting);
             // The "All" input defaults to true, so subfolders are searched unless it is turned
             // off.
             var se = setting ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-            DA.SetDataList(0, Files(la, fa, se));
+            DA.SetDataList(0, Files(folder, pattern, se));
         }
 
         /// <summary>
