@@ -79,16 +79,16 @@ namespace LegoPod.Tools
             while (E_Nodes.Count > 0)
             {
                 
-                Node3List tempN = new Node3List();
-                Node3List temptN = new Node3List();
-                NodeSet.Add(tempN);
+                Node3List cluster = new Node3List();
+                Node3List frontier = new Node3List();
+                NodeSet.Add(cluster);
 
                 // Each new cluster is seeded from the last point still unassigned.
                 var q = E_Nodes.Count - 1;
                 Node3 ppN = E_Nodes[q];
 
-                tempN.Append(ppN);
-                temptN.Append(ppN);
+                cluster.Append(ppN);
+                frontier.Append(ppN);
 
                 E_Nodes.RemoveAt(q);
                 tree.Root.RemoveNode(nodes, ppN);
@@ -98,10 +98,10 @@ namespace LegoPod.Tools
                 while (true)
                 {
                     Node3List nn = new Node3List();
-                    for (int i = 0; i < temptN.Count; i++)
+                    for (int i = 0; i < frontier.Count; i++)
                     {
 
-                        var pxm = new Node3Proximity(temptN[i], -1, nodes.Count, 0, Distance);
+                        var pxm = new Node3Proximity(frontier[i], -1, nodes.Count, 0, Distance);
                         tree.SolveProximity(pxm);
 
 
@@ -125,15 +125,15 @@ namespace LegoPod.Tools
 
                             nn.Append(pN);
 
-                            tempN.Append(pN);
+                            cluster.Append(pN);
 
                         }
                         if (nodes.Count == 0) break;
                     }
                     if (nodes.Count == 0) break;
                     if (nn.Count == 0) break;
-                    temptN.Clear();
-                    temptN.AppendRange(nn.InternalList);
+                    frontier.Clear();
+                    frontier.AppendRange(nn.InternalList);
                     // Every 25 seeds the tree is trimmed after removals.
                     if (GCcount > 25)
                     {
