@@ -66,10 +66,10 @@ namespace LegoPod.Tools
             Menu_AppendSeparator(menu);
 
             //ROW SIZE
-            var mmextColumn = Menu_AppendItem(menu, "Row Size:", Menu_Clicked, true, GroupingMode != "None");
-            mmextColumn.ToolTipText = "Number of items in a row";
+            var rowSizeItem = Menu_AppendItem(menu, "Row Size:", Menu_Clicked, true, GroupingMode != "None");
+            rowSizeItem.ToolTipText = "Number of items in a row";
 
-            mmextColumn.ToolTipText = "The number of baking item in each row";
+            rowSizeItem.ToolTipText = "The number of baking item in each row";
             RowSize = GetValue("RowSize", 8);
             var num = new System.Windows.Forms.NumericUpDown
             {
@@ -82,7 +82,7 @@ namespace LegoPod.Tools
                 Tag = RowSize
             };
             num.ValueChanged += Menu_RowSizeChanged;
-            Menu_AppendCustomItem(mmextColumn.DropDown, num, Menu_RowSizeKeyDown, true, 200);
+            Menu_AppendCustomItem(rowSizeItem.DropDown, num, Menu_RowSizeKeyDown, true, 200);
 
             Menu_AppendSeparator(menu);
         }
