@@ -59,14 +59,14 @@ namespace LegoPod.Tools
             var defined = new List<string>();
             var Numbers = new Dictionary<Guid, int>();
             var References = new Dictionary<Guid, string>();
-            var data = "";
-            DA.GetData(0, ref data);
+            var path = "";
+            DA.GetData(0, ref path);
             // File3dm.Read returns null for a file it cannot read; the read file is released
             // after the solve.
-            using var f3dm = File3dm.Read(data);
+            using var f3dm = File3dm.Read(path);
             if (f3dm == null)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Couldn't read the file " + data);
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Couldn't read the file " + path);
                 return;
             }
             foreach (var entity in f3dm.AllInstanceDefinitions)
