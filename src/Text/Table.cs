@@ -22,7 +22,7 @@ namespace LegoPod.Text
         const string AUTOCLIP = "Auto-Copy";
         const string INCLUDEHEADERS = "Include Headers";
 
-        GH_Structure<GH_String> dataRou;
+        GH_Structure<GH_String> dataTree;
         List<GH_Text> ALL_TEXT;
         List<Line> ALL_LINES;
         List<Rectangle3d> ALL_FRAMES;
@@ -67,18 +67,15 @@ namespace LegoPod.Text
         {
             base.AppendAdditionalComponentMenuItems(menu);
 
-            var ltorg = GetValue(LEFTTORIGHT, false);
-            var ftable = GetValue(FLIP, false);
-
-            Menu_AppendItem(menu, LEFTTORIGHT, bongo, true, ltorg);
-            Menu_AppendItem(menu, FLIP, bongo, true, ftable);
-            Menu_AppendItem(menu, ANSIREVISE, bongo, true, GetValue(ANSIREVISE, false));
+            Menu_AppendItem(menu, LEFTTORIGHT, toggleHandler, true, GetValue(LEFTTORIGHT, false));
+            Menu_AppendItem(menu, FLIP, toggleHandler, true, GetValue(FLIP, false));
+            Menu_AppendItem(menu, ANSIREVISE, toggleHandler, true, GetValue(ANSIREVISE, false));
             Menu_AppendSeparator(menu);
 
             bool copy_checked = GetValue(AUTOCLIP, false);
             Menu_AppendItem(menu, "Copy Data To Clipboard", copyHandler, !copy_checked, false);
-            Menu_AppendItem(menu, AUTOCLIP, bongo, true, copy_checked).ToolTipText = "Copy data in clipboard by each iteration";
-            Menu_AppendItem(menu, INCLUDEHEADERS, bongo, true, GetValue(INCLUDEHEADERS, false));
+            Menu_AppendItem(menu, AUTOCLIP, toggleHandler, true, copy_checked).ToolTipText = "Copy data in clipboard by each iteration";
+            Menu_AppendItem(menu, INCLUDEHEADERS, toggleHandler, true, GetValue(INCLUDEHEADERS, false));
         }
 
         private void copyHandler(object sender, EventArgs e)
@@ -91,7 +88,7 @@ namespace LegoPod.Text
             Clipboard.SetText(string.Join("\n", U_Data.Select(i => string.Join("\t", i))));
         }
 
-        void bongo(object sender, EventArgs e)
+        void toggleHandler(object sender, EventArgs e)
 
         {
             // The menu item's text identifies which setting was toggled; only the third entry,
@@ -109,7 +106,7 @@ namespace LegoPod.Text
 
         protected override void BeforeSolveInstance()
         {
-            dataRou = null;
+            dataTree = null;
             bank.Clear();
             ALL_FRAMES = new List<Rectangle3d>();
             ALL_LINES = new List<Line>();
@@ -124,14 +121,14 @@ namespace LegoPod.Text
             int current_iteration = DA.Iteration;
             if (current_iteration == 0)
             {
-                DA.GetDataTree(2, out dataRou);
+                DA.GetDataTree(2, out dataTree);
                 // When the first path has more than one index, paths are grouped by their parent
                 // (last index culled) so each group forms one table per iteration; otherwise every
                 // path lands in a single group. Grouping keys are hash codes, so two different
                 // parents with equal hashes would merge into one table.
-                bank = (dataRou.Paths.First().Length > 1 ?
-                    dataRou.Paths.GroupBy(i => i.CullElement().GetHashCode()) :
-                    dataRou.Paths.GroupBy(i => new GH_Path(0).GetHashCode())
+                bank = (dataTree.Paths.First().Length > 1 ?
+                    dataTree.Paths.GroupBy(i => i.CullElement().GetHashCode()) :
+                    dataTree.Paths.GroupBy(i => new GH_Path(0).GetHashCode())
                     ).Select(i => i.ToList()).ToList();
             }
             // Iterations beyond the number of groups produce nothing, so extra plane or heading
@@ -141,7 +138,7 @@ namespace LegoPod.Text
             // Each inner list is one branch of the group; in the default layout a branch is one
             // column, and in the flipped layout it is one row.
             // A null item (a gap) is an empty cell.
-            var dumDat = bank[current_iteration].Select(p => dataRou.EnsurePath(p).Select(i => i?.Value ?? "").ToList()).ToList();
+            var dumDat = bank[current_iteration].Select(p => dataTree.EnsurePath(p).Select(i => i?.Value ?? "").ToList()).ToList();
 
             Plane P = Plane.Unset;
             DA.GetData(0, ref P);
@@ -149,8 +146,8 @@ namespace LegoPod.Text
             Transform xform = Rhino.Geometry.Transform.PlaneToPlane(Plane.WorldXY, P);
 
             var H = new List<string>();
-            var Hboolean = DA.GetDataList(1, H);
-            if (!Hboolean) H = null;
+            var hasHeadings = DA.GetDataList(1, H);
+            if (!hasHeadings) H = null;
 
             string H_sty = "";
             string V_sty = "";
@@ -188,17 +185,17 @@ namespace LegoPod.Text
 
             List<GH_Text> text_headers = new List<GH_Text>();
             List<GH_Text> text_values = new List<GH_Text>();
-            List<Line> horizontalBars = new List<Line>();
-            List<Line> verticalBars = new List<Line>();
+            List<Line> columnLines = new List<Line>();
+            List<Line> rowLines = new List<Line>();
             Rectangle3d BoundRect = Rectangle3d.Unset;
 
 
-            Func<double, double, double> X_Xaligner = UmerMaker(headingStyle);
-            Func<double, double, double> X_Daligner = UmerMaker(valuesStyle);
+            Func<double, double, double> X_Xaligner = AlignerFor(headingStyle);
+            Func<double, double, double> X_Daligner = AlignerFor(valuesStyle);
 
             var ftable = GetValue(FLIP, false);
 
-            if (Hboolean && ftable)
+            if (hasHeadings && ftable)
             {
                 double rowHeight = Math.Max(headingStyle.TextHeight, valuesStyle.TextHeight) + y_margin * 2;
                 // In the flipped layout the first column holds the headings and every later column
@@ -222,7 +219,7 @@ namespace LegoPod.Text
                 // Only the inner column boundaries are drawn, which is why the last width is
                 // skipped; the frame supplies the outer edges. The running sum is also kept in
                 // x_nodes for aligning the text.
-                horizontalBars = X_Nodes.Take(X_Nodes.Count - 1).Select(d =>
+                columnLines = X_Nodes.Take(X_Nodes.Count - 1).Select(d =>
                  {
                      node += d;
                      x_nodes.Add(node);
@@ -238,7 +235,7 @@ namespace LegoPod.Text
                     var ny = -(i + 1) * rowHeight;
                     var ln = new Rhino.Geometry.Line(0, ny, 0, gx, ny, 0);
                     ln.Transform(xform);
-                    verticalBars.Add(ln);
+                    rowLines.Add(ln);
                 }
 
 
@@ -302,13 +299,13 @@ namespace LegoPod.Text
                     replicaTextbank.Reverse();
                 }
 
-                var HTI = Hboolean ? headingStyle.TextHeight + y_margin * 2 : 0;
+                var HTI = hasHeadings ? headingStyle.TextHeight + y_margin * 2 : 0;
                 var RH = valuesStyle.TextHeight + y_margin * 2;
 
                 // With headings, each column is as wide as the wider of its heading and widest
                 // value; a branch beyond the headings has only its values. Without headings, only
                 // the values count.
-                var Cwidths = Hboolean ? replicaTextbank
+                var Cwidths = hasHeadings ? replicaTextbank
                     .Select((v, c) => Math.Max(c < LH.Count ? LH[c].Width() : 0, v.Max(i => i.Width()))
                     + x_margin * 2).ToList()
                     : replicaTextbank.Select(u => u.Max(i => i.Width() + 2 * x_margin)).ToList();
@@ -339,11 +336,11 @@ namespace LegoPod.Text
                     colX += item;
                     var ln = new Rhino.Geometry.Line(colX, 0, 0, colX, gy, 0);
                     ln.Transform(xform);
-                    horizontalBars.Add(ln);
+                    columnLines.Add(ln);
                 }
 
                 // The last column line would lie on the frame's right edge, so it is removed.
-                horizontalBars.RemoveAt(horizontalBars.Count - 1);
+                columnLines.RemoveAt(columnLines.Count - 1);
 
                 var ydist = 0.0;
                 for (int i = 0; i < colLenTots - 1; i++)
@@ -353,7 +350,7 @@ namespace LegoPod.Text
                     ydist = -i * RH - HTI;
                     var ln = new Rhino.Geometry.Line(0, ydist, 0, gx, ydist, 0);
                     ln.Transform(xform);
-                    verticalBars.Add(ln);
+                    rowLines.Add(ln);
                 }
 
                 // The enumerator is advanced once for each heading; there are as many alignments
@@ -396,12 +393,12 @@ namespace LegoPod.Text
             DA.SetDataList(0, text_headers);
             DA.SetDataList(1, text_values);
             DA.SetData(2, BoundRect);
-            DA.SetDataList(3, verticalBars);
-            DA.SetDataList(4, horizontalBars);
+            DA.SetDataList(3, rowLines);
+            DA.SetDataList(4, columnLines);
 
             ALL_FRAMES.Add(BoundRect);
-            ALL_LINES.AddRange(verticalBars);
-            ALL_LINES.AddRange(horizontalBars);
+            ALL_LINES.AddRange(rowLines);
+            ALL_LINES.AddRange(columnLines);
             ALL_TEXT.AddRange(text_headers);
             ALL_TEXT.AddRange(text_values);
 
@@ -483,7 +480,7 @@ namespace LegoPod.Text
         /// style's horizontal alignment. Example: with c 10, d 8 and margin 1, left gives 11, right
         /// gives 17, and centre gives 14.
         /// </summary>
-        Func<double, double, double> UmerMaker(DimensionStyle stl)
+        Func<double, double, double> AlignerFor(DimensionStyle stl)
         {
             switch (stl.TextHorizontalAlignment)
             {
@@ -510,9 +507,9 @@ namespace LegoPod.Text
             GH_Text.ActivateUTFGate(GetValue(ANSIREVISE, false));
             // The value lists offered for both style inputs are filled with the document's
             // dimension style names.
-            var ansi_limiter = Server.ActiveRhinoDoc.DimStyles.Select(i => i.Name);
-            AddValuList(3, ansi_limiter);
-            AddValuList(4, ansi_limiter);
+            var styleNames = Server.ActiveRhinoDoc.DimStyles.Select(i => i.Name);
+            AddValuList(3, styleNames);
+            AddValuList(4, styleNames);
         }
     }
 }
