@@ -9,7 +9,6 @@ using Grasshopper.Kernel;
 using LegoPod.Params;
 using LegoPod.Kernel;
 using LegoPod.Template_Components;
-using fGH_DataManager = Grasshopper.Kernel.IGH_DataAccess;
 using GH_AnIcon = LegoPod.Properties.Resources;
 
 namespace LegoPod.Text
@@ -49,7 +48,7 @@ namespace LegoPod.Text
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager) { }
 
-        protected override void SolveInstance(fGH_DataManager DA)
+        protected override void SolveInstance(IGH_DataAccess DA)
         {
             GH_Text obj = new GH_Text();
             DA.GetData(0, ref obj);

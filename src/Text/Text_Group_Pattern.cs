@@ -47,7 +47,7 @@ namespace LegoPod.Text
 
             // Output branches are appended under the input's target path, which keeps results
             // aligned with upstream data trees.
-            GH_Path tarpat = DA.ParameterTargetPath(0);
+            GH_Path targetPath = DA.ParameterTargetPath(0);
             bool lower = false;
             DA.GetData(2, ref lower);
             RegexOptions regop = lower ? RegexOptions.IgnoreCase : RegexOptions.None;
@@ -73,7 +73,7 @@ namespace LegoPod.Text
                 // The branch index is taken from the key tree's current branch count, so groups
                 // are numbered 0, 1, 2… in GroupBy order. Each text branch and its key share the
                 // same path.
-                var path = tarpat.AppendElement(keytree.BranchCount);
+                var path = targetPath.AppendElement(keytree.BranchCount);
                 result.AddRange(item.ToList(), path);
                 keytree.Add(item.Key, path);
             }

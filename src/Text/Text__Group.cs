@@ -13,8 +13,6 @@ using GrasshopperDataTree = Grasshopper.DataTree<string>;
 using LegoPod.Kernel;
 using LegoPod.Params;
 using LegoPod.Template_Components;
-using refIGH_DataManager = Grasshopper.Kernel.IGH_DataAccess;
-using refGH_PathControll = Grasshopper.Kernel.Data.GH_Path;
 
 namespace LegoPod.Text
 {
@@ -89,7 +87,7 @@ namespace LegoPod.Text
             // The mode's name appears under the component so the active grouping is visible on the
             // canvas.
             Message = Modes[mode_id];
-            refGH_PathControll tarpat = DA.ParameterTargetPath(0);
+            GH_Path targetPath = DA.ParameterTargetPath(0);
             RhinoDoc doc = LegoPod.Kernel.Server.ActiveRhinoDoc;
             // Every mode groups on an int derived from the property, which is why all branches
             // share the IGrouping<int, GH_Text> type expected by ToIDTree.
@@ -133,7 +131,7 @@ namespace LegoPod.Text
                                 grouped_obj.Select(i => (IGH_Goo)new GH_String(i.StyleName))
                               : throw new InvalidOperationException();
             GH_Structure<IGH_Goo> gh_Texts;
-            DA.SetDataTree(0, ToIDTree(grouped.ToList(), grouped_key.ToList(), tarpat, out gh_Texts));
+            DA.SetDataTree(0, ToIDTree(grouped.ToList(), grouped_key.ToList(), targetPath, out gh_Texts));
             DA.SetDataTree(1, gh_Texts);
         }
 
@@ -141,7 +139,7 @@ namespace LegoPod.Text
         /// The lists m and k are parallel: group i and key i are written to the same path, prepath
         /// plus {i}. The list k must be at least as long as m.
         /// </summary>
-        public static GH_Structure<GH_Text> ToIDTree(List<IGrouping<int, GH_Text>> m, List<IGH_Goo> k, refGH_PathControll prepath,
+        public static GH_Structure<GH_Text> ToIDTree(List<IGrouping<int, GH_Text>> m, List<IGH_Goo> k, GH_Path prepath,
                         out GH_Structure<IGH_Goo> kk)
         {
             GH_Structure<GH_Text> tree = new GH_Structure<GH_Text>();
@@ -159,7 +157,7 @@ namespace LegoPod.Text
         /// Each inner list becomes one branch of plain-text strings at prepath plus {i}. An empty
         /// inner list adds an empty branch.
         /// </summary>
-        public static GrasshopperDataTree ToStringTree(List<List<AnnotationObjectBase>> m, refGH_PathControll prepath)
+        public static GrasshopperDataTree ToStringTree(List<List<AnnotationObjectBase>> m, GH_Path prepath)
         {
             var tree = new GrasshopperDataTree();
             for (int i = 0; i < m.Count; i++)

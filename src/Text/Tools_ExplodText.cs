@@ -7,7 +7,6 @@ using LegoPod.Params;
 using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
 using Rhino.Geometry;
-using refIGH_DataManager = Grasshopper.Kernel.IGH_DataAccess;
 
 namespace LegoPod.Text
 {
@@ -40,7 +39,7 @@ namespace LegoPod.Text
             obt = LegoPod.Kernel.Server.ActiveRhinoDoc.Objects;
         }
 
-        protected override void SolveInstance(refIGH_DataManager da)
+        protected override void SolveInstance(IGH_DataAccess da)
         {
             GH_Text txt = new GH_Text();
             da.GetData(0, ref txt);
