@@ -44,34 +44,34 @@ namespace LegoPod.Text
         {
 
             // read input data
-            GH_Structure<GH_String> tfi;
-            DA.GetDataTree(0, out tfi);
+            GH_Structure<GH_String> fieldTree;
+            DA.GetDataTree(0, out fieldTree);
 
-            GH_Structure<IGH_Goo> tvi;
-            DA.GetDataTree(1, out tvi);
+            GH_Structure<IGH_Goo> valueTree;
+            DA.GetDataTree(1, out valueTree);
 
             // Field list is drawn from every branch, so a field present in any record gets a
             // column; duplicates collapse and the list is sorted ordinally by default culture.
-            List<string> bank = tfi.Branches.SelectMany(b => b.Select(i => i.Value)).Distinct().ToList();
+            List<string> bank = fieldTree.Branches.SelectMany(b => b.Select(i => i.Value)).Distinct().ToList();
             bank.Sort();
 
             /// Just output a blank if it doesn't match criteria
-            if (tfi.DataCount != tvi.DataCount) return;
-            if (tfi.PathCount != tvi.PathCount) return;
+            if (fieldTree.DataCount != valueTree.DataCount) return;
+            if (fieldTree.PathCount != valueTree.PathCount) return;
             // Fields and values must pair one to one per branch; on any mismatch the component
             // returns before setting outputs, leaving all three empty.
-            if (!tfi.Branches.Select(i => i.Count).ToList().SequenceEqual(tvi.Branches.Select(i => i.Count))) return;
+            if (!fieldTree.Branches.Select(i => i.Count).ToList().SequenceEqual(valueTree.Branches.Select(i => i.Count))) return;
 
             // Row per input branch, column per field; cells stay null where a record lacks that
             // field.
-            var M = new IGH_Goo[tfi.PathCount, bank.Count];
+            var M = new IGH_Goo[fieldTree.PathCount, bank.Count];
 
-            for (int j = 0; j < tfi.PathCount; j++)
+            for (int j = 0; j < fieldTree.PathCount; j++)
             {
                 // IndexOf gives the first match, so a field repeated within one branch writes the
                 // same cell and the later value wins.
-                var keys = tfi.Branches[j].Select(i => bank.IndexOf(i.Value)).ToList();
-                var vals = tvi.Branches[j];
+                var keys = fieldTree.Branches[j].Select(i => bank.IndexOf(i.Value)).ToList();
+                var vals = valueTree.Branches[j];
 
                 keys.Zip(vals, (k, v) => new KeyValuePair<int, IGH_Goo>(k, v)).ToList()
                     .ForEach(i => M[j, i.Key] = i.Value);
@@ -82,7 +82,7 @@ namespace LegoPod.Text
             // Without a gap item the null cells pass through to the outputs unchanged.
             if (DA.GetData(2, ref GapItem))
             {
-                for (int j = 0; j < tfi.PathCount; j++)
+                for (int j = 0; j < fieldTree.PathCount; j++)
                 {
                     for (int k = 0; k < bank.Count; k++)
                     {
@@ -102,7 +102,7 @@ namespace LegoPod.Text
             for (int j = 0; j < bank.Count; j++)
             {
                 var line = new List<IGH_Goo>();
-                for (int k = 0; k < tfi.PathCount; k++)
+                for (int k = 0; k < fieldTree.PathCount; k++)
                 {
                     var i = M[k, j];
                     line.Add(i);

@@ -57,18 +57,18 @@ namespace LegoPod.Text
       base.AppendAdditionalComponentMenuItems(menu);
       Menu_AppendSeparator(menu);
       var Current = GetValue(Resources.t_DotText, false);
-      Menu_AppendItem(menu, Resources.t_DotText, HitMask, Resources.DOTEXT, true, Current).ToolTipText =
+      Menu_AppendItem(menu, Resources.t_DotText, toggleHandler, Resources.DOTEXT, true, Current).ToolTipText =
         "Insert DotText";
 
       Menu_AppendSeparator(menu);
       // On-Screen and Enable Mask are shown disabled while dot mode is on.
-      Menu_AppendItem(menu, Resources.t_On_Screen, HitMask, Resources.film, !Current,
+      Menu_AppendItem(menu, Resources.t_On_Screen, toggleHandler, Resources.film, !Current,
         GetValue(Resources.t_On_Screen, false)).ToolTipText = "On-Screen displaying";
 
-      Menu_AppendItem(menu, EnableMAsk, HitMask, !Current, GetValue(EnableMAsk, false)).ToolTipText =
+      Menu_AppendItem(menu, EnableMAsk, toggleHandler, !Current, GetValue(EnableMAsk, false)).ToolTipText =
         "Enables Text background Mask";
       Menu_AppendSeparator(menu);
-      Menu_AppendItem(menu, Resources.t_Enhanced_Unicode, HitMask, true,
+      Menu_AppendItem(menu, Resources.t_Enhanced_Unicode, toggleHandler, true,
         GetValue(Resources.t_Enhanced_Unicode, false)).ToolTipText = "Fixes UTF problems";
       Menu_AppendSeparator(menu);
       var tTxt = Menu_AppendTextItem((Menu_AppendItem(menu, "Font:").DropDown), font.FamilyName, keydown,
@@ -106,7 +106,7 @@ namespace LegoPod.Text
     /// Shared by every toggle item: the item's text is the settings key, so menu captions must stay
     /// equal to the key strings.
     /// </summary>
-    private void HitMask(object sender, EventArgs e)
+    private void toggleHandler(object sender, EventArgs e)
     { RecordUndoEvent("Menu");
       var ss = sender.ToString();
       var mode = !GetValue(ss, false);
@@ -159,15 +159,15 @@ namespace LegoPod.Text
     {
       Plane L = new Plane();
       var Size = 0.0;
-      var ib = 5;
+      var justIndex = 5;
       string UTxt = "";
       DA.GetData("Text", ref UTxt);
       DA.GetData("Size", ref Size);
       DA.GetData("Location", ref L);
-      DA.GetData("Justification", ref ib);
+      DA.GetData("Justification", ref justIndex);
       // Wraps any integer into 0..8, negatives included: 10 gives 1 and -1 gives 8.
-      ib = ((ib % 9) + 9) % 9;
-      Message = _just[ib].ToString();
+      justIndex = ((justIndex % 9) + 9) % 9;
+      Message = _just[justIndex].ToString();
       var OAtt = DefAtt;
       DA.GetData("Attribute", ref OAtt);
       // The unconverted string is kept in UTxt so it can be stored below when the conversion
@@ -177,7 +177,7 @@ namespace LegoPod.Text
       // Built from the document's first style; height, font, mask and justification are then
       // overridden per text.
       TextEntity t = TextEntity.Create(Txt,L,Server.ActiveRhinoDoc.DimStyles[0],false,-1,0);
-      t.Justification = _just[ib];
+      t.Justification = _just[justIndex];
       t.TextHeight = Size;
       t.Font = font;
       t.MaskEnabled = _mask;

@@ -41,14 +41,14 @@ namespace LegoPod.Text
     protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu)
     { base.AppendAdditionalComponentMenuItems(menu);
       Menu_AppendSeparator(menu);
-      Menu_AppendItem(menu, Resources.t_Enhanced_Unicode, HitMask, true,
+      Menu_AppendItem(menu, Resources.t_Enhanced_Unicode, toggleHandler, true,
               GetValue(Resources.t_Enhanced_Unicode, false)).ToolTipText = "Fixes UTF problems";      
     }
 
     /// <summary>
     /// This menu holds a single toggle, so any click switches the shared UTF gate.
     /// </summary>
-    private void HitMask(object sender, EventArgs e)
+    private void toggleHandler(object sender, EventArgs e)
     {
       RecordUndoEvent("Menu");
       var ss = sender.ToString();
