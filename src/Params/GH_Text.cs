@@ -311,10 +311,10 @@ namespace LegoPod.Params
         {
             // The duplicate is given the source's style as its parent before transforming, and a
             // new unreferenced goo is returned.
-            var application = m_value.Duplicate() as TextEntity;
-            application.ParentDimensionStyle = m_value.DimensionStyle;
-            application.Transform(xform);
-            return new GH_Text(application);
+            var duplicate = m_value.Duplicate() as TextEntity;
+            duplicate.ParentDimensionStyle = m_value.DimensionStyle;
+            duplicate.Transform(xform);
+            return new GH_Text(duplicate);
         }
 
         public override IGH_GeometricGoo Morph(SpaceMorph xmorph)
@@ -452,15 +452,15 @@ namespace LegoPod.Params
 
         public override bool Read(GH_IReader reader)
         {
-            var b = true;
-            var c = false;
+            var isRef = true;
+            var isDot = false;
 
             // "isref" defaults to true when missing, so a record without it is treated as a
             // reference and needs an "ID".
-            reader.TryGetBoolean("isref", ref b);
-            if (reader.TryGetBoolean("isdot", ref c)) IsDot = c;
+            reader.TryGetBoolean("isref", ref isRef);
+            if (reader.TryGetBoolean("isdot", ref isDot)) IsDot = isDot;
 
-            if (b)
+            if (isRef)
             {
                 ReferenceID = new Guid(reader.GetByteArray("ID"));
                 ClearCaches();
