@@ -160,7 +160,7 @@ namespace LegoPod.Blocks
             if (!DA.GetData(1 + index, ref att))
                 att = Defatt;
 
-            // Callers must stop when this returns false, because Sec depends on def being valid.
+            // Callers must stop when this returns false, because PlaceInstance depends on def being valid.
             return true;
         }
 
@@ -175,7 +175,7 @@ namespace LegoPod.Blocks
         /// modular placement origin posibilities
         /// </summary>
         /// <param name="DA">The da.</param>
-        public void Sec(IGH_DataAccess DA)
+        public void PlaceInstance(IGH_DataAccess DA)
         {
             // The result of transforming the bounding box is discarded by this call.
             def.BBox.Transform(X);

@@ -63,7 +63,7 @@ namespace LegoPod.Blocks
             // then moved onto the plane, so the scaling follows the plane's axes.
             X = Transform.PlaneToPlane(Plane.WorldXY, plane)
                 * Transform.Scale(Plane.WorldXY, x_scale, y_scale, z_scale);
-            Sec(DA);
+            PlaceInstance(DA);
         }
         protected override Bitmap Icon
         {

@@ -53,7 +53,7 @@ namespace LegoPod.Blocks
             // The definition builds the transform that fits its geometry into the given box.
             X = def.boxform(box);
             
-            Sec(DA);
+            PlaceInstance(DA);
         }
         /// <summary>
         /// Gets the component icon.

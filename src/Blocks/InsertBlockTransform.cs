@@ -47,7 +47,7 @@ namespace LegoPod.Blocks
             // previous item.
             DA.GetData(2, ref X);
             
-            Sec(DA);
+            PlaceInstance(DA);
         }
         /// <summary>
         /// Gets the component icon.

@@ -27,7 +27,7 @@ namespace LegoPod.Text
         List<Line> ALL_LINES;
         List<Rectangle3d> ALL_FRAMES;
 
-        readonly string[] TRQ = { LEFTTORIGHT, FLIP, ANSIREVISE };
+        readonly string[] layoutOptions = { LEFTTORIGHT, FLIP, ANSIREVISE };
 
 
         double x_margin;
@@ -94,7 +94,7 @@ namespace LegoPod.Text
             // The menu item's text identifies which setting was toggled; only the third entry,
             // ANSIREVISE, also switches the text encoding gate.
             var trig = sender.ToString();
-            var ind = TRQ.ToList().IndexOf(trig);
+            var ind = layoutOptions.ToList().IndexOf(trig);
             RecordUndoEvent("menu_change");
             var cst = !GetValue(trig, false);
             SetValue(trig, cst);
@@ -272,7 +272,7 @@ namespace LegoPod.Text
                     txt_H.Value.Plane = plane;
                     text_headers?.Add(txt_H);
 
-                    var peimRow = -i * rowHeight - forRows;
+                    var valueY = -i * rowHeight - forRows;
                     for (int u = 0; u < X_Nodes.Count - 1; u++)
                     {
                         var align_x = COL_Xaligned[u];
@@ -282,7 +282,7 @@ namespace LegoPod.Text
                         if (i >= replicaTextbank.Count || u >= replicaTextbank[i].Count) break;
                         var txt_V = replicaTextbank[i][u];
                         plane = Plane.WorldXY;
-                        plane.Origin = new Point3d(align_x, peimRow, 0);
+                        plane.Origin = new Point3d(align_x, valueY, 0);
                         plane.Transform(xform);
                         txt_V.Value.Plane = plane;
                         text_values.Add(txt_V);
