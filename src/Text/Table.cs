@@ -27,7 +27,7 @@ namespace LegoPod.Text
         List<Line> ALL_LINES;
         List<Rectangle3d> ALL_FRAMES;
 
-        readonly string[] layoutOptions = { LEFTTORIGHT, FLIP, ANSIREVISE };
+        readonly string[] tableOptions = { LEFTTORIGHT, FLIP, ANSIREVISE };
 
 
         double x_margin;
@@ -94,7 +94,7 @@ namespace LegoPod.Text
             // The menu item's text identifies which setting was toggled; only the third entry,
             // ANSIREVISE, also switches the text encoding gate.
             var trig = sender.ToString();
-            var ind = layoutOptions.ToList().IndexOf(trig);
+            var ind = tableOptions.ToList().IndexOf(trig);
             RecordUndoEvent("menu_change");
             var cst = !GetValue(trig, false);
             SetValue(trig, cst);
